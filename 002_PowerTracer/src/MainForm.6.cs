@@ -466,7 +466,7 @@ namespace PowerTracer
                 // Dragging right (positive delt_x) moves the window toward earlier data. The pixel
                 // distance is converted to a fraction of the chart width, then to axis units, then
                 // to samples via unit_point.
-                log_offset_value_Left -= (int)((delt_x / (Double)Main_Chart_log.Width * (this.Main_Chart_log.ChartAreas[0].AxisX.Maximum - this.Main_Chart_log.ChartAreas[0].AxisX.Minimum) * unit_point));
+                log_offset_value_Left -= (int)((delt_x / (Double)Main_Chart_log.Width * (Main_Chart_log.ChartAreas[0].AxisX.Maximum - Main_Chart_log.ChartAreas[0].AxisX.Minimum) * unit_point));
 
                 // Clamps the offset so that read_data_num samples plus a margin of 10 still fit
                 // before Data_Length. The lower clamp to 0 comes second, so a file shorter than
@@ -492,15 +492,15 @@ namespace PowerTracer
             {
                 if (Test_status_log > -1)
                 {
-                    if ((this.Main_Chart_log.Series[0].Points.Count > 0) || (this.Main_Chart_log.Series[1].Points.Count > 0)
-                        || (this.Main_Chart_log.Series[2].Points.Count > 0))
+                    if ((Main_Chart_log.Series[0].Points.Count > 0) || (Main_Chart_log.Series[1].Points.Count > 0)
+                        || (Main_Chart_log.Series[2].Points.Count > 0))
                     {
-                        this.Main_Chart_log.ChartAreas[0].CursorX.SetCursorPixelPosition(new System.Drawing.PointF(e.X, e.Y), true);
-                        this.Main_Chart_log.ChartAreas[0].CursorY.SetCursorPixelPosition(new System.Drawing.PointF(e.X, e.Y), true);
+                        Main_Chart_log.ChartAreas[0].CursorX.SetCursorPixelPosition(new System.Drawing.PointF(e.X, e.Y), true);
+                        Main_Chart_log.ChartAreas[0].CursorY.SetCursorPixelPosition(new System.Drawing.PointF(e.X, e.Y), true);
                         // Maps the pointer X to a point index by measuring back from the right
                         // edge of the control. The control width includes any chart margins, so
                         // the index is approximate.
-                        int index = (int)((this.Main_Chart_log.ChartAreas[0].AxisX.Maximum - (Convert.ToDouble(Main_Chart_log.Width - e.X) / (Double)Main_Chart_log.Width) * (this.Main_Chart_log.ChartAreas[0].AxisX.Maximum - this.Main_Chart_log.ChartAreas[0].AxisX.Minimum)));
+                        int index = (int)((Main_Chart_log.ChartAreas[0].AxisX.Maximum - (Convert.ToDouble(Main_Chart_log.Width - e.X) / (Double)Main_Chart_log.Width) * (Main_Chart_log.ChartAreas[0].AxisX.Maximum - Main_Chart_log.ChartAreas[0].AxisX.Minimum)));
                         // A negative index means the pointer is left of the plotted range. The
                         // label stays hidden in that case.
                         if (index < 0)
@@ -511,11 +511,11 @@ namespace PowerTracer
                         {
                             // Values with magnitude of 1000000 or more are treated as invalid
                             // samples and skipped for the readout.
-                            if (Math.Abs(this.Main_Chart_log.Series[1].Points[index].YValues[0]) < 1000000)
+                            if (Math.Abs(Main_Chart_log.Series[1].Points[index].YValues[0]) < 1000000)
                             {
                                 // Dividing by the display factor K turns the plotted value back
                                 // into the measured current.
-                                Current = this.Main_Chart_log.Series[1].Points[index].YValues[0] / Current_Display_log.K;
+                                Current = Main_Chart_log.Series[1].Points[index].YValues[0] / Current_Display_log.K;
                                 if ((Current < -10) || (Current > 10))
                                 {   // 排除大数
                                     Current = 0;
@@ -526,9 +526,9 @@ namespace PowerTracer
 
                         if (Check_Voltage_log.Checked == true)
                         {
-                            if (Math.Abs(this.Main_Chart_log.Series[0].Points[index].YValues[0]) < 1000000)
+                            if (Math.Abs(Main_Chart_log.Series[0].Points[index].YValues[0]) < 1000000)
                             {
-                                Voltage = this.Main_Chart_log.Series[0].Points[index].YValues[0] / Voltage_Display_log.K;
+                                Voltage = Main_Chart_log.Series[0].Points[index].YValues[0] / Voltage_Display_log.K;
                                 if (Check_Current_log.Checked == true)
                                 {
                                     Str_V = "\r\n";
@@ -539,7 +539,7 @@ namespace PowerTracer
 
                         if (Check_Power_log.Checked == true)
                         {
-                            if (Math.Abs(this.Main_Chart_log.Series[2].Points[index].YValues[0]) < 1000000)
+                            if (Math.Abs(Main_Chart_log.Series[2].Points[index].YValues[0]) < 1000000)
                             {
                                 // Power is computed from the current and voltage just read, not
                                 // from series 2. If either channel is unchecked, its value stays 0
@@ -980,7 +980,7 @@ namespace PowerTracer
             int scale;  //缩放比例
 
             //坐标
-            x = (int)(e.X / (Double)(Main_Chart_log.Width) * (this.Main_Chart_log.ChartAreas[0].AxisX.Maximum - this.Main_Chart_log.ChartAreas[0].AxisX.Minimum) * unit_point);
+            x = (int)(e.X / (Double)(Main_Chart_log.Width) * (Main_Chart_log.ChartAreas[0].AxisX.Maximum - Main_Chart_log.ChartAreas[0].AxisX.Minimum) * unit_point);
 
             scale = this.combo_Time_log.SelectedIndex;
             double o = 1;
@@ -1082,7 +1082,7 @@ namespace PowerTracer
                 // and Sample_Rate = 10000 gives 100 × 10 × 10000 / 1000 / 1000 = 10. The result is
                 // used as the per-unit sample count after the zoom step.
                 o = t * 10 * Data_Attributs.Sample_Rate / 1000 / 1000;
-                x_value = (int)(e.X / (Double)Main_Chart_log.Width * (this.Main_Chart_log.ChartAreas[0].AxisX.Maximum - this.Main_Chart_log.ChartAreas[0].AxisX.Minimum) * o);
+                x_value = (int)(e.X / (Double)Main_Chart_log.Width * (Main_Chart_log.ChartAreas[0].AxisX.Maximum - Main_Chart_log.ChartAreas[0].AxisX.Minimum) * o);
                 // Shifts the left offset by the difference between the sample under the mouse
                 // before the zoom (x) and after it (x_value). The point under the pointer
                 // therefore stays roughly in place while the scale changes.
@@ -1146,7 +1146,7 @@ namespace PowerTracer
         private void trackBar_Right_MouseLeave(object sender, EventArgs e)
         {
             // Leaving the track bar moves strip line 1 to offset 1000.
-            this.Main_Chart.ChartAreas[0].AxisY.StripLines[1].IntervalOffset = 1000;
+            Main_Chart.ChartAreas[0].AxisY.StripLines[1].IntervalOffset = 1000;
         }
         #endregion
 
@@ -1210,7 +1210,7 @@ namespace PowerTracer
                 // Uses chart2's width for pixels but Main_Chart_log's axis span, so a drag on the
                 // overview moves the main window by the same number of samples as a drag of the
                 // same fraction of the main chart.
-                log_offset_value_Left -= (int)((delt_x / (Double)chart2.Width * (this.Main_Chart_log.ChartAreas[0].AxisX.Maximum - this.Main_Chart_log.ChartAreas[0].AxisX.Minimum) * unit_point));
+                log_offset_value_Left -= (int)((delt_x / (Double)chart2.Width * (Main_Chart_log.ChartAreas[0].AxisX.Maximum - Main_Chart_log.ChartAreas[0].AxisX.Minimum) * unit_point));
 
                 if (log_offset_value_Left > Data_Attributs.Data_Length - read_data_num - 10)
                 {

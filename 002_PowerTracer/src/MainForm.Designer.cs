@@ -7,7 +7,6 @@ namespace PowerTracer
     using System.Windows.Forms;
     using System.Windows.Forms.DataVisualization.Charting;
     using PowerScope_RW;
-    using PowerTracer.Properties;
 
     public partial class MainForm : Form
     {

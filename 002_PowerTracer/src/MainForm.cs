@@ -95,6 +95,14 @@ namespace PowerTracer
         /// </summary>
         public static Timer Status_TIM;
 
+        /// <summary>
+        /// -1 means never opened, 1 connected and 0 lost.
+        /// </summary>
+        public int USB_Conn_Status = -1;
+        /// <summary>
+        /// Firmware version read by Get_SN, shown by the About dialog.
+        /// </summary>
+        public static string Version_str = "";
         public int Test_status = -1;
         public int Test_status_log = -1;
         public int Stop_Div = 1;

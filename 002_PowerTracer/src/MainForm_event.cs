@@ -666,6 +666,13 @@ namespace PowerTracer
             {
                 button1.Width = 20;
             }
+            // Zoomed out past the stopped trace (or before any run, when Stop_Div is 1) the
+            // fraction exceeds 1 and the thumb fills the track; X11 cannot paint a control wider
+            // than 32767 px.
+            if (button1.Width > panel7.Width - 4)
+            {
+                button1.Width = panel7.Width - 4;
+            }
             button1.Left = panel7.Width - button1.Width - 4;
             switch (i_time)
             {
