@@ -181,16 +181,16 @@ namespace PowerTracer
                 if ((Set_Paramrter.Current_Or_Para != 0))
                     Set_Paramrter.Current_Or_Para = 1;
                 if ((Set_Paramrter.Current_Or_Para == 0))
-                    Check_Voltage.Checked = false;
+                    Check_Current.Checked = false;
                 else
-                    Check_Voltage.Checked = true;
+                    Check_Current.Checked = true;
                 Set_Paramrter.Current_Or_Para_log = Convert.ToInt32(S2.ReadLine());
                 if ((Set_Paramrter.Current_Or_Para_log != 0))
                     Set_Paramrter.Current_Or_Para_log = 1;
                 if ((Set_Paramrter.Current_Or_Para_log == 0))
-                    Check_Voltage_log.Checked = false;
+                    Check_Current_log.Checked = false;
                 else
-                    Check_Voltage_log.Checked = true;
+                    Check_Current_log.Checked = true;
                 //第二页 时间、电流、电压、功率标尺位置
                 Set_Paramrter.Voltage_Div_Para = Convert.ToInt32(S2.ReadLine());
                 if ((Set_Paramrter.Voltage_Div_Para > 12) || (Set_Paramrter.Voltage_Div_Para < 0))
@@ -205,17 +205,17 @@ namespace PowerTracer
                 if ((Set_Paramrter.Voltage_Or_Para != 0))
                     Set_Paramrter.Voltage_Or_Para = 1;
                 if ((Set_Paramrter.Voltage_Or_Para == 0))
-                    Check_Current.Checked = false;
+                    Check_Voltage.Checked = false;
                 else
-                    Check_Current.Checked = true;
+                    Check_Voltage.Checked = true;
 
                 Set_Paramrter.Voltage_Or_Para_log = Convert.ToInt32(S2.ReadLine());
                 if ((Set_Paramrter.Voltage_Or_Para_log != 0))
                     Set_Paramrter.Voltage_Or_Para_log = 1;
                 if ((Set_Paramrter.Voltage_Or_Para_log == 0))
-                    Check_Current_log.Checked = false;
+                    Check_Voltage_log.Checked = false;
                 else
-                    Check_Current_log.Checked = true;
+                    Check_Voltage_log.Checked = true;
 
                 Set_Paramrter.Power_Div_Para = Convert.ToInt32(S2.ReadLine());
                 if ((Set_Paramrter.Power_Div_Para > 31) || (Set_Paramrter.Power_Div_Para < 0))
