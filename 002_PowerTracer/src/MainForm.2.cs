@@ -398,8 +398,8 @@ namespace PowerTracer
                 if ((Tmep_Power < Power_Data.Min_Data) && (Voltage_data_buff_chart[i] != 0.0) && (Current_data_buff_chart[i] != 0.0) && (Current_Data.Realtime_data > -10.0 && Current_Data.Realtime_data < 10.0))
                     Power_Data.Min_Data = Tmep_Power;
 
-                Current_Data.Realtime_data = Current_data_buff_chart[0];
-                Voltage_Data.Realtime_data = (int)Voltage_data_buff_chart[0];
+                Current_Data.Realtime_data = Current_data_buff_chart[i];
+                Voltage_Data.Realtime_data = (int)Voltage_data_buff_chart[i];
                 Power_Data.Realtime_data = (Current_Data.Realtime_data * Voltage_Data.Realtime_data) / 1000.0;
 
                 Real_Measure_time += Display_Offset;
@@ -539,7 +539,7 @@ namespace PowerTracer
                             if (Current_data_buff_chart[i] < Min_Current)
                                 Min_Current = Current_data_buff_chart[i];
 
-                            Tmep_Power = Current_data_buff_chart[i] * Voltage_data_buff_chart[i];
+                            Tmep_Power = Current_data_buff_chart[i] * Voltage_data_buff_chart[i] / 1000.0;
                             if (Tmep_Power > Max_Power)
                                 Max_Power = Tmep_Power;
 
@@ -591,7 +591,7 @@ namespace PowerTracer
                         if (Current_data_buff_chart[i] < Min_Current)
                             Min_Current = Current_data_buff_chart[i];
 
-                        Tmep_Power = Current_data_buff_chart[i] * Voltage_data_buff_chart[i];
+                        Tmep_Power = Current_data_buff_chart[i] * Voltage_data_buff_chart[i] / 1000.0;
                         if (Tmep_Power > Max_Power)
                             Max_Power = Tmep_Power;
 
