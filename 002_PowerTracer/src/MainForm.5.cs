@@ -415,7 +415,9 @@ namespace PowerTracer
 
             tabControl_mode.SelectedIndex = 0;
 
-            // This hides the logger panel so that only the analyzer view shows.
+            // This hides the logger panel so that only the analyzer view shows. Mono, unlike
+            // .NET, does not show the other panel when one is collapsed, so that is done first.
+            splitContainer1.Panel1Collapsed = false;
             splitContainer1.Panel2Collapsed = true;
 
             Chart_refresh_loop();
@@ -431,6 +433,7 @@ namespace PowerTracer
             Menu_OpenData.Enabled = Test_Mode;
 
             tabControl_mode.SelectedIndex = 1;
+            splitContainer1.Panel2Collapsed = false;
             splitContainer1.Panel1Collapsed = true;
 
 
