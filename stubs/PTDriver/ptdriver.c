@@ -6,7 +6,8 @@
  * The samples come from the text file named by the environment variable PTDRIVER_SAMPLES, one
  * sample a line: the voltage in mV and the current in A. They are played back in a loop at the
  * sample period last set with command 2. When the variable is unset or the file does not exist,
- * no meter is plugged in and every call fails; deleting the file unplugs the meter.
+ * no meter is plugged in and every call fails; deleting the file unplugs the meter, which, as a
+ * USB device does, then answers again only once PT_Open or Reset_USB has opened it anew.
  */
 #include <math.h>
 #include <pthread.h>
@@ -23,6 +24,7 @@
 static const char SERIAL_VERSION[] = "PT0001270105"; /* serial PT000127, version 01.0.5 */
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+static int opened;
 static char loaded_path[4096];
 static time_t loaded_mtime;
 static int16_t *sample_mv;
@@ -54,8 +56,10 @@ static int plugged(void)
 {
     const char *path = getenv("PTDRIVER_SAMPLES");
     struct stat st;
-    if (path == NULL || stat(path, &st) != 0)
+    if (path == NULL || stat(path, &st) != 0) {
+        opened = 0;
         return 0;
+    }
     if (sample_count > 0 && strcmp(path, loaded_path) == 0 && st.st_mtime == loaded_mtime)
         return 1;
     FILE *f = fopen(path, "r");
@@ -132,7 +136,8 @@ static void form_frame(void)
 int PT_Open(unsigned int vid, unsigned int pid)
 {
     pthread_mutex_lock(&lock);
-    int ok = vid == 0x7BC7 && pid == 0x59D9 && plugged();
+    opened = vid == 0x7BC7 && pid == 0x59D9 && plugged();
+    int ok = opened;
     pthread_mutex_unlock(&lock);
     return ok;
 }
@@ -152,7 +157,7 @@ int Get_PT_Data(unsigned short r_ep, unsigned short w_ep, unsigned char cmd, uns
     (void)w_ep;
     (void)timeout;
     pthread_mutex_lock(&lock);
-    if (!plugged()) {
+    if (!plugged() || !opened) {
         pthread_mutex_unlock(&lock);
         return 0;
     }
