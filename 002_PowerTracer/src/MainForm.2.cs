@@ -402,8 +402,6 @@ namespace PowerTracer
                 Voltage_Data.Realtime_data = (int)Voltage_data_buff_chart[i];
                 Power_Data.Realtime_data = (Current_Data.Realtime_data * Voltage_Data.Realtime_data) / 1000.0;
 
-                Real_Measure_time += Display_Offset;
-
                 // This is a time-weighted running average, and each point adds Display_Offset to
                 // the elapsed time. Readings out of range are skipped but still advance the time.
                 if ((Current_Data.Realtime_data > -10.0) && (Current_Data.Realtime_data < 10.0))
@@ -412,6 +410,8 @@ namespace PowerTracer
                     Voltage_Data.Ave_data = (Voltage_Data.Ave_data * Real_Measure_time + Voltage_Data.Realtime_data * Display_Offset) / (Real_Measure_time + Display_Offset);
                 if ((Current_Data.Realtime_data > -10.0) && (Current_Data.Realtime_data < 10.0) && (Voltage_Data.Realtime_data > -99999.0) && (Voltage_Data.Realtime_data < 99999.0))
                     Power_Data.Ave_data = (Power_Data.Ave_data * Real_Measure_time + Tmep_Power * Display_Offset) / (Real_Measure_time + Display_Offset);
+
+                Real_Measure_time += Display_Offset;
 
                 Charge_Value = Current_Data.Ave_data * (double)(Measure_time);
                 Energy_Value = Power_Data.Ave_data * (double)(Measure_time);
