@@ -1,0 +1,253 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using System.Windows.Forms.DataVisualization.Charting;
+using Xunit;
+
+namespace PowerTracer.Tests
+{
+    /// <summary>
+    /// The meter connection and the analyzer, with a meter that measures 3.3 V and 250 mA.
+    /// </summary>
+    public class MeterTests
+    {
+        static void Tick(MainForm form)
+        {
+            App.Call(form, "Status_TIM_Tick", null, EventArgs.Empty);
+        }
+
+        static string Text(MainForm form, string label)
+        {
+            return App.Ctl<Control>(form, label).Text;
+        }
+
+        /// <summary>
+        /// Starts the analyzer and waits until the averages have seen the samples.
+        /// </summary>
+        static MainForm Run(params string[] samples)
+        {
+            App.Plug(samples.Length > 0 ? samples : new[] { "4000 0.25" });
+            MainForm form = App.Start();
+            App.Ctl<ComboBox>(form, "combo_Current").SelectedIndex = 24;
+            App.Ctl<ComboBox>(form, "combo_Voltage").SelectedIndex = 9;
+            App.Ctl<ComboBox>(form, "combo_Power").SelectedIndex = 26;
+            App.Call(form, "Menu_Start_Click", null, EventArgs.Empty);
+            Assert.True(App.Until(() => MainForm.Main_Chart.Series[1].Points.Count == 2000, 5000));
+            return form;
+        }
+
+        static void Stop(MainForm form)
+        {
+            App.Call(form, "Menu_Stop_Click", null, EventArgs.Empty);
+        }
+
+        [Fact]
+        public void The_meter_is_found_then_lost_then_opened_again()
+        {
+            string samples = App.Plug("4000 0.25");
+            MainForm form = App.Start();
+            ToolStripLabel led = App.Ctl<ToolStripLabel>(form, "LED");
+            Assert.Equal("Connected", App.Ctl<ToolStripStatusLabel>(form, "TIP1").Text);
+            Assert.Equal("PT000127", App.Ctl<ToolStripLabel>(form, "Menu_Device").Text);
+            Assert.Same(App.Ctl<PictureBox>(form, "LED_GREEN").Image, led.Image);
+
+            File.Delete(samples);
+            Tick(form);
+            Assert.True(App.Until(() => App.Get<int>(form, "USB_Conn_Status") == 0, 5000));
+            Tick(form);
+            Assert.Equal("Connection lost", App.Ctl<ToolStripStatusLabel>(form, "TIP1").Text);
+            Assert.Equal("Unconnected", App.Ctl<ToolStripLabel>(form, "Menu_Device").Text);
+            Assert.Same(App.Ctl<PictureBox>(form, "LED_GRAY").Image, led.Image);
+            Assert.False(App.Ctl<ToolStripButton>(form, "Menu_Start").Enabled);
+
+            File.WriteAllLines(samples, new[] { "4000 0.25" });
+            Tick(form);
+            Assert.True(App.Until(() => App.Get<int>(form, "USB_Conn_Status") == 1, 5000));
+            Tick(form);
+            Assert.Equal("Connected", App.Ctl<ToolStripStatusLabel>(form, "TIP1").Text);
+            Assert.Equal("PT000127", App.Ctl<ToolStripLabel>(form, "Menu_Device").Text);
+            Assert.True(App.Ctl<ToolStripButton>(form, "Menu_Start").Enabled);
+            App.Quit(form);
+        }
+
+        [Fact]
+        public void No_meter_plugged_in_shows_searching_and_nothing_to_start()
+        {
+            App.Unplug();
+            MainForm form = App.Start();
+            Assert.Equal("Searching...", App.Ctl<ToolStripStatusLabel>(form, "TIP1").Text);
+            Assert.Equal(-1, App.Get<int>(form, "USB_Conn_Status"));
+            Assert.False(App.Ctl<ToolStripButton>(form, "Menu_Start").Enabled);
+            App.Quit(form);
+        }
+
+        [Fact]
+        public void Losing_the_meter_stops_the_run()
+        {
+            MainForm form = Run();
+            File.Delete(Environment.GetEnvironmentVariable("PTDRIVER_SAMPLES"));
+            Assert.True(App.Until(() => App.Get<int>(form, "Test_status") == 0, 8000));
+            Assert.Equal("Connection lost", App.Ctl<ToolStripStatusLabel>(form, "TIP1").Text);
+            App.Quit(form);
+        }
+
+        [Fact]
+        public void An_analyzer_run_shows_the_samples_in_readouts_and_curves()
+        {
+            MainForm form = Run();
+            Assert.Equal(1, App.Get<int>(form, "Test_status"));
+            Assert.True(App.Until(() => Text(form, "C_A") == "250.00mA" && Text(form, "label29") != "", 5000));
+            Assert.Equal("250.00mA", Text(form, "C_R"));
+            Assert.Equal("4.000V", Text(form, "V_R"));
+            Assert.Equal("4.000V", Text(form, "V_A"));
+            Assert.Equal("1.00W", Text(form, "P_R"));
+            Assert.Equal("1.00W", Text(form, "P_A"));
+            double k = App.Member<double>(form, "Current_Display", "K");
+            Assert.Equal(0.25 * k, MainForm.Main_Chart.Series[1].Points[1999].YValues[0], 6);
+            Stop(form);
+            long seconds = App.Get<long>(form, "Measure_time");
+            Assert.Equal(0.25 * seconds, App.Get<double>(form, "Charge_Value"), 6);
+            Assert.Equal(1.0 * seconds, App.Get<double>(form, "Energy_Value"), 6);
+            App.Ctl<RadioButton>(form, "radio_Charge2").Checked = true;
+            Assert.EndsWith("μAh", Text(form, "CHARGE_R"));
+            Assert.Equal(0, App.Get<int>(form, "Test_status"));
+            Assert.True(App.Ctl<ToolStripButton>(form, "Menu_Start").Enabled);
+            Assert.Equal("Stopped", App.Ctl<ToolStripStatusLabel>(form, "TIP1").Text);
+            App.Quit(form);
+        }
+
+        [Fact]
+        public void Display_controls_set_time_base_scales_offset_channels_and_pan()
+        {
+            MainForm form = Run();
+            ComboBox time = App.Ctl<ComboBox>(form, "combo_Time");
+            time.SelectedIndex = 4;
+            Assert.Equal("50kSa/s", Text(form, "label_Sa"));
+            Assert.Equal("2ms/Div", Text(form, "label_Time"));
+            Assert.Equal(-4, App.Ctl<TrackBar>(form, "trackBar_Time").Value);
+            Stop(form);
+
+            App.Ctl<TrackBar>(form, "trackBar_Time").Value = -9;
+            App.Call(form, "trackBar_Time_Scroll", null, EventArgs.Empty);
+            Assert.Equal(9, time.SelectedIndex);
+            Assert.Equal("10kSa/s", Text(form, "label_Sa"));
+            Assert.False(App.Ctl<ComboBox>(form, "Combo_Trigger_Style").Enabled);
+            App.Call(form, "Main_Chart_MouseWheel", null, new MouseEventArgs(MouseButtons.None, 0, 10, 10, 120));
+            Assert.Equal(8, time.SelectedIndex);
+
+            App.Ctl<ComboBox>(form, "combo_Current").SelectedIndex = 21;
+            Assert.Equal(2000, App.Member<double>(form, "Current_Display", "K"));
+            Assert.Equal(-21, App.Ctl<TrackBar>(form, "trackBar_Current").Value);
+            Assert.Equal("—— Current 10mA", MainForm.Label_Current.Text);
+
+            App.Ctl<TrackBar>(form, "trackBar_Left").Value = 30;
+            Assert.Equal(30, MainForm.Main_Chart.ChartAreas[0].AxisY.StripLines[0].IntervalOffset);
+            Assert.Equal(30, App.Member<double>(form, "Current_Display", "B"));
+
+            App.Ctl<CheckBox>(form, "Check_Current").Checked = false;
+            Assert.Equal(0, MainForm.Main_Chart.Series[1].Points.Count);
+            Assert.True(MainForm.Main_Chart.Series[0].Points.Count > 0);
+
+            // Stopped at 40 ms/div, 400 us/div shows the last tenth; the thumb pans back to the start.
+            time.SelectedIndex = 2;
+            Axis x = MainForm.Main_Chart.ChartAreas[0].AxisX;
+            Assert.Equal(600, x.Minimum);
+            Button thumb = App.Ctl<Button>(form, "button1");
+            Assert.True(thumb.Width < App.Ctl<Panel>(form, "panel7").Width - 4);
+            App.Call(form, "button1_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+            App.Call(form, "button1_MouseMove", null, new MouseEventArgs(MouseButtons.Left, 0, -3000, 5, 0));
+            App.Call(form, "button1_MouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, -3000, 5, 0));
+            Assert.Equal(0, thumb.Left);
+            Assert.Equal(0, x.Minimum);
+            Assert.Equal(400, x.Maximum);
+            App.Quit(form);
+        }
+
+        [Fact]
+        public void A_single_trigger_stops_the_run_with_the_rising_edge_at_the_trigger_position()
+        {
+            string[] square = new string[200];
+            for (int i = 0; i < 200; i++)
+                square[i] = i < 100 ? "4000 0.1" : "4000 0.3";
+            MainForm form = Run(square);
+            App.Ctl<ComboBox>(form, "Combo_Trigger_Sig").SelectedIndex = 1;
+            App.Ctl<ComboBox>(form, "Combo_Trigger_Updown").SelectedIndex = 0;
+            App.Ctl<TrackBar>(form, "trackBar_Right").Value = 40;
+            App.Call(form, "trackBar_Right_Scroll", null, EventArgs.Empty);
+            Assert.Equal(0.2, App.Member<double>(form, "Trigger_Set", "Cur_Amp"), 6);
+            Assert.Equal("Current  200.00mA", Text(form, "label1"));
+            App.Ctl<ComboBox>(form, "Combo_Trigger_Style").SelectedIndex = 2;
+            Assert.Equal("Trigger ON", Text(form, "label2"));
+            Assert.True(App.Until(() => App.Get<int>(form, "Test_status") == 0, 8000));
+            int position = App.Member<int>(form, "Trigger_Set", "T_Offset");
+            DataPointCollection current = MainForm.Main_Chart.Series[1].Points;
+            Assert.Equal(0.1 * 200, current[position - 1].YValues[0], 6);
+            Assert.Equal(0.3 * 200, current[position].YValues[0], 6);
+            App.Quit(form);
+        }
+
+        [Fact]
+        public void The_cursor_reads_the_values_under_the_mouse()
+        {
+            MainForm form = Run();
+            Stop(form);
+            App.Call(form, "Menu_Cursor_Click", null, EventArgs.Empty);
+            Chart chart = MainForm.Main_Chart;
+            App.Call(form, "Main_Chart_MouseMove", null, new MouseEventArgs(MouseButtons.None, 0, chart.Width / 2, chart.Height / 2, 0));
+            Label label = App.Ctl<Label>(form, "label_Cur");
+            Assert.Equal("Current:  250.00mA\r\nVoltage: 4.000V\r\nPower:   1.00W", label.Text);
+            App.Call(form, "Menu_Cursor_Click", null, EventArgs.Empty);
+            Assert.False(label.Visible);
+            App.Quit(form);
+        }
+
+        [Fact]
+        public void Window_statistics_show_the_visible_range()
+        {
+            MainForm form = Run();
+            App.Call(form, "Menu_stats_Click", null, EventArgs.Empty);
+            Label label = App.Ctl<Label>(form, "label_window");
+            Assert.True(App.Until(() => label.Text.Contains("Current:   Max  250.00mA    Min  250.00mA    Average  250.00mA"), 5000));
+            Assert.Contains("Power:    Max  1.00W    Min  1.00W    Average  1.00W", label.Text);
+            App.Call(form, "Menu_stats_Click", null, EventArgs.Empty);
+            Assert.False(label.Visible);
+            App.Quit(form);
+        }
+
+        [Fact]
+        public void Save_image_writes_the_chart_panel_to_the_chosen_file()
+        {
+            MainForm form = Run();
+            Stop(form);
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bmp");
+            App.Answer(App.FileName(file));
+            App.Call(form, "Menu_SaveCurve_Click", null, EventArgs.Empty);
+            Assert.Equal("Image saved", App.Ctl<ToolStripStatusLabel>(form, "TIP1").Text);
+            Control panel = App.Ctl<SplitContainer>(form, "Main_Split").Panel2;
+            using (Bitmap image = new Bitmap(file))
+                Assert.Equal(panel.Size, image.Size);
+            App.Quit(form);
+        }
+
+        [Fact]
+        public void The_mode_cannot_change_while_a_run_goes()
+        {
+            MainForm form = Run();
+            TabControl tabs = App.Ctl<TabControl>(form, "tabControl_mode");
+            tabs.SelectedIndex = 1;
+            Assert.Equal(0, tabs.SelectedIndex);
+            Assert.False(App.Get<bool>(form, "Test_Mode"));
+            Assert.False(App.Ctl<ToolStripButton>(form, "Menu_Logger").Enabled);
+            Stop(form);
+            tabs.SelectedIndex = 1;
+            Assert.True(App.Get<bool>(form, "Test_Mode"));
+            Assert.True(App.Ctl<SplitContainer>(form, "splitContainer1").Panel1Collapsed);
+            Assert.False(App.Ctl<SplitContainer>(form, "splitContainer1").Panel2Collapsed);
+            App.Call(form, "Menu_Analizer_Click", null, EventArgs.Empty);
+            Assert.Equal(0, tabs.SelectedIndex);
+            Assert.False(App.Get<bool>(form, "Test_Mode"));
+            App.Quit(form);
+        }
+    }
+}
