@@ -18,9 +18,15 @@ namespace PowerTracer.Tests
     static class App
     {
         /// <summary>
-        /// Where PowerTracer.exe, libPTDriver.so and the stand-in scripts are copied by the build.
+        /// Where the program keeps ini.psset and its Data folder: the folder of the process's
+        /// executable, which under dotnet test is the test host's.
         /// </summary>
         public static readonly string Folder = Application.StartupPath;
+
+        /// <summary>
+        /// Where the build copies PowerTracer.exe, setup_wizarder.exe and the stand-ins.
+        /// </summary>
+        public static readonly string Build = AppDomain.CurrentDomain.BaseDirectory;
 
         static App()
         {

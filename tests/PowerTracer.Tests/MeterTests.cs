@@ -105,10 +105,11 @@ namespace PowerTracer.Tests
             Assert.Equal("1.00W", Text(form, "P_A"));
             double k = App.Member<double>(form, "Current_Display", "K");
             Assert.Equal(0.25 * k, MainForm.Main_Chart.Series[1].Points[1999].YValues[0], 6);
+            // Charge and energy are the averages times the seconds of the run.
+            Assert.True(App.Until(() => App.Get<long>(form, "Measure_time") >= 2
+                && App.Get<double>(form, "Charge_Value") == 0.25 * App.Get<long>(form, "Measure_time"), 5000));
+            Assert.Equal(App.Get<long>(form, "Measure_time"), App.Get<double>(form, "Energy_Value"));
             Stop(form);
-            long seconds = App.Get<long>(form, "Measure_time");
-            Assert.Equal(0.25 * seconds, App.Get<double>(form, "Charge_Value"), 6);
-            Assert.Equal(1.0 * seconds, App.Get<double>(form, "Energy_Value"), 6);
             App.Ctl<RadioButton>(form, "radio_Charge2").Checked = true;
             Assert.EndsWith("μAh", Text(form, "CHARGE_R"));
             Assert.Equal(0, App.Get<int>(form, "Test_status"));

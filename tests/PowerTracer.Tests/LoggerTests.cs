@@ -1,0 +1,203 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using Xunit;
+
+namespace PowerTracer.Tests
+{
+    /// <summary>
+    /// The logger: recording a PSF file, opening and browsing one, and the CSV exports.
+    /// </summary>
+    public class LoggerTests
+    {
+        static string Text(MainForm form, string control)
+        {
+            return App.Ctl<Control>(form, control).Text;
+        }
+
+        /// <summary>
+        /// A PSF file as the logger writes it, at 1 kSa/s and 4 V: the first half of the records
+        /// at 100 mA, the rest at 300 mA.
+        /// </summary>
+        static string Psf(MainForm form, int records)
+        {
+            byte[] file = new byte[160 + 4 * records];
+            Encoding.ASCII.GetBytes("PSF").CopyTo(file, 0);
+            byte[] start = { 0x07, 0xEA, 12, 13, 9, 5, 7, 0x03, 0xE8 };
+            start.CopyTo(file, 3);
+            double[] stats = { 0.3, 0.1, 0.2, 4000, 4000, 4000, 1.2, 0.4, 0.8, 0.8, 3.2 };
+            for (int i = 0; i < stats.Length; i++)
+                BitConverter.GetBytes(stats[i]).CopyTo(file, 12 + 8 * i);
+            Encoding.ASCII.GetBytes("PT000127").CopyTo(file, 100);
+            BitConverter.GetBytes(1.0).CopyTo(file, 108);
+            for (int i = 0; i < records; i++)
+            {
+                ushort current = (ushort)App.Call(form, "Encode", i < records / 2 ? 0.1 : 0.3);
+                byte[] record = { 4000 >> 8, 4000 & 0xFF, (byte)(current >> 8), (byte)current };
+                record.CopyTo(file, 160 + 4 * i);
+            }
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".PSF");
+            File.WriteAllBytes(path, file);
+            return path;
+        }
+
+        static MainForm Open(int records, out string file)
+        {
+            App.Plug("4000 0.25");
+            MainForm form = App.Start();
+            App.Call(form, "Menu_Logger_Click", null, EventArgs.Empty);
+            App.Ctl<ComboBox>(form, "combo_Current_log").SelectedIndex = 24;
+            file = Psf(form, records);
+            App.Answer(App.FileName(file));
+            App.Call(form, "Menu_OpenData_Click", null, EventArgs.Empty);
+            Assert.True(App.Until(() => MainForm.Main_Chart_log.Series[1].Points.Count == 1000, 5000));
+            return form;
+        }
+
+        static double Current(int point)
+        {
+            return MainForm.Main_Chart_log.Series[1].Points[point].YValues[0];
+        }
+
+        [Fact]
+        public void A_logger_run_writes_a_PSF_file_of_averaged_records_and_statistics()
+        {
+            App.Plug("4000 0.25");
+            MainForm form = App.Start();
+            App.Call(form, "Menu_Logger_Click", null, EventArgs.Empty);
+            App.Ctl<ComboBox>(form, "combo_Sa").SelectedIndex = 3;
+            Assert.Equal("14.4MB/h", Text(form, "label_size"));
+            Assert.Matches(@"^\d+[GMk]?B \(\d+\.\dh\)$", Text(form, "label17"));
+            App.Call(form, "Menu_Start_Click", null, EventArgs.Empty);
+            Assert.Equal(1, App.Get<int>(form, "Test_status_log"));
+            string file = App.Member<string>(form, "Data_Attributs", "File_full_name");
+            Assert.EndsWith("-PT000127-Data.PSF", file);
+            Assert.True(App.Until(() => new FileInfo(file).Length >= 160 + 4 * 1000 && MainForm.Main_Chart_log.Series[1].Points.Count == 1000, 8000));
+            App.Call(form, "Menu_Stop_Click", null, EventArgs.Empty);
+            Assert.Equal(0, App.Get<int>(form, "Test_status_log"));
+            App.Pump(1000);
+
+            byte[] bytes = File.ReadAllBytes(file);
+            Assert.Equal("PSF", Encoding.ASCII.GetString(bytes, 0, 3));
+            Assert.Equal(1000, bytes[10] * 256 + bytes[11]);
+            Assert.Equal("PT000127", Encoding.ASCII.GetString(bytes, 100, 8));
+            Assert.Equal(1.0, BitConverter.ToDouble(bytes, 108));
+            ushort current = (ushort)App.Call(form, "Encode", 0.25);
+            Assert.Equal(0, (bytes.Length - 160) % 4);
+            for (int at = 160; at < bytes.Length; at += 4)
+                Assert.Equal(new byte[] { 4000 >> 8, 4000 & 0xFF, (byte)(current >> 8), (byte)current }, bytes.Skip(at).Take(4));
+            Assert.Equal(0.25, BitConverter.ToDouble(bytes, 12), 9);
+            Assert.Equal(0.25, BitConverter.ToDouble(bytes, 20), 9);
+            Assert.Equal(0.25, BitConverter.ToDouble(bytes, 28), 9);
+            Assert.Equal(4000, BitConverter.ToDouble(bytes, 36), 9);
+            Assert.Equal(1.0, BitConverter.ToDouble(bytes, 76), 9);
+            App.Quit(form);
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void Opening_a_PSF_file_shows_it_and_the_slider_wheel_and_drag_browse_it()
+        {
+            string file;
+            MainForm form = Open(4000, out file);
+            double k = App.Member<double>(form, "Current_Display_log", "K");
+            Assert.Equal("File opened", App.Ctl<ToolStripStatusLabel>(form, "TIP1").Text);
+            Assert.Equal(Path.GetFileName(file), Text(form, "label15"));
+            Assert.Equal("4000", Text(form, "label14"));
+            Assert.Equal("0h0min4s", Text(form, "label29"));
+            Assert.Equal("300.00mA", Text(form, "C_H"));
+            Assert.Equal("1kSa/s", Text(form, "label_Sa_log"));
+            Assert.Equal(0.3 * k, Current(0), 9);
+
+            Button slider = App.Ctl<Button>(form, "button4");
+            App.Call(form, "button4_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+            App.Call(form, "button4_MouseMove", null, new MouseEventArgs(MouseButtons.Left, 0, -5000, 5, 0));
+            App.Call(form, "button4_MouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, -5000, 5, 0));
+            Assert.Equal(0, slider.Left);
+            Assert.True(App.Until(() => Current(0) == 0.1 * k, 3000));
+
+            App.Call(form, "Main_Chart_log_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 300, 50, 0));
+            App.Call(form, "Main_Chart_log_MouseMove", null, new MouseEventArgs(MouseButtons.Left, 0, 100, 50, 0));
+            App.Call(form, "Main_Chart_log_MouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, 100, 50, 0));
+            Assert.True(App.Get<long>(form, "log_offset_value_Left") > 0);
+
+            App.Call(form, "Main_Chart_log_MouseWheel", null, new MouseEventArgs(MouseButtons.None, 0, 100, 50, -120));
+            Assert.Equal(1, App.Ctl<ComboBox>(form, "combo_Time_log").SelectedIndex);
+            Assert.Equal("20ms/Div", Text(form, "label_Time_log"));
+
+            App.Ctl<ComboBox>(form, "combo_Voltage_log").SelectedIndex = 9;
+            Assert.Equal("(V)", Text(form, "label26"));
+            Assert.Equal("1", form.chart_Vol.ChartAreas[0].AxisY.StripLines[1].Text);
+            Assert.Equal("10", form.chart_Vol.ChartAreas[0].AxisY.StripLines[10].Text);
+            App.Quit(form);
+        }
+
+        [Fact]
+        public void A_file_without_the_PSF_signature_is_refused_with_a_warning()
+        {
+            App.Plug("4000 0.25");
+            MainForm form = App.Start();
+            App.Call(form, "Menu_Logger_Click", null, EventArgs.Empty);
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".PSF");
+            File.WriteAllText(file, "not a data file");
+            string warning = null;
+            App.Answer(dialog =>
+            {
+                App.Answer(box => { warning = box.Text; App.Click(box, "OK"); });
+                App.FileName(file)(dialog);
+            });
+            App.Call(form, "Menu_OpenData_Click", null, EventArgs.Empty);
+            Assert.Equal(form.Text, warning);
+            Assert.Equal(-1, App.Get<int>(form, "Test_status_log"));
+            App.Quit(form);
+        }
+
+        [Fact]
+        public void Export_of_an_analyzer_run_writes_its_statistics_and_1000_samples()
+        {
+            App.Plug("4000 0.25");
+            MainForm form = App.Start();
+            App.Call(form, "Menu_Start_Click", null, EventArgs.Empty);
+            Assert.True(App.Until(() => App.Get<long>(form, "Measure_time") >= 1, 5000));
+            App.Call(form, "Menu_Stop_Click", null, EventArgs.Empty);
+            string csv = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            App.Answer(App.FileName(csv));
+            App.Call(form, "Menu_SaveData_Click", null, EventArgs.Empty);
+            string[] lines = File.ReadAllLines(csv);
+            Assert.Equal("PowerScope Analyzer Data", lines[0]);
+            Assert.Equal("Current(A),0.25,0.25,0.25", lines[4]);
+            Assert.Equal("Voltage(V),4,4,4", lines[5]);
+            Assert.Equal("Power(W),1,1,1", lines[6]);
+            Assert.Equal("Sample rate:,100kSa/s", lines[11]);
+            Assert.Equal("1,4,0.25", lines[13]);
+            Assert.Equal("1000,4,0.25", lines[1012]);
+            Assert.Equal("End", lines[1013]);
+            App.Quit(form);
+        }
+
+        [Fact]
+        public void Export_of_a_PSF_file_writes_every_record_with_progress()
+        {
+            string file;
+            MainForm form = Open(4000, out file);
+            string csv = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            App.Answer(App.FileName(csv));
+            App.Call(form, "Menu_SaveData_Click", null, EventArgs.Empty);
+            Assert.True(App.Ctl<Label>(form, "label18").Visible);
+            Assert.False(App.Ctl<SplitContainer>(form, "Main_Split").Enabled);
+            string part = csv.Substring(0, csv.Length - 4) + " (1of1).csv";
+            Assert.True(App.Until(() => App.Get<int>(form, "Save_Process") >= 100, 30000));
+            Assert.True(App.Until(() => App.Ctl<SplitContainer>(form, "Main_Split").Enabled, 3000));
+            string[] lines = File.ReadAllLines(part);
+            Assert.Equal("PowerScope Logger Data Part 1/1", lines[0]);
+            Assert.Equal("Current(A),0.2,0.3,0.1", lines[4]);
+            Assert.Equal("Start Time,2026/12/13 09:05:07", lines[9]);
+            Assert.Equal("1,4,0.1", lines[14]);
+            Assert.Equal("4000,4,0.3", lines[4013]);
+            Assert.Equal("End", lines[4014]);
+            App.Quit(form);
+        }
+    }
+}
