@@ -33,6 +33,8 @@ namespace PowerTracer.Tests
             // Open_set_file reads a console line; a failure shows up as an exception, not a dialog.
             Console.SetIn(TextReader.Null);
             Application.SetUnhandledExceptionMode(UnhandledExceptionMode.ThrowException);
+            // The tests read the English texts.
+            PowerTracer_Reg.RegrditKey.Write_Reg("Language", "0");
         }
 
         /// <summary>

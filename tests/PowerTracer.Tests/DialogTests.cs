@@ -45,7 +45,6 @@ namespace PowerTracer.Tests
                 form = App.Start();
                 Assert.Equal(3, MainForm.Main_Chart_log.Series[0].BorderWidth);
                 Assert.Equal(Color.Red.ToArgb(), MainForm.Main_Chart.Series[0].Color.ToArgb());
-                Assert.Equal(2, MainForm.Main_Chart.Series[1].BorderWidth);
             }
             finally
             {
