@@ -42,7 +42,7 @@ namespace PowerTracer.Tests
         /// </summary>
         public static string Plug(params string[] samples)
         {
-            string path = Path.Combine(Path.GetTempPath(), "pt-samples-" + Guid.NewGuid().ToString("N") + ".txt");
+            string path = Temp(".txt");
             File.WriteAllLines(path, samples);
             Environment.SetEnvironmentVariable("PTDRIVER_SAMPLES", path);
             return path;
@@ -172,6 +172,29 @@ namespace PowerTracer.Tests
                 All(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
                 Click(dialog, "Open", "Save");
             };
+        }
+
+        /// <summary>
+        /// Answers a file dialog with this path, then the message box that follows it; the result
+        /// gives the box's caption once it has shown.
+        /// </summary>
+        public static Func<string> FileThenMessage(string path)
+        {
+            string caption = null;
+            Answer(dialog =>
+            {
+                Answer(box => { caption = box.Text; Click(box, "OK"); });
+                FileName(path)(dialog);
+            });
+            return () => caption;
+        }
+
+        /// <summary>
+        /// A new file name in the temporary folder.
+        /// </summary>
+        public static string Temp(string extension)
+        {
+            return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + extension);
         }
 
         public static IEnumerable<Control> All(Control control)

@@ -38,7 +38,7 @@ namespace PowerTracer.Tests
                 byte[] record = { 4000 >> 8, 4000 & 0xFF, (byte)(current >> 8), (byte)current };
                 record.CopyTo(file, 160 + 4 * i);
             }
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".PSF");
+            string path = App.Temp(".PSF");
             File.WriteAllBytes(path, file);
             return path;
         }
@@ -140,16 +140,11 @@ namespace PowerTracer.Tests
             App.Plug("4000 0.25");
             MainForm form = App.Start();
             App.Call(form, "Menu_Logger_Click", null, EventArgs.Empty);
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".PSF");
+            string file = App.Temp(".PSF");
             File.WriteAllText(file, "not a data file");
-            string warning = null;
-            App.Answer(dialog =>
-            {
-                App.Answer(box => { warning = box.Text; App.Click(box, "OK"); });
-                App.FileName(file)(dialog);
-            });
+            Func<string> warning = App.FileThenMessage(file);
             App.Call(form, "Menu_OpenData_Click", null, EventArgs.Empty);
-            Assert.Equal(form.Text, warning);
+            Assert.Equal(form.Text, warning());
             Assert.Equal(-1, App.Get<int>(form, "Test_status_log"));
             App.Quit(form);
         }
@@ -162,7 +157,7 @@ namespace PowerTracer.Tests
             App.Call(form, "Menu_Start_Click", null, EventArgs.Empty);
             Assert.True(App.Until(() => App.Get<long>(form, "Measure_time") >= 1, 5000));
             App.Call(form, "Menu_Stop_Click", null, EventArgs.Empty);
-            string csv = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            string csv = App.Temp(".csv");
             App.Answer(App.FileName(csv));
             App.Call(form, "Menu_SaveData_Click", null, EventArgs.Empty);
             string[] lines = File.ReadAllLines(csv);
@@ -182,7 +177,7 @@ namespace PowerTracer.Tests
         {
             string file;
             MainForm form = Open(4000, out file);
-            string csv = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            string csv = App.Temp(".csv");
             App.Answer(App.FileName(csv));
             App.Call(form, "Menu_SaveData_Click", null, EventArgs.Empty);
             Assert.True(App.Ctl<Label>(form, "label18").Visible);

@@ -221,7 +221,7 @@ namespace PowerTracer.Tests
         {
             MainForm form = Run();
             Stop(form);
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bmp");
+            string file = App.Temp(".bmp");
             App.Answer(App.FileName(file));
             App.Call(form, "Menu_SaveCurve_Click", null, EventArgs.Empty);
             Assert.Equal("Image saved", App.Ctl<ToolStripStatusLabel>(form, "TIP1").Text);

@@ -49,7 +49,7 @@ namespace PowerTracer.Tests
             lines[25] = "15";                 // sample rate
             lines[26] = "/no/such/folder";    // data folder
             lines[27] = "1";                  // logger mode
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".psset");
+            string file = App.Temp(".psset");
             File.WriteAllLines(file, lines);
             App.Call(form, "Open_set_file", file);
             Assert.Equal(3, App.Ctl<ComboBox>(form, "combo_Time").SelectedIndex);

@@ -60,7 +60,7 @@ namespace PowerTracer.Tests
         {
             App.Plug("4000 0.25");
             MainForm form = App.Start();
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".psset");
+            string file = App.Temp(".psset");
             CheckBox current = App.Ctl<CheckBox>(form, "Check_Current");
             CheckBox voltage = App.Ctl<CheckBox>(form, "Check_Voltage");
             CheckBox current_log = App.Ctl<CheckBox>(form, "Check_Current_log");
@@ -94,16 +94,11 @@ namespace PowerTracer.Tests
             App.Plug("4000 0.25");
             MainForm form = App.Start();
             App.Ctl<ComboBox>(form, "combo_Time").SelectedIndex = 6;
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".psset");
+            string file = App.Temp(".psset");
             File.WriteAllText(file, "5\nnot a number\n");
-            string warning = null;
-            App.Answer(dialog =>
-            {
-                App.Answer(box => { warning = box.Text; App.Click(box, "OK"); });
-                App.FileName(file)(dialog);
-            });
+            Func<string> warning = App.FileThenMessage(file);
             App.Call(form, "Meun_Loadsetting_Click", null, EventArgs.Empty);
-            Assert.Equal(form.Text, warning);
+            Assert.Equal(form.Text, warning());
             Assert.Equal(3, App.Ctl<ComboBox>(form, "combo_Time").SelectedIndex);
             App.Quit(form);
         }
