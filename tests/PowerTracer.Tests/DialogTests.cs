@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -111,6 +112,21 @@ namespace PowerTracer.Tests
             App.Click(battery, "Calculate");
             Assert.Equal("Average current: 250.000 mA\nBattery life: 4.00 h", result.Text);
             battery.Close();
+            App.Quit(form);
+        }
+
+        [Fact]
+        public void Help_and_the_logo_hand_their_web_pages_to_the_system_browser()
+        {
+            App.Plug("4000 0.25");
+            MainForm form = App.Start();
+            foreach (string link in new[] { "Menu_Help_Help", "SSlogo" })
+            {
+                // No browser here, so the shell's refusal shows that the click reached Process.Start.
+                Exception refused = Assert.ThrowsAny<Win32Exception>(() => App.Get<ToolStripItem>(form, link).PerformClick());
+                Assert.Contains("Process.Start", refused.StackTrace);
+                Assert.Contains(link + "_Click", refused.StackTrace);
+            }
             App.Quit(form);
         }
     }

@@ -32,9 +32,10 @@ namespace PowerTracer.Tests
                 BitConverter.GetBytes(stats[i]).CopyTo(file, 12 + 8 * i);
             Encoding.ASCII.GetBytes("PT000127").CopyTo(file, 100);
             BitConverter.GetBytes(1.0).CopyTo(file, 108);
+            ushort low = (ushort)App.Call(form, "Encode", 0.1), high = (ushort)App.Call(form, "Encode", 0.3);
             for (int i = 0; i < records; i++)
             {
-                ushort current = (ushort)App.Call(form, "Encode", i < records / 2 ? 0.1 : 0.3);
+                ushort current = i < records / 2 ? low : high;
                 byte[] record = { 4000 >> 8, 4000 & 0xFF, (byte)(current >> 8), (byte)current };
                 record.CopyTo(file, 160 + 4 * i);
             }
@@ -173,26 +174,31 @@ namespace PowerTracer.Tests
         }
 
         [Fact]
-        public void Export_of_a_PSF_file_writes_every_record_with_progress()
+        public void Export_of_a_PSF_file_writes_every_record_in_parts_of_a_million_rows_with_progress()
         {
             string file;
-            MainForm form = Open(4000, out file);
+            MainForm form = Open(1000001, out file);
             string csv = App.Temp(".csv");
             App.Answer(App.FileName(csv));
             App.Call(form, "Menu_SaveData_Click", null, EventArgs.Empty);
             Assert.True(App.Ctl<Label>(form, "label18").Visible);
             Assert.False(App.Ctl<SplitContainer>(form, "Main_Split").Enabled);
-            string part = csv.Substring(0, csv.Length - 4) + " (1of1).csv";
-            Assert.True(App.Until(() => App.Get<int>(form, "Save_Process") >= 100, 30000));
+            Assert.True(App.Until(() => App.Get<int>(form, "Save_Process") >= 100, 120000));
             Assert.True(App.Until(() => App.Ctl<SplitContainer>(form, "Main_Split").Enabled, 3000));
-            string[] lines = File.ReadAllLines(part);
-            Assert.Equal("PowerScope Logger Data Part 1/1", lines[0]);
-            Assert.Equal("Current(A),0.2,0.3,0.1", lines[4]);
-            Assert.Equal("Start Time,2026/12/13 09:05:07", lines[9]);
-            Assert.Equal("1,4,0.1", lines[14]);
-            Assert.Equal("4000,4,0.3", lines[4013]);
-            Assert.Equal("End", lines[4014]);
+            string[] parts = { csv.Replace(".csv", " (1of2).csv"), csv.Replace(".csv", " (2of2).csv") };
+            string[] first = File.ReadAllLines(parts[0]);
+            string[] last = File.ReadAllLines(parts[1]);
+            Assert.Equal("PowerScope Logger Data Part 1/2", first[0]);
+            Assert.Equal("Current(A),0.2,0.3,0.1", first[4]);
+            Assert.Equal("Start Time,2026/12/13 09:05:07", first[9]);
+            Assert.Equal("1,4,0.1", first[14]);
+            Assert.Equal("1000000,4,0.3", first[1000013]);
+            Assert.Equal("End", first[1000014]);
+            Assert.Equal("PowerScope Logger Data Part 2/2", last[0]);
+            Assert.Equal(new[] { "1000001,4,0.3", "End" }, last.Skip(14));
             App.Quit(form);
+            foreach (string big in parts.Concat(new[] { file }))
+                File.Delete(big);
         }
     }
 }

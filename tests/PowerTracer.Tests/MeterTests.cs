@@ -189,6 +189,32 @@ namespace PowerTracer.Tests
         }
 
         [Fact]
+        public void A_falling_voltage_edge_triggers_at_the_trigger_position_of_the_fastest_time_base()
+        {
+            string[] square = new string[200];
+            for (int i = 0; i < 200; i++)
+                square[i] = i < 100 ? "5000 0.25" : "3000 0.25";
+            MainForm form = Run(square);
+            App.Ctl<ComboBox>(form, "combo_Time").SelectedIndex = 0;
+            App.Ctl<ComboBox>(form, "Combo_Trigger_Sig").SelectedIndex = 0;
+            App.Ctl<ComboBox>(form, "Combo_Trigger_Updown").SelectedIndex = 1;
+            double k = App.Member<double>(form, "Voltage_Display", "K");
+            App.Ctl<TrackBar>(form, "trackBar_Right").Value = (int)(4000 * k) + App.Ctl<TrackBar>(form, "trackBar_Left").Value;
+            App.Call(form, "trackBar_Right_Scroll", null, EventArgs.Empty);
+            Assert.Equal(4000, App.Member<double>(form, "Trigger_Set", "Vol_Amp"), 6);
+            App.Ctl<ComboBox>(form, "Combo_Trigger_Style").SelectedIndex = 2;
+            Assert.True(App.Until(() => App.Get<int>(form, "Test_status") == 0, 8000));
+            int position = App.Member<int>(form, "Trigger_Set", "T_Offset");
+            DataPointCollection voltage = MainForm.Main_Chart.Series[0].Points;
+            // This time base shows a tenth of the frame, and the trigger position is taken in it.
+            Axis x = MainForm.Main_Chart.ChartAreas[0].AxisX;
+            int at = (int)(x.Minimum + (x.Maximum - x.Minimum) * position / 1000);
+            Assert.Equal(5000 * k, voltage[at - 1].YValues[0], 6);
+            Assert.Equal(3000 * k, voltage[at].YValues[0], 6);
+            App.Quit(form);
+        }
+
+        [Fact]
         public void The_cursor_reads_the_values_under_the_mouse()
         {
             MainForm form = Run();
