@@ -212,6 +212,11 @@ namespace PowerTracer.Tests
             All(form).OfType<Button>().First(b => texts.Contains(b.Text)).PerformClick();
         }
 
+        public static string Text(MainForm form, string control)
+        {
+            return Ctl<Control>(form, control).Text;
+        }
+
         public static string Texts(Form form)
         {
             return string.Join("\n", All(form).OfType<Label>().Select(l => l.Text));

@@ -12,11 +12,6 @@ namespace PowerTracer.Tests
     /// </summary>
     public class LoggerTests
     {
-        static string Text(MainForm form, string control)
-        {
-            return App.Ctl<Control>(form, control).Text;
-        }
-
         /// <summary>
         /// A PSF file as the logger writes it, at 1 kSa/s and 4 V: the first half of the records
         /// at 100 mA, the rest at 300 mA.
@@ -69,8 +64,8 @@ namespace PowerTracer.Tests
             MainForm form = App.Start();
             App.Call(form, "Menu_Logger_Click", null, EventArgs.Empty);
             App.Ctl<ComboBox>(form, "combo_Sa").SelectedIndex = 3;
-            Assert.Equal("14.4MB/h", Text(form, "label_size"));
-            Assert.Matches(@"^\d+[GMk]?B \(\d+\.\dh\)$", Text(form, "label17"));
+            Assert.Equal("14.4MB/h", App.Text(form, "label_size"));
+            Assert.Matches(@"^\d+[GMk]?B \(\d+\.\dh\)$", App.Text(form, "label17"));
             App.Call(form, "Menu_Start_Click", null, EventArgs.Empty);
             Assert.Equal(1, App.Get<int>(form, "Test_status_log"));
             string file = App.Member<string>(form, "Data_Attributs", "File_full_name");
@@ -105,11 +100,11 @@ namespace PowerTracer.Tests
             MainForm form = Open(4000, out file);
             double k = App.Member<double>(form, "Current_Display_log", "K");
             Assert.Equal("File opened", App.Ctl<ToolStripStatusLabel>(form, "TIP1").Text);
-            Assert.Equal(Path.GetFileName(file), Text(form, "label15"));
-            Assert.Equal("4000", Text(form, "label14"));
-            Assert.Equal("0h0min4s", Text(form, "label29"));
-            Assert.Equal("300.00mA", Text(form, "C_H"));
-            Assert.Equal("1kSa/s", Text(form, "label_Sa_log"));
+            Assert.Equal(Path.GetFileName(file), App.Text(form, "label15"));
+            Assert.Equal("4000", App.Text(form, "label14"));
+            Assert.Equal("0h0min4s", App.Text(form, "label29"));
+            Assert.Equal("300.00mA", App.Text(form, "C_H"));
+            Assert.Equal("1kSa/s", App.Text(form, "label_Sa_log"));
             Assert.Equal(0.3 * k, Current(0), 9);
 
             Button slider = App.Ctl<Button>(form, "button4");
@@ -126,10 +121,10 @@ namespace PowerTracer.Tests
 
             App.Call(form, "Main_Chart_log_MouseWheel", null, new MouseEventArgs(MouseButtons.None, 0, 100, 50, -120));
             Assert.Equal(1, App.Ctl<ComboBox>(form, "combo_Time_log").SelectedIndex);
-            Assert.Equal("20ms/Div", Text(form, "label_Time_log"));
+            Assert.Equal("20ms/Div", App.Text(form, "label_Time_log"));
 
             App.Ctl<ComboBox>(form, "combo_Voltage_log").SelectedIndex = 9;
-            Assert.Equal("(V)", Text(form, "label26"));
+            Assert.Equal("(V)", App.Text(form, "label26"));
             Assert.Equal("1", form.chart_Vol.ChartAreas[0].AxisY.StripLines[1].Text);
             Assert.Equal("10", form.chart_Vol.ChartAreas[0].AxisY.StripLines[10].Text);
             App.Quit(form);

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using Xunit;
@@ -17,11 +18,6 @@ namespace PowerTracer.Tests
             App.Call(form, "Status_TIM_Tick", null, EventArgs.Empty);
         }
 
-        static string Text(MainForm form, string label)
-        {
-            return App.Ctl<Control>(form, label).Text;
-        }
-
         /// <summary>
         /// Starts the analyzer and waits until the averages have seen the samples.
         /// </summary>
@@ -35,6 +31,25 @@ namespace PowerTracer.Tests
             App.Call(form, "Menu_Start_Click", null, EventArgs.Empty);
             Assert.True(App.Until(() => MainForm.Main_Chart.Series[1].Points.Count == 2000, 5000));
             return form;
+        }
+
+        /// <summary>
+        /// A square wave: 100 samples of one reading, then 100 of the other.
+        /// </summary>
+        static string[] Square(string first, string second)
+        {
+            return Enumerable.Repeat(first, 100).Concat(Enumerable.Repeat(second, 100)).ToArray();
+        }
+
+        /// <summary>
+        /// Sets the trigger's source and edge, and its level by the right bar as a drag does.
+        /// </summary>
+        static void Arm(MainForm form, int source, int edge, int level)
+        {
+            App.Ctl<ComboBox>(form, "Combo_Trigger_Sig").SelectedIndex = source;
+            App.Ctl<ComboBox>(form, "Combo_Trigger_Updown").SelectedIndex = edge;
+            App.Ctl<TrackBar>(form, "trackBar_Right").Value = level;
+            App.Call(form, "trackBar_Right_Scroll", null, EventArgs.Empty);
         }
 
         static void Stop(MainForm form)
@@ -97,12 +112,12 @@ namespace PowerTracer.Tests
         {
             MainForm form = Run();
             Assert.Equal(1, App.Get<int>(form, "Test_status"));
-            Assert.True(App.Until(() => Text(form, "C_A") == "250.00mA" && Text(form, "label29") != "", 5000));
-            Assert.Equal("250.00mA", Text(form, "C_R"));
-            Assert.Equal("4.000V", Text(form, "V_R"));
-            Assert.Equal("4.000V", Text(form, "V_A"));
-            Assert.Equal("1.00W", Text(form, "P_R"));
-            Assert.Equal("1.00W", Text(form, "P_A"));
+            Assert.True(App.Until(() => App.Text(form, "C_A") == "250.00mA" && App.Text(form, "label29") != "", 5000));
+            Assert.Equal("250.00mA", App.Text(form, "C_R"));
+            Assert.Equal("4.000V", App.Text(form, "V_R"));
+            Assert.Equal("4.000V", App.Text(form, "V_A"));
+            Assert.Equal("1.00W", App.Text(form, "P_R"));
+            Assert.Equal("1.00W", App.Text(form, "P_A"));
             double k = App.Member<double>(form, "Current_Display", "K");
             Assert.Equal(0.25 * k, MainForm.Main_Chart.Series[1].Points[1999].YValues[0], 6);
             // Charge and energy are the averages times the seconds of the run.
@@ -111,7 +126,7 @@ namespace PowerTracer.Tests
             Assert.Equal(App.Get<long>(form, "Measure_time"), App.Get<double>(form, "Energy_Value"));
             Stop(form);
             App.Ctl<RadioButton>(form, "radio_Charge2").Checked = true;
-            Assert.EndsWith("μAh", Text(form, "CHARGE_R"));
+            Assert.EndsWith("μAh", App.Text(form, "CHARGE_R"));
             Assert.Equal(0, App.Get<int>(form, "Test_status"));
             Assert.True(App.Ctl<ToolStripButton>(form, "Menu_Start").Enabled);
             Assert.Equal("Stopped", App.Ctl<ToolStripStatusLabel>(form, "TIP1").Text);
@@ -124,15 +139,15 @@ namespace PowerTracer.Tests
             MainForm form = Run();
             ComboBox time = App.Ctl<ComboBox>(form, "combo_Time");
             time.SelectedIndex = 4;
-            Assert.Equal("50kSa/s", Text(form, "label_Sa"));
-            Assert.Equal("2ms/Div", Text(form, "label_Time"));
+            Assert.Equal("50kSa/s", App.Text(form, "label_Sa"));
+            Assert.Equal("2ms/Div", App.Text(form, "label_Time"));
             Assert.Equal(-4, App.Ctl<TrackBar>(form, "trackBar_Time").Value);
             Stop(form);
 
             App.Ctl<TrackBar>(form, "trackBar_Time").Value = -9;
             App.Call(form, "trackBar_Time_Scroll", null, EventArgs.Empty);
             Assert.Equal(9, time.SelectedIndex);
-            Assert.Equal("10kSa/s", Text(form, "label_Sa"));
+            Assert.Equal("10kSa/s", App.Text(form, "label_Sa"));
             Assert.False(App.Ctl<ComboBox>(form, "Combo_Trigger_Style").Enabled);
             App.Call(form, "Main_Chart_MouseWheel", null, new MouseEventArgs(MouseButtons.None, 0, 10, 10, 120));
             Assert.Equal(8, time.SelectedIndex);
@@ -168,18 +183,12 @@ namespace PowerTracer.Tests
         [Fact]
         public void A_single_trigger_stops_the_run_with_the_rising_edge_at_the_trigger_position()
         {
-            string[] square = new string[200];
-            for (int i = 0; i < 200; i++)
-                square[i] = i < 100 ? "4000 0.1" : "4000 0.3";
-            MainForm form = Run(square);
-            App.Ctl<ComboBox>(form, "Combo_Trigger_Sig").SelectedIndex = 1;
-            App.Ctl<ComboBox>(form, "Combo_Trigger_Updown").SelectedIndex = 0;
-            App.Ctl<TrackBar>(form, "trackBar_Right").Value = 40;
-            App.Call(form, "trackBar_Right_Scroll", null, EventArgs.Empty);
+            MainForm form = Run(Square("4000 0.1", "4000 0.3"));
+            Arm(form, 1, 0, 40);
             Assert.Equal(0.2, App.Member<double>(form, "Trigger_Set", "Cur_Amp"), 6);
-            Assert.Equal("Current  200.00mA", Text(form, "label1"));
+            Assert.Equal("Current  200.00mA", App.Text(form, "label1"));
             App.Ctl<ComboBox>(form, "Combo_Trigger_Style").SelectedIndex = 2;
-            Assert.Equal("Trigger ON", Text(form, "label2"));
+            Assert.Equal("Trigger ON", App.Text(form, "label2"));
             Assert.True(App.Until(() => App.Get<int>(form, "Test_status") == 0, 8000));
             int position = App.Member<int>(form, "Trigger_Set", "T_Offset");
             DataPointCollection current = MainForm.Main_Chart.Series[1].Points;
@@ -191,16 +200,10 @@ namespace PowerTracer.Tests
         [Fact]
         public void A_falling_voltage_edge_triggers_at_the_trigger_position_of_the_fastest_time_base()
         {
-            string[] square = new string[200];
-            for (int i = 0; i < 200; i++)
-                square[i] = i < 100 ? "5000 0.25" : "3000 0.25";
-            MainForm form = Run(square);
+            MainForm form = Run(Square("5000 0.25", "3000 0.25"));
             App.Ctl<ComboBox>(form, "combo_Time").SelectedIndex = 0;
-            App.Ctl<ComboBox>(form, "Combo_Trigger_Sig").SelectedIndex = 0;
-            App.Ctl<ComboBox>(form, "Combo_Trigger_Updown").SelectedIndex = 1;
             double k = App.Member<double>(form, "Voltage_Display", "K");
-            App.Ctl<TrackBar>(form, "trackBar_Right").Value = (int)(4000 * k) + App.Ctl<TrackBar>(form, "trackBar_Left").Value;
-            App.Call(form, "trackBar_Right_Scroll", null, EventArgs.Empty);
+            Arm(form, 0, 1, (int)(4000 * k) + App.Ctl<TrackBar>(form, "trackBar_Left").Value);
             Assert.Equal(4000, App.Member<double>(form, "Trigger_Set", "Vol_Amp"), 6);
             App.Ctl<ComboBox>(form, "Combo_Trigger_Style").SelectedIndex = 2;
             Assert.True(App.Until(() => App.Get<int>(form, "Test_status") == 0, 8000));
