@@ -363,7 +363,7 @@ namespace PowerTracer
         {
             // Dragging is enabled only when the button is narrower than the track, otherwise the
             // divisor in MouseMove would be zero or negative.
-            if (button1.Width <= panel7.Width - 4)
+            if (button1.Width < panel7.Width - 4)
             {
                 Move_Flag = true;
             }

@@ -144,6 +144,19 @@ namespace PowerTracer.Tests
             Assert.Equal(-4, App.Ctl<TrackBar>(form, "trackBar_Time").Value);
             Stop(form);
 
+            // After the run the thumb fills its track: dragging it leaves the view as it is.
+            Axis x = MainForm.Main_Chart.ChartAreas[0].AxisX;
+            Button thumb = App.Ctl<Button>(form, "button1");
+            Action<int> drag = to =>
+            {
+                App.Call(form, "button1_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                App.Call(form, "button1_MouseMove", null, new MouseEventArgs(MouseButtons.Left, 0, to, 5, 0));
+                App.Call(form, "button1_MouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, to, 5, 0));
+            };
+            double[] view = { x.Minimum, x.Maximum };
+            drag(3000);
+            Assert.Equal(view, new[] { x.Minimum, x.Maximum });
+
             App.Ctl<TrackBar>(form, "trackBar_Time").Value = -9;
             App.Call(form, "trackBar_Time_Scroll", null, EventArgs.Empty);
             Assert.Equal(9, time.SelectedIndex);
@@ -167,13 +180,9 @@ namespace PowerTracer.Tests
 
             // Stopped at 40 ms/div, 400 us/div shows the last tenth; the thumb pans back to the start.
             time.SelectedIndex = 2;
-            Axis x = MainForm.Main_Chart.ChartAreas[0].AxisX;
             Assert.Equal(600, x.Minimum);
-            Button thumb = App.Ctl<Button>(form, "button1");
             Assert.True(thumb.Width < App.Ctl<Panel>(form, "panel7").Width - 4);
-            App.Call(form, "button1_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
-            App.Call(form, "button1_MouseMove", null, new MouseEventArgs(MouseButtons.Left, 0, -3000, 5, 0));
-            App.Call(form, "button1_MouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, -3000, 5, 0));
+            drag(-3000);
             Assert.Equal(0, thumb.Left);
             Assert.Equal(0, x.Minimum);
             Assert.Equal(400, x.Maximum);
