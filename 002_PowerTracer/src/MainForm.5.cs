@@ -109,10 +109,10 @@ namespace PowerTracer
                         // amperes.
                         Real_curre = Decode((UInt16)(r_buffer[2] * 256 + r_buffer[3]));
                         // The voltage word is read as signed 16-bit, so a value at or above 0x8000
-                        // becomes negative. It is then scaled by the calibration coefficient into
+                        // becomes negative. It is then scaled by the file's voltage coefficient into
                         // millivolts.
                         raw_vol = (Int16)(r_buffer[0] * 256 + r_buffer[1]);
-                        raw_vol = (int)(raw_vol * PT_Config.Voltage_Coeff);
+                        raw_vol = (int)(raw_vol * PT_Config.Voltage_Coeff_log);
 
                         // The row number is 1-based and continues across parts. It does not
                         // restart in each part.

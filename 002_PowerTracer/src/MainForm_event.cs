@@ -128,6 +128,10 @@ namespace PowerTracer
                 // The sample-rate selection is applied before the device is asked for the sample
                 // cycle.
                 combo_Sa_SelectedIndexChanged(null, null);
+                // Each recording starts its max/min, averages, charge and energy afresh, and
+                // scales its voltages by the coefficient its header will hold.
+                Measure_Data_Init();
+                PT_Config.Voltage_Coeff_log = PT_Config.Voltage_Coeff;
                 Sample_Cycle_us = 100;
                 RX_Data_Offset = 0;
                 // Up to ten attempts to read one byte of the sample cycle. The loop exits on the

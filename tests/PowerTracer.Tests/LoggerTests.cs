@@ -13,8 +13,8 @@ namespace PowerTracer.Tests
     public class LoggerTests
     {
         /// <summary>
-        /// A PSF file as the logger writes it, at 1 kSa/s and 4 V: the first half of the records
-        /// at 100 mA, the rest at 300 mA.
+        /// A PSF file as the logger writes it, at 1 kSa/s and 4 V (raw 2000 at the 2x range's
+        /// coefficient): the first half of the records at 100 mA, the rest at 300 mA.
         /// </summary>
         static string Psf(MainForm form, int records)
         {
@@ -26,12 +26,12 @@ namespace PowerTracer.Tests
             for (int i = 0; i < stats.Length; i++)
                 BitConverter.GetBytes(stats[i]).CopyTo(file, 12 + 8 * i);
             Encoding.ASCII.GetBytes("PT000127").CopyTo(file, 100);
-            BitConverter.GetBytes(1.0).CopyTo(file, 108);
+            BitConverter.GetBytes(2.0).CopyTo(file, 108);
             ushort low = (ushort)App.Call(form, "Encode", 0.1), high = (ushort)App.Call(form, "Encode", 0.3);
             for (int i = 0; i < records; i++)
             {
                 ushort current = i < records / 2 ? low : high;
-                byte[] record = { 4000 >> 8, 4000 & 0xFF, (byte)(current >> 8), (byte)current };
+                byte[] record = { 2000 >> 8, 2000 & 0xFF, (byte)(current >> 8), (byte)current };
                 record.CopyTo(file, 160 + 4 * i);
             }
             string path = App.Temp(".PSF");
@@ -66,6 +66,10 @@ namespace PowerTracer.Tests
             App.Ctl<ComboBox>(form, "combo_Sa").SelectedIndex = 3;
             Assert.Equal("14.4MB/h", App.Text(form, "label_size"));
             Assert.Matches(@"^\d+[GMk]?B \(\d+\.\dh\)$", App.Text(form, "label17"));
+            // A file opened before the recording leaves none of its statistics to the recording.
+            App.Answer(App.FileName(Psf(form, 10)));
+            App.Call(form, "Menu_OpenData_Click", null, EventArgs.Empty);
+            Assert.True(App.Until(() => App.Text(form, "C_H") == "300.00mA", 5000));
             App.Call(form, "Menu_Start_Click", null, EventArgs.Empty);
             Assert.Equal(1, App.Get<int>(form, "Test_status_log"));
             string file = App.Member<string>(form, "Data_Attributs", "File_full_name");
