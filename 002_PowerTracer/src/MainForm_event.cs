@@ -119,6 +119,9 @@ namespace PowerTracer
             // written once here, before logging starts.
             byte[] head_buff = new byte[160];
             Log_Get_length = 0;
+            // Each run, analyzer or logger, starts its max/min, averages, charge and energy
+            // afresh.
+            Measure_Data_Init();
             byte[] ack_buff = new byte[2];
             int ii;
             // Test_Mode selects logger behaviour (file header, LOG_TIM). Otherwise the analyzer
@@ -128,9 +131,7 @@ namespace PowerTracer
                 // The sample-rate selection is applied before the device is asked for the sample
                 // cycle.
                 combo_Sa_SelectedIndexChanged(null, null);
-                // Each recording starts its max/min, averages, charge and energy afresh, and
-                // scales its voltages by the coefficient its header will hold.
-                Measure_Data_Init();
+                // A recording scales its voltages by the coefficient its header will hold.
                 PT_Config.Voltage_Coeff_log = PT_Config.Voltage_Coeff;
                 Sample_Cycle_us = 100;
                 RX_Data_Offset = 0;
@@ -261,7 +262,6 @@ namespace PowerTracer
                 Combo_Trigger_Sig_SelectedIndexChanged(null, null);
                 Combo_Trigger_Updown_SelectedIndexChanged(null, null);
                 Combo_Trigger_Style_SelectedIndexChanged(null, null);
-                Measure_Data_Init();
                 // Unlike the logger loop, this loop stops on the first reply that is not length 1.
                 for (ii = 0; ii < 10; ii++)
                 {
