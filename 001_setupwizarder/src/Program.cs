@@ -5,9 +5,9 @@ using System.Windows;
 namespace setup_wizarder {
     class Program {
         static void Main(string[] args) {
-            // Resolved from the working directory, not the executable's folder, so launching from
-            // elsewhere misses the scripts.
-            String path = System.IO.Directory.GetCurrentDirectory();
+            // Resolved from the helper's own folder, where the driver package lies, so launching
+            // it from elsewhere still finds the scripts.
+            String path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
             path+="\\PowerScope_Driver\\setup_driver.bat";
             string args1 = "";
             System.Diagnostics.Process proc = new Process();
@@ -16,20 +16,31 @@ namespace setup_wizarder {
             proc.StartInfo.Arguments = args1;
             // runas needs shell execution, which .NET Framework enables by default.
             proc.StartInfo.Verb = "runas";
-            proc.Start();
+            // A declined elevation prompt throws; the setup is then reported as cancelled.
+            try {
+                proc.Start();
+            } catch (System.ComponentModel.Win32Exception) {
+                Console.WriteLine("Driver setup cancelled.");
+                return;
+            }
             // Waiting keeps the limit script from starting before driver setup ends.
             proc.WaitForExit();
 
 
            
-            path = System.IO.Directory.GetCurrentDirectory();
+            path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
             path+="\\set_limit.bat";
 
             args1 = "";
             proc.StartInfo.FileName = path;
             proc.StartInfo.Arguments = args1;
             proc.StartInfo.Verb = "runas";
-            proc.Start();
+            try {
+                proc.Start();
+            } catch (System.ComponentModel.Win32Exception) {
+                Console.WriteLine("Driver setup cancelled.");
+                return;
+            }
             proc.WaitForExit();
 
             Process.GetCurrentProcess().Kill();
