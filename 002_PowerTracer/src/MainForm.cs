@@ -386,14 +386,23 @@ namespace PowerTracer
             else
             {
                 Interface_Default();
-                if (File.Exists(Directory.GetCurrentDirectory() + "\\setup_wizarder.exe"))
+                // Only the helper in the program's own folder is run, never one that lies in the
+                // working folder.
+                if (File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "setup_wizarder.exe")))
                 {
-                    string exefile = Directory.GetCurrentDirectory() + "\\setup_wizarder.exe";
+                    string exefile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "setup_wizarder.exe");
                     string args = "";
                     // The "runas" verb asks Windows to start the helper elevated, which can show a
-                    // UAC prompt. Start returns without waiting for the helper to finish.
+                    // UAC prompt. Start returns without waiting for the helper to finish; a
+                    // declined prompt throws, and the window then opens without the helper.
                     Process pro = new Process {StartInfo = {FileName = exefile, Arguments = args, Verb = "runas"}};
-                    pro.Start();
+                    try
+                    {
+                        pro.Start();
+                    }
+                    catch (System.ComponentModel.Win32Exception)
+                    {
+                    }
                 }
                 Interface_Default();
                 ref_setting();

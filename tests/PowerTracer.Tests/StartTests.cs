@@ -20,9 +20,15 @@ namespace PowerTracer.Tests
         public void Start_shows_the_splash_then_the_window_with_defaults_and_runs_the_setup_helper()
         {
             App.Plug("4000 0.25");
-            string log = Path.Combine(Environment.CurrentDirectory, "setup_wizarder.log");
-            File.Delete(log);
+            // Started from a folder without the helper: the one beside the program runs, and its
+            // scripts log into the working folder.
+            string work = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(work);
+            string log = Path.Combine(work, "setup_wizarder.log");
+            string folder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = work;
             MainForm form = App.Start(false);
+            Environment.CurrentDirectory = folder;
             Form splash = App.Get<Form>(form, "Start_Form");
             Assert.True(splash.Visible);
             Assert.Equal(3, App.Ctl<ComboBox>(form, "combo_Time").SelectedIndex);
@@ -32,6 +38,27 @@ namespace PowerTracer.Tests
             Assert.True(App.Until(() => File.Exists(log) && File.ReadAllLines(log).Length == 2, 10000));
             Assert.Equal(new[] { "setup_driver.bat", "set_limit.bat" }, File.ReadAllLines(log));
             App.Quit(form);
+        }
+
+        [Fact]
+        public void A_setup_helper_that_will_not_start_still_lets_the_window_open()
+        {
+            string helper = Path.Combine(App.Build, "setup_wizarder.exe");
+            File.Move(helper, helper + ".kept");
+            try
+            {
+                // Not executable: Start throws as it does when the elevation prompt is declined.
+                File.WriteAllText(helper, "not a program");
+                App.Plug("4000 0.25");
+                MainForm form = App.Start();
+                Assert.Equal("Connected", Tip(form));
+                App.Quit(form);
+            }
+            finally
+            {
+                File.Delete(helper);
+                File.Move(helper + ".kept", helper);
+            }
         }
 
         [Fact]
