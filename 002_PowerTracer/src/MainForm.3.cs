@@ -192,12 +192,12 @@ namespace PowerTracer
                     break;
                 case 1:                   
                     // The check thread is started only while no test is running, so polling does
-                    // not compete with measurement traffic.
-                    if (Test_status != 1 && Test_status_log != 1  )
+                    // not compete with measurement traffic, and only once the last check ended.
+                    if (Test_status != 1 && Test_status_log != 1 && (USB_Check_thread == null || !USB_Check_thread.IsAlive))
                     {
-                        Thread threadchecktest = new Thread(new ThreadStart(USB_Check_loop));
-                        threadchecktest.IsBackground = true;
-                        threadchecktest.Start();
+                        USB_Check_thread = new Thread(new ThreadStart(USB_Check_loop));
+                        USB_Check_thread.IsBackground = true;
+                        USB_Check_thread.Start();
                     }
                     if (Test_status == 1 || Test_status_log ==1)
                         LED.Image = LED_Rotate.Image;
@@ -226,9 +226,12 @@ namespace PowerTracer
                 case 0:
                     if (Test_status != 1 && Test_status_log != 1)
                     {
-                        Thread threadchecktest = new Thread(new ThreadStart(USB_Check_loop));
-                        threadchecktest.IsBackground = true;
-                        threadchecktest.Start();
+                        if (USB_Check_thread == null || !USB_Check_thread.IsAlive)
+                        {
+                            USB_Check_thread = new Thread(new ThreadStart(USB_Check_loop));
+                            USB_Check_thread.IsBackground = true;
+                            USB_Check_thread.Start();
+                        }
                     }
                     else
                     {

@@ -100,6 +100,10 @@ namespace PowerTracer
         /// </summary>
         public int USB_Conn_Status = -1;
         /// <summary>
+        /// The meter check that the status timer started last; no second one starts beside it.
+        /// </summary>
+        private System.Threading.Thread USB_Check_thread;
+        /// <summary>
         /// Firmware version read by Get_SN, shown by the About dialog.
         /// </summary>
         public static string Version_str = "";

@@ -68,7 +68,11 @@ namespace PowerTracer.Tests
             Assert.Same(App.Ctl<PictureBox>(form, "LED_GREEN").Image, led.Image);
 
             File.Delete(samples);
-            Tick(form);
+            // Ticks while a meter check still polls start no second check beside it.
+            int threads = Directory.GetDirectories("/proc/self/task").Length;
+            for (int i = 0; i < 5; i++)
+                Tick(form);
+            Assert.True(Directory.GetDirectories("/proc/self/task").Length - threads <= 2);
             Assert.True(App.Until(() => App.Get<int>(form, "USB_Conn_Status") == 0, 5000));
             Tick(form);
             Assert.Equal("Connection lost", App.Ctl<ToolStripStatusLabel>(form, "TIP1").Text);
