@@ -501,9 +501,10 @@ namespace PowerTracer
                         // edge of the control. The control width includes any chart margins, so
                         // the index is approximate.
                         int index = (int)((Main_Chart_log.ChartAreas[0].AxisX.Maximum - (Convert.ToDouble(Main_Chart_log.Width - e.X) / (Double)Main_Chart_log.Width) * (Main_Chart_log.ChartAreas[0].AxisX.Maximum - Main_Chart_log.ChartAreas[0].AxisX.Minimum)));
-                        // A negative index means the pointer is left of the plotted range. The
-                        // label stays hidden in that case.
-                        if (index < 0)
+                        // A negative index means the pointer is left of the plotted range, and
+                        // one past the last point that it is right of it. The label stays hidden
+                        // in both cases.
+                        if (index < 0 || index >= Math.Max(Main_Chart_log.Series[0].Points.Count, Math.Max(Main_Chart_log.Series[1].Points.Count, Main_Chart_log.Series[2].Points.Count)))
                         {
                             return;
                         }
@@ -541,11 +542,9 @@ namespace PowerTracer
                         {
                             if (Math.Abs(Main_Chart_log.Series[2].Points[index].YValues[0]) < 1000000)
                             {
-                                // Power is computed from the current and voltage just read, not
-                                // from series 2. If either channel is unchecked, its value stays 0
-                                // and the power shows 0. The /1000 matches the units the string
-                                // helpers expect.
-                                Power = Current * Voltage / 1000;
+                                // Power is read back from series 2 like the other channels, so
+                                // it shows even when current or voltage is unchecked.
+                                Power = Main_Chart_log.Series[2].Points[index].YValues[0] / Power_Display_log.K;
                                 Str_P = "\r\nPower:   " + Power_String(Power);
                             }
                         }

@@ -398,7 +398,10 @@ namespace PowerTracer
             double Sum_P = 0;
             if (Stats_Display == true)
             {
-                for (int j = (int)(Main_Chart_log.ChartAreas[0].AxisX.Minimum); j < (int)(Main_Chart_log.ChartAreas[0].AxisX.Maximum); j++)
+                // Only the points read from the file count: a recording shorter than the window
+                // leaves the rest of the buffers at zero.
+                long window_end = Math.Min((long)Main_Chart_log.ChartAreas[0].AxisX.Maximum, (long)(Data_Attributs.Data_Length / unit_point));
+                for (int j = (int)(Main_Chart_log.ChartAreas[0].AxisX.Minimum); j < window_end; j++)
                 {
                     if (m_voltage[j] > V_max)
                     {
@@ -431,9 +434,9 @@ namespace PowerTracer
                     Sum_I += m_current[j];
                     Sum_P += m_power[j];
                 }
-                V_ave = Sum_V / (Main_Chart_log.ChartAreas[0].AxisX.Maximum - Main_Chart_log.ChartAreas[0].AxisX.Minimum);
-                I_ave = Sum_I / (Main_Chart_log.ChartAreas[0].AxisX.Maximum - Main_Chart_log.ChartAreas[0].AxisX.Minimum);
-                P_ave = Sum_P / (Main_Chart_log.ChartAreas[0].AxisX.Maximum - Main_Chart_log.ChartAreas[0].AxisX.Minimum);
+                V_ave = Sum_V / (window_end - Main_Chart_log.ChartAreas[0].AxisX.Minimum);
+                I_ave = Sum_I / (window_end - Main_Chart_log.ChartAreas[0].AxisX.Minimum);
+                P_ave = Sum_P / (window_end - Main_Chart_log.ChartAreas[0].AxisX.Minimum);
 
                 label_window_log.Text = "Window Data\n" + "Voltage:  Max  "
                     + Voltage_String(V_max)

@@ -492,9 +492,9 @@ namespace PowerTracer
                     }
                     if ((Check_Power.Checked == true) && (Math.Abs(Main_Chart.Series[2].Points[set_x].YValues[0]) < 1000000))
                     {
-                        // Power is computed from the current and voltage decoded above. It is 0
-                        // when either series is unchecked or filtered out.
-                        P1_pow = R1_cur * V1_vol / 1000;
+                        // Power is read back from series 2 like the other channels, so it shows
+                        // even when current or voltage is unchecked.
+                        P1_pow = ((Main_Chart.Series[2].Points[set_x].YValues[0]) - Power_Display.B) / Power_Display.K;
                         Pow_string = "\r\nPower:   " + Power_String(P1_pow);
                     }
                     label_Cur.Text = Cur_string + Vol_string + Pow_string;

@@ -135,6 +135,25 @@ namespace PowerTracer.Tests
         }
 
         [Fact]
+        public void Window_statistics_count_only_the_records_and_the_cursor_reads_nothing_past_the_last_point()
+        {
+            string file;
+            // 50 records in a window of 100 at 10 ms/div.
+            MainForm form = Open(50, out file);
+            App.Call(form, "Menu_stats_Click", null, EventArgs.Empty);
+            Label label = App.Ctl<Label>(form, "label_window_log");
+            Assert.True(App.Until(() => label.Text.Contains("Current:   Max  300.00mA    Min  100.00mA    Average  200.00mA"), 5000));
+
+            App.Ctl<ComboBox>(form, "combo_Time_log").SelectedIndex = 4;
+            Assert.True(App.Until(() => MainForm.Main_Chart_log.ChartAreas[0].AxisX.Maximum == 1000, 5000));
+            App.Call(form, "Menu_Cursor_Click", null, EventArgs.Empty);
+            // At the right edge, as a drag held past the chart reports the pointer.
+            App.Call(form, "Main_Chart_log_MouseMove", null, new MouseEventArgs(MouseButtons.None, 0, MainForm.Main_Chart_log.Width, 50, 0));
+            Assert.False(App.Ctl<Label>(form, "label_Cur_log").Visible);
+            App.Quit(form);
+        }
+
+        [Fact]
         public void A_file_without_the_PSF_signature_is_refused_with_a_warning()
         {
             App.Plug("4000 0.25");
