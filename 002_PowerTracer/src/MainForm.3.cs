@@ -298,13 +298,14 @@ namespace PowerTracer
             if (label18.Visible == true)
             {
                 label18.Text = Language.daoshutishi[(int)PT_Config.Lang_Value] + "\n" + Save_Process.ToString() + "%";
-                // Once saving reports 100%, the split and tool panels are re-enabled and the
-                // progress label is hidden.
+                // Once saving reports 100%, the split and tool panels are re-enabled, the
+                // progress label is hidden and the export is reported as done.
                 if (Save_Process >= 100)
                 {
                     Main_Split.Enabled = true;
                     Main_Tool.Enabled = true;
                     label18.Visible = false;
+                    TIP1.Text = Language.shujuchenggong_str[(int)PT_Config.Lang_Value];
                 }
             }
         }

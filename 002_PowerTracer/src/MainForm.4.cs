@@ -619,8 +619,9 @@ namespace PowerTracer
                     // A background thread does not keep the process alive if the form closes
                     // during an export.
                     Save_Thread.IsBackground = true;
+                    // The status timer reports success once the progress reaches 100%.
+                    Save_Process = 0;
                     Save_Thread.Start();
-                    TIP1.Text = Language.shujuchenggong_str[(int)PT_Config.Lang_Value];
                 }
             }
            
@@ -629,10 +630,10 @@ namespace PowerTracer
         {
             string cont;
             cont = "";
+            FileStream F1 = null;
             try
             {
                 FileInfo F = new FileInfo(pathStr);
-                FileStream F1;
                 // The file is appended to only when it already exists and appending was requested;
                 // otherwise it is created or truncated.
                 if ((F.Exists == true) && Append_ornot == true)
@@ -645,20 +646,20 @@ namespace PowerTracer
                 S1.WriteLine(System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss", DateTimeFormatInfo.InvariantInfo));
                 S1.WriteLine();
                 S1.WriteLine("Items,Average,Maximum,Minimum");
-                S1.WriteLine("Current(A)," + Current_Data.Ave_data.ToString() + "," + Current_Data.Max_Data.ToString() + "," + Current_Data.Min_Data.ToString());
+                S1.WriteLine("Current(A)," + Current_Data.Ave_data.ToString(NumberFormatInfo.InvariantInfo) + "," + Current_Data.Max_Data.ToString(NumberFormatInfo.InvariantInfo) + "," + Current_Data.Min_Data.ToString(NumberFormatInfo.InvariantInfo));
                 // Voltage values are held in millivolts and divided by 1000 for the file. For
                 // example, 3300 is written as 3.3.
-                S1.WriteLine("Voltage(V)," + (Voltage_Data.Ave_data / 1000d).ToString() + "," + (Voltage_Data.Max_Data / 1000d).ToString() + "," + (Voltage_Data.Min_Data / 1000d).ToString());
-                S1.WriteLine("Power(W)," + (Power_Data.Ave_data).ToString() + "," + (Power_Data.Max_Data).ToString() + "," + (Power_Data.Min_Data).ToString());
+                S1.WriteLine("Voltage(V)," + (Voltage_Data.Ave_data / 1000d).ToString(NumberFormatInfo.InvariantInfo) + "," + (Voltage_Data.Max_Data / 1000d).ToString(NumberFormatInfo.InvariantInfo) + "," + (Voltage_Data.Min_Data / 1000d).ToString(NumberFormatInfo.InvariantInfo));
+                S1.WriteLine("Power(W)," + (Power_Data.Ave_data).ToString(NumberFormatInfo.InvariantInfo) + "," + (Power_Data.Max_Data).ToString(NumberFormatInfo.InvariantInfo) + "," + (Power_Data.Min_Data).ToString(NumberFormatInfo.InvariantInfo));
                 if (radio_Charge1.Checked)
-                    cont = "Charge(C)," + (Charge_Value).ToString();
+                    cont = "Charge(C)," + (Charge_Value).ToString(NumberFormatInfo.InvariantInfo);
                 else
-                    cont = "Charge(Ah)," + (Charge_Value/3600d).ToString();
+                    cont = "Charge(Ah)," + (Charge_Value/3600d).ToString(NumberFormatInfo.InvariantInfo);
                 S1.WriteLine(cont);
                 if (radio_Power1.Checked)
-                    cont = "Energy(J)," + (Energy_Value).ToString();
+                    cont = "Energy(J)," + (Energy_Value).ToString(NumberFormatInfo.InvariantInfo);
                 else
-                    cont = "Energy(Wh)," + (Energy_Value/3600d).ToString();
+                    cont = "Energy(Wh)," + (Energy_Value/3600d).ToString(NumberFormatInfo.InvariantInfo);
                 S1.WriteLine(cont);
                 int hour, minute, second;
                 // Measure_time is split into hours, minutes and seconds. For example, 3725 s is
@@ -675,7 +676,7 @@ namespace PowerTracer
                 // 1000 entries. Rows are numbered from 1.
                 for (int i=0;i<1000;i++)
                 {
-                    cont = (i+1).ToString() + "," + (Voltage_data_buff_chart[i]/1000d).ToString() + "," + Current_data_buff_chart[i].ToString();
+                    cont = (i+1).ToString() + "," + (Voltage_data_buff_chart[i]/1000d).ToString(NumberFormatInfo.InvariantInfo) + "," + Current_data_buff_chart[i].ToString(NumberFormatInfo.InvariantInfo);
                     S1.WriteLine(cont);
                 }
                 S1.WriteLine("End");
@@ -684,7 +685,10 @@ namespace PowerTracer
             }
             catch (Exception ex)
             {
-                // A failed export only warns the user. A partly written file is left where it is.
+                // A failed export releases the file and warns the user. A partly written file is
+                // left where it is.
+                if (F1 != null)
+                    F1.Close();
                 MessageBox.Show(Language.shujushibai_str[(int)PT_Config.Lang_Value], this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }

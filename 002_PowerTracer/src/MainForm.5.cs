@@ -18,6 +18,7 @@ namespace PowerTracer
             string Char_temp = "";
             string read_path = Data_Attributs.File_full_name;   //读取log数据的路径和文件名
             string save_path = Dia_save_data.FileName.Substring(0, Dia_save_data.FileName.Length - 4); //保存数据的路径和文件名
+            FileStream fs_log = null;
 
             try
             {
@@ -36,7 +37,7 @@ namespace PowerTracer
                 {
                     FileInfo log_file = new FileInfo(save_path + " (" + i.ToString() + "of" + n.ToString() + ").csv");
                     // FileMode.Create overwrites any existing part that has the same name.
-                    FileStream fs_log = new FileStream(save_path + " (" + i.ToString() + "of" + n.ToString() + ").csv", FileMode.Create);
+                    fs_log = new FileStream(save_path + " (" + i.ToString() + "of" + n.ToString() + ").csv", FileMode.Create);
                     // ASCII encoding: characters outside ASCII in the written text, such as the
                     // sample-rate label, are written as '?'.
                     StreamWriter sw_log = new StreamWriter(fs_log, Encoding.ASCII);
@@ -49,23 +50,23 @@ namespace PowerTracer
                     sw_log.WriteLine("Items,Average,Maximum,Minimum");
                     // The summary rows are the same statistics over the whole log, repeated in
                     // every part. They are not per-part values.
-                    sw_log.WriteLine("Current(A)," + Current_Data.Ave_data_log.ToString() + "," + Current_Data.Max_Data_log.ToString() + "," + Current_Data.Min_Data_log.ToString());
+                    sw_log.WriteLine("Current(A)," + Current_Data.Ave_data_log.ToString(NumberFormatInfo.InvariantInfo) + "," + Current_Data.Max_Data_log.ToString(NumberFormatInfo.InvariantInfo) + "," + Current_Data.Min_Data_log.ToString(NumberFormatInfo.InvariantInfo));
                     // Voltage statistics are held in millivolts, so they are divided by 1000 to
                     // print volts.
-                    sw_log.WriteLine("Voltage(V)," + (Voltage_Data.Ave_data_log / 1000.0).ToString() + "," + (Voltage_Data.Max_Data_log / 1000.0).ToString() + "," + (Voltage_Data.Min_Data_log / 1000.0).ToString());
-                    sw_log.WriteLine("Power(W)," + Power_Data.Ave_data_log.ToString() + "," + Power_Data.Max_Data_log.ToString() + "," + Power_Data.Min_Data_log.ToString());
+                    sw_log.WriteLine("Voltage(V)," + (Voltage_Data.Ave_data_log / 1000.0).ToString(NumberFormatInfo.InvariantInfo) + "," + (Voltage_Data.Max_Data_log / 1000.0).ToString(NumberFormatInfo.InvariantInfo) + "," + (Voltage_Data.Min_Data_log / 1000.0).ToString(NumberFormatInfo.InvariantInfo));
+                    sw_log.WriteLine("Power(W)," + Power_Data.Ave_data_log.ToString(NumberFormatInfo.InvariantInfo) + "," + Power_Data.Max_Data_log.ToString(NumberFormatInfo.InvariantInfo) + "," + Power_Data.Min_Data_log.ToString(NumberFormatInfo.InvariantInfo));
                     // Charge_Value_log is in coulombs. Dividing by 3600 gives ampere-hours. For
                     // example, 7200 C gives 2 Ah.
                     if (radio_Charge1.Checked)
-                        Char_temp = "Charge(C)," + Charge_Value_log.ToString();
+                        Char_temp = "Charge(C)," + Charge_Value_log.ToString(NumberFormatInfo.InvariantInfo);
                     else
-                        Char_temp = "Charge(Ah)," + (Charge_Value_log / 3600.0).ToString();
+                        Char_temp = "Charge(Ah)," + (Charge_Value_log / 3600.0).ToString(NumberFormatInfo.InvariantInfo);
                     sw_log.WriteLine(Char_temp);
                     // Energy_Value_log is in joules. Dividing by 3600 gives watt-hours.
                     if (radio_Power1.Checked)
-                        Char_temp = "Energy(J)," + Energy_Value_log.ToString();
+                        Char_temp = "Energy(J)," + Energy_Value_log.ToString(NumberFormatInfo.InvariantInfo);
                     else
-                        Char_temp = "Energy(Wh)," + (Energy_Value_log / 3600.0).ToString();
+                        Char_temp = "Energy(Wh)," + (Energy_Value_log / 3600.0).ToString(NumberFormatInfo.InvariantInfo);
                     sw_log.WriteLine(Char_temp);
 
                     Int32 Trg_Y, Trg_M, Trg_D, Trg_H, Trg_Min, Trg_S;
@@ -97,9 +98,9 @@ namespace PowerTracer
                     sw_log.WriteLine("Items,Voltage(V),Current(A)");
                     Int32 raw_data, raw_vol;
                     double Real_curre;
-                    // This is the global sample range for part i. For example, part 2 covers
-                    // samples 1,000,000 to 1,999,999.
-                    for (Int64 i2 = 1000000 * (i-1); i2 < 1000000 * i; i2++)
+                    // This is the global sample range for part i, cut at the end of the log. For
+                    // example, part 2 covers samples 1,000,000 to 1,999,999.
+                    for (Int64 i2 = 1000000 * (i-1); i2 < 1000000 * i && i2 < data_len; i2++)
                     {
                         // Each sample is read from the file separately at 160 + 4*index. Each
                         // record holds a big-endian voltage (bytes 0–1) and a current code (bytes
@@ -116,7 +117,7 @@ namespace PowerTracer
 
                         // The row number is 1-based and continues across parts. It does not
                         // restart in each part.
-                        Char_temp = (i2 + 1).ToString() + "," + (raw_vol / 1000.0).ToString() + "," + Real_curre.ToString();
+                        Char_temp = (i2 + 1).ToString() + "," + (raw_vol / 1000.0).ToString(NumberFormatInfo.InvariantInfo) + "," + Real_curre.ToString(NumberFormatInfo.InvariantInfo);
                         // This gives overall progress as a percentage of all samples in all parts,
                         // not of the current part.
                         Save_Process = (int)((double)(i2 + 1) / data_len * 100);
@@ -132,12 +133,18 @@ namespace PowerTracer
                     sw_log.Close();
                     fs_log.Close();
                 }
+                // Done, also for a log without records, whose rows never set the progress.
+                Save_Process = 100;
             }
             catch (Exception e)
             {
-                // Any failure while reading or writing ends the whole export with one warning.
-                // Parts already written stay on disk.
+                // Any failure while reading or writing releases the open part and ends the whole
+                // export with one warning. Parts already written stay on disk.
+                if (fs_log != null)
+                    fs_log.Close();
                 MessageBox.Show(Language.shujushibai_str[PT_Config.Lang_Value], this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                // The panels locked for the export are freed again, with no tip of success.
+                Invoke(new MethodInvoker(delegate { Main_Split.Enabled = true; Main_Tool.Enabled = true; label18.Visible = false; }));
             }
         }
 

@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -178,7 +180,17 @@ namespace PowerTracer.Tests
             App.Call(form, "Menu_Stop_Click", null, EventArgs.Empty);
             string csv = App.Temp(".csv");
             App.Answer(App.FileName(csv));
-            App.Call(form, "Menu_SaveData_Click", null, EventArgs.Empty);
+            // A locale with a decimal comma leaves the columns as they are.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                App.Call(form, "Menu_SaveData_Click", null, EventArgs.Empty);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
             string[] lines = File.ReadAllLines(csv);
             Assert.Equal("PowerScope Analyzer Data", lines[0]);
             Assert.Equal("Current(A),0.25,0.25,0.25", lines[4]);
@@ -192,16 +204,44 @@ namespace PowerTracer.Tests
         }
 
         [Fact]
+        public void Export_of_a_PSF_file_without_records_ends_and_a_failed_export_frees_the_window()
+        {
+            string file;
+            MainForm form = Open(0, out file);
+            SplitContainer split = App.Ctl<SplitContainer>(form, "Main_Split");
+            ToolStripStatusLabel tip = App.Ctl<ToolStripStatusLabel>(form, "TIP1");
+            string csv = App.Temp(".csv");
+            App.Answer(App.FileName(csv));
+            App.Call(form, "Menu_SaveData_Click", null, EventArgs.Empty);
+            Assert.True(App.Until(() => split.Enabled, 5000));
+            Assert.Equal("Data exported", tip.Text);
+            Assert.Equal(new[] { "Items,Voltage(V),Current(A)", "End" }, File.ReadAllLines(csv.Replace(".csv", " (1of1).csv")).Skip(13));
+
+            // A folder stands where the part would be written.
+            csv = App.Temp(".csv");
+            Directory.CreateDirectory(csv.Replace(".csv", " (1of1).csv"));
+            tip.Text = "";
+            Func<string> warning = App.FileThenMessage(csv);
+            App.Call(form, "Menu_SaveData_Click", null, EventArgs.Empty);
+            Assert.True(App.Until(() => warning() == form.Text && split.Enabled, 5000));
+            Assert.Equal("", tip.Text);
+            App.Quit(form);
+        }
+
+        [Fact]
         public void Export_of_a_PSF_file_writes_every_record_in_parts_of_a_million_rows_with_progress()
         {
             string file;
             MainForm form = Open(1000001, out file);
             string csv = App.Temp(".csv");
             App.Answer(App.FileName(csv));
+            // The export thread takes a locale with a decimal comma.
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
             App.Call(form, "Menu_SaveData_Click", null, EventArgs.Empty);
             Assert.True(App.Ctl<Label>(form, "label18").Visible);
             Assert.False(App.Ctl<SplitContainer>(form, "Main_Split").Enabled);
             Assert.True(App.Until(() => App.Get<int>(form, "Save_Process") >= 100, 120000));
+            CultureInfo.DefaultThreadCurrentCulture = null;
             Assert.True(App.Until(() => App.Ctl<SplitContainer>(form, "Main_Split").Enabled, 3000));
             string[] parts = { csv.Replace(".csv", " (1of2).csv"), csv.Replace(".csv", " (2of2).csv") };
             string[] first = File.ReadAllLines(parts[0]);
