@@ -149,11 +149,12 @@ namespace PowerTracer
             }
         }
         //打开设置
-        public void Open_set_file(string pathStr)
+        public bool Open_set_file(string pathStr)
         {
+            StreamReader S2 = null;
             try
             {
-                StreamReader S2 = new StreamReader(pathStr);
+                S2 = new StreamReader(pathStr);
                 //折线图滑块位置保存
                 Set_Paramrter.Time_Div_Para = Convert.ToInt32(S2.ReadLine());
                 // Each index is checked before it reaches SelectedIndex, because a ComboBox throws
@@ -370,13 +371,18 @@ namespace PowerTracer
                 }
                 S2.Close();
                 Console.ReadLine();
+                return true;
             }
             catch (Exception ex)
             {
-                // Any failure part way through restores every setting to factory defaults,
-                // including the ones already loaded, so the form never keeps a half-applied file.
+                // Any failure part way through releases the file and restores every setting to
+                // factory defaults, including the ones already loaded, so the form never keeps a
+                // half-applied file.
+                if (S2 != null)
+                    S2.Close();
                 Interface_Default();
                 MessageBox.Show(Language.peizhidaorushibai_str[(int)PT_Config.Lang_Value], this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return false;
             }
         }
         //界面恢复出厂默认状态
@@ -481,11 +487,12 @@ namespace PowerTracer
             if (Dia_open_setting.ShowDialog() == DialogResult.OK && (Dia_open_setting.FileName != ""))
             {
 
-                Open_set_file(Dia_open_setting.FileName);
+                bool loaded = Open_set_file(Dia_open_setting.FileName);
                 // The change handlers are run again so that state derived from the controls
-                // follows the loaded values.
+                // follows the loaded values. Only a file that loaded is reported as imported.
                 ref_setting();
-                TIP1.Text = Language.peizhidaoruchenggong_str[(int)PT_Config.Lang_Value];
+                if (loaded)
+                    TIP1.Text = Language.peizhidaoruchenggong_str[(int)PT_Config.Lang_Value];
             }
         }
         //电量显示

@@ -136,14 +136,14 @@ namespace PowerTracer
                 Sample_Cycle_us = 100;
                 RX_Data_Offset = 0;
                 // Up to ten attempts to read one byte of the sample cycle. The loop exits on the
-                // first reply of length 1.
+                // first reply of length 1, and the start is abandoned after the tenth failure.
                 for (ii = 0; ii < 10; ii++)
                 {
                     if (Get_PT_Data((byte)0x81, 1, 2, 1, ref Sample_Cycle_us, ref ack_buff[0], 1, 20) == 1)
                     {
                         break;
                     }
-                    if (ii >= 10)
+                    if (ii >= 9)
                     {
                         return;
                     }
@@ -262,14 +262,15 @@ namespace PowerTracer
                 Combo_Trigger_Sig_SelectedIndexChanged(null, null);
                 Combo_Trigger_Updown_SelectedIndexChanged(null, null);
                 Combo_Trigger_Style_SelectedIndexChanged(null, null);
-                // Unlike the logger loop, this loop stops on the first reply that is not length 1.
+                // As in the logger loop, the first reply of length 1 ends the attempts, and ten
+                // failures abandon the start.
                 for (ii = 0; ii < 10; ii++)
                 {
-                    if (Get_PT_Data((byte)0x81, 1, 2, 1, ref Sample_Cycle_us, ref ack_buff[0], 1, 20) != 1)
+                    if (Get_PT_Data((byte)0x81, 1, 2, 1, ref Sample_Cycle_us, ref ack_buff[0], 1, 20) == 1)
                     {
                         break;
                     }
-                    if (ii >= 10)
+                    if (ii >= 9)
                     {
                         return;
                     }
@@ -751,11 +752,12 @@ namespace PowerTracer
             Dia_save_image.Title = Language.baocunquxian_str[(int)PT_Config.Lang_Value];
             if (Dia_save_image.ShowDialog() == DialogResult.OK)
             {
-                // Only the chart panel is captured. The image is written in the format of the
-                // Bitmap.Save default for the chosen file name.
+                // Only the chart panel is captured. The image is written as a bitmap, the one
+                // type the dialog offers.
                 Bitmap C_bitmap = new Bitmap(Main_Split.Panel2.Width, Main_Split.Panel2.Height);
                 Main_Split.Panel2.DrawToBitmap(C_bitmap, new Rectangle(0, 0, C_bitmap.Width, C_bitmap.Height));
-                C_bitmap.Save(Dia_save_image.FileName);
+                C_bitmap.Save(Dia_save_image.FileName, System.Drawing.Imaging.ImageFormat.Bmp);
+                C_bitmap.Dispose();
                 TIP1.Text = Language.tupianchenggong_str[(int)PT_Config.Lang_Value];
             }
         }
