@@ -588,8 +588,9 @@ namespace PowerTracer
 
                 if (Dia_save_data.ShowDialog() == DialogResult.OK)
                 {
-                    Save_data_file(Dia_save_data.FileName, false);
-                    TIP1.Text = Language.shujuchenggong_str[(int)PT_Config.Lang_Value];
+                    // A failed export has warned already and shows no tip of success.
+                    if (Save_data_file(Dia_save_data.FileName, false))
+                        TIP1.Text = Language.shujuchenggong_str[(int)PT_Config.Lang_Value];
                 }
             }
             else
@@ -633,7 +634,7 @@ namespace PowerTracer
             }
            
         } 
-        private void Save_data_file(string pathStr, bool Append_ornot)
+        private bool Save_data_file(string pathStr, bool Append_ornot)
         {
             string cont;
             cont = "";
@@ -689,6 +690,7 @@ namespace PowerTracer
                 S1.WriteLine("End");
                 S1.Close();
                 F1.Close();
+                return true;
             }
             catch (Exception ex)
             {
@@ -697,6 +699,7 @@ namespace PowerTracer
                 if (F1 != null)
                     F1.Close();
                 MessageBox.Show(Language.shujushibai_str[(int)PT_Config.Lang_Value], this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return false;
             }
         }
     }
