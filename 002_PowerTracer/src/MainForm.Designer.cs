@@ -399,8 +399,9 @@ namespace PowerTracer
             if (Stats_Display == true)
             {
                 // Only the points read from the file count: a recording shorter than the window
-                // leaves the rest of the buffers at zero.
-                long window_end = Math.Min((long)Main_Chart_log.ChartAreas[0].AxisX.Maximum, (long)(Data_Attributs.Data_Length / unit_point));
+                // leaves the rest of the buffers at zero. One point stays, so an empty file shows
+                // zeros.
+                long window_end = Math.Min((long)Main_Chart_log.ChartAreas[0].AxisX.Maximum, Math.Max(1, (long)(Data_Attributs.Data_Length / unit_point)));
                 for (int j = (int)(Main_Chart_log.ChartAreas[0].AxisX.Minimum); j < window_end; j++)
                 {
                     if (m_voltage[j] > V_max)
