@@ -7,7 +7,8 @@ namespace setup_wizarder {
         static void Main(string[] args) {
             // Resolved from the helper's own folder, where the driver package lies, so launching
             // it from elsewhere still finds the scripts.
-            String path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
+            String folder = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
+            String path = folder;
             path+="\\PowerScope_Driver\\setup_driver.bat";
             string args1 = "";
             System.Diagnostics.Process proc = new Process();
@@ -28,7 +29,7 @@ namespace setup_wizarder {
 
 
            
-            path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
+            path = folder;
             path+="\\set_limit.bat";
 
             args1 = "";
