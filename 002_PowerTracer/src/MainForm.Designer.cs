@@ -1,712 +1,3674 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+using System.Windows.Forms.DataVisualization.Charting;
+
 namespace PowerTracer
 {
-    using System;
-    using System.Drawing;
-    using System.IO;
-    using System.IO.Ports;
-    using System.Windows.Forms;
-    using System.Windows.Forms.DataVisualization.Charting;
-    using PowerScope_RW;
-
-    public partial class MainForm : Form
-    {
-        #region 
-        /* Display data in designer form */
-        /* log */
-        private void Ref_Chart_Log()
-        {
-            double[] m_current = new double[1000];
-            double[] m_voltage = new double[1000];
-            double[] m_power = new double[1000];
-
-            if (Test_status_log == -1)
-            {	                      
-                return;
-            }
-            if (File.Exists(Data_Attributs.File_full_name) == false)
-            {                              
-                button4.Width = panel22.Width - 4;
-                button4.Left = 0;
-
-                return;
-            }
-
-            byte[] read_data_buf;
-            read_data_buf = new byte[800 * 5];
-
-            if (Display_Chart_Attributs.Data_offset > 1)
-            {
-                Display_Chart_Attributs.Data_offset = 1.0;
-            }
-
-            if (Display_Chart_Attributs.Data_offset < 0)
-            {
-                Display_Chart_Attributs.Data_offset = 0;
-            }
-
-            long Start_position = 0;
-
-            /* get sample rate */
-            FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, 10, 2);
-            Data_Attributs.Sample_Rate = read_data_buf[0] * 256 + read_data_buf[1];
-            if (Data_Attributs.Sample_Rate >= 10000) { label_Sa_log.Text = "10kSa/s"; }
-            else if (Data_Attributs.Sample_Rate >= 5000) { label_Sa_log.Text = "5kSa/s"; }
-            else if (Data_Attributs.Sample_Rate >= 2500) { label_Sa_log.Text = "2.5kSa/s"; }
-            else if (Data_Attributs.Sample_Rate >= 1000) { label_Sa_log.Text = "1kSa/s"; }
-            else if (Data_Attributs.Sample_Rate >= 500) { label_Sa_log.Text = "500Sa/s"; }
-            else if (Data_Attributs.Sample_Rate >= 250) { label_Sa_log.Text = "250Sa/s"; }
-            else if (Data_Attributs.Sample_Rate >= 100) { label_Sa_log.Text = "100Sa/s"; }
-            else if (Data_Attributs.Sample_Rate >= 50) { label_Sa_log.Text = "50Sa/s"; }
-            else if (Data_Attributs.Sample_Rate >= 25) { label_Sa_log.Text = "25Sa/s"; }
-            else if (Data_Attributs.Sample_Rate >= 10) { label_Sa_log.Text = "10Sa/s"; }
-
-            #region Voltage coeff
-            FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, 108, 8);
-            PT_Config.Voltage_Coeff_log = BitConverter.ToDouble(read_data_buf, 0);
-            #endregion
-
-            #region Data Length 
-
-            read_data_num = (long)(((double)Display_Chart_Attributs.Div) * 10.0 * ((double)Data_Attributs.Sample_Rate) / 1000);
-            if (read_data_num < 10)
-            {
-                read_data_num = 10;
-            }
-
-            Data_Attributs.Data_Length = (FileRW.Data_length_Read(Data_Attributs.File_full_name) - 160) / 4;
-            Measure_time_log = (long)((double)Data_Attributs.Data_Length / (double)Data_Attributs.Sample_Rate);
-
-
-            #endregion
-
-            #region Data position  adjust
-            if (Chart2_move_log == false  && Chart_log_move == false)
-            {
-                if (Data_Attributs.Data_Length <= read_data_num)
-                {
-                    Start_position = 0;
-                    Display_Chart_Attributs.Data_offset = 0;
-                    log_offset_value_Left = 0;
-                }
-                else if (Display_Chart_Attributs.Data_offset == 0 || button4_up_flg == true)  // make log is the first waveform
-                {
-                    Start_position = (long)((Data_Attributs.Data_Length - read_data_num) * (1.0 - Display_Chart_Attributs.Data_offset)) + 1;
-
-				log_offset_value_Left = Start_position - 10;
-				
-                	if((log_offset_value_Left > (Data_Attributs.Data_Length - read_data_num - 10)))
-                	{
-                       log_offset_value_Left = (Data_Attributs.Data_Length - read_data_num - 10);
-                	}
-                	if((log_offset_value_Left < 0))
-                	{
-                       log_offset_value_Left = 0;
-                	}
-  				button4_up_flg = false;
-                }
-			}
-            if (Display_Chart_Attributs.Data_offset != 0 || Chart2_move_log == true  || Chart_log_move == true)
-            {
-                Display_Chart_Attributs.Data_offset = ((double)(Data_Attributs.Data_Length - read_data_num - log_offset_value_Left)) / ((double)(Data_Attributs.Data_Length - read_data_num));
-                if (Display_Chart_Attributs.Data_offset > 1)
-                {
-                    Display_Chart_Attributs.Data_offset = 1.0;
-                }
-
-                if (Display_Chart_Attributs.Data_offset < 0)
-                {
-                    Display_Chart_Attributs.Data_offset = 0;
-                }
-            }
-            #endregion
-
-            #region Data unit point
-
-            /*convert data*/
-            if ((read_data_num) > 1000)
-            {
-                unit_point = (double)(read_data_num / 1000.0);
-
-                Main_Chart_log.ChartAreas[0].AxisX.Minimum = 0;
-                Main_Chart_log.ChartAreas[0].AxisX.Maximum = 1000;
-
-                Main_Chart_log.ChartAreas[0].AxisX.Interval = 100;
-            }
-            else
-            {
-                unit_point = 1;  /*little data*/
-
-                Main_Chart_log.ChartAreas[0].AxisX.Minimum = 0;
-                Main_Chart_log.ChartAreas[0].AxisX.Maximum = read_data_num;
-            	
-			Main_Chart_log.ChartAreas[0].AxisX.Interval = (int)(read_data_num / 10);
-            }
-            #endregion
-
-            #region Read & Convert Data            
-            /*init buff*/
-            for (int i = 0; i < Chart_voltage_buff_log.Length; i++)
-            {
-                Chart_voltage_buff_log[i] = 0;
-                Chart_current_buff_log[i] = 0;
-                Chart_power_buff_log[i] = 0;
-            }
-            if (Data_Attributs.Data_Length >= (read_data_num))  // data over scrn
-            {
-                for (int i = 0; i < 1000; i++)
-                {
-                    long read_address = ((long)(log_offset_value_Left + (long)(i * unit_point))) << 2;
-                    if (read_address < (Data_Attributs.Data_Length << 2))
-                    {
-                        FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, read_address + 160, 4);
-                        /* Current Data*/
-                        m_current[i] = Decode((UInt16)((read_data_buf[2] & 0xff) * 256 + (read_data_buf[3] & 0xff)));
-                        m_voltage[i] = (Int16)((read_data_buf[0] & 0xff) * 256 + (read_data_buf[1] & 0xff)) * PT_Config.Voltage_Coeff_log;
-                        m_power[i] = m_current[i] * m_voltage[i] / 1000.0;
-
-                        Chart_current_buff_log[i] = m_current[i] * Current_Display_log.K;
-                        Chart_voltage_buff_log[i] = m_voltage[i] * Voltage_Display_log.K;
-                        Chart_power_buff_log[i] = m_power[i] * Power_Display_log.K;
-                    }
-                    /* AUTO CURRENT*/
-                    if (Chart_current_buff_log[i] > 1000000)
-                    {
-                        Chart_current_buff_log[i] = 1000000;
-                    }
-                    if (Chart_current_buff_log[i] < (-1000000))
-                    {
-                        Chart_current_buff_log[i] = -1000000;
-                    }
-                    /* AUTO POWER*/
-                    if (Chart_power_buff_log[i] > 1000000)
-                    {
-                        Chart_power_buff_log[i] = 1000000;
-                    }
-                    if (Chart_power_buff_log[i] < (-1000000))
-                    {
-                        Chart_power_buff_log[i] = -1000000;
-                    }
-                }
-            }
-            else  // data less than scrn
-            {
-
-                for (long i = 0; i < (long)(Data_Attributs.Data_Length / unit_point); i++)
-                {
-                    long read_address = (long)(unit_point * i) << 2;
-                    if (read_address < (Data_Attributs.Data_Length << 2))
-                    {
-                        FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, read_address + 160, 4);
-                        /* Current Data*/
-                        m_current[i] = Decode((UInt16)((read_data_buf[2] & 0xff) * 256 + (read_data_buf[3] & 0xff)));
-                        m_voltage[i] = (Int16)((read_data_buf[0] & 0xff) * 256 + (read_data_buf[1] & 0xff)) * PT_Config.Voltage_Coeff_log;
-                        m_power[i] = m_current[i] * m_voltage[i] / 1000.0;
-
-                        Chart_current_buff_log[i] = m_current[i] * Current_Display_log.K;
-                        Chart_voltage_buff_log[i] = m_voltage[i] * Voltage_Display_log.K;
-                        Chart_power_buff_log[i] = m_power[i] * Power_Display_log.K;
-                    }
-                    /* AUTO CURRENT*/
-                    if (Chart_current_buff_log[i] > 1000000)
-                    {
-                        Chart_current_buff_log[i] = 1000000;
-                    }
-                    if (Chart_current_buff_log[i] < (-1000000))
-                    {
-                        Chart_current_buff_log[i] = -1000000;
-                    }
-                    /* AUTO POWER*/
-                    if (Chart_power_buff_log[i] > 1000000)
-                    {
-                        Chart_power_buff_log[i] = 1000000;
-                    }
-                    if (Chart_power_buff_log[i] < (-1000000))
-                    {
-                        Chart_power_buff_log[i] = -1000000;
-                    }
-                }
-            }
-            #endregion
-
-            #region Button4 adjust  graph Sizebutton4 & TrackBar
-            int button_width;
-            if (Data_Attributs.Data_Length != 0)
-            {
-                button_width = (int)(((double)(read_data_num) / (double)(Data_Attributs.Data_Length)) * (panel22.Width - 4));
-            }
-            else
-            {
-                button_width = panel22.Width - 4;
-            }
-            if (button_width < 20)
-            {
-                button_width = 20;
-            }
-            if (button_width > (panel22.Width - 4))
-            {
-                button_width = panel22.Width - 4;
-            }
-
-            if ((button_width <= 0) || (log_offset_value_Left < 0))
-            {
-                button4.Width = panel22.Width - 4;
-                button4.Left = 0;
-            }
-            else
-            {
-                if (button4.Width != button_width)
-                {
-                    button4.Width = button_width;
-                }
-                button4.Left = (int)((panel22.Width - 4 - button4.Width) * (1.0 - Display_Chart_Attributs.Data_offset));
-            }
-            #endregion
-
-            #region Read Data
-            read_data_buf = new byte[800 * 5];
-
-            FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, 12, 8);
-            Current_Data.Max_Data_log = BitConverter.ToDouble(read_data_buf, 0);
-            C_H.Text = Current_String(Current_Data.Max_Data_log);
-
-            FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, 20, 8);
-            Current_Data.Min_Data_log = BitConverter.ToDouble(read_data_buf, 0);
-            C_L.Text = Current_String(Current_Data.Min_Data_log);
-
-            FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, 28, 8);
-            Current_Data.Ave_data_log = BitConverter.ToDouble(read_data_buf, 0);
-            C_A.Text = Current_String(Current_Data.Ave_data_log);
-
-            PT_Config.Current_Trans = Current_Data.Ave_data_log;
-            C_R.Text = Current_String(Current_Data.Realtime_data_log);
-
-            /*Voltage*/
-            FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, 36, 8);
-            Voltage_Data.Max_Data_log = BitConverter.ToDouble(read_data_buf, 0);
-            V_H.Text = Voltage_String(Voltage_Data.Max_Data_log);
-
-            FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, 44, 8);
-            Voltage_Data.Min_Data_log = BitConverter.ToDouble(read_data_buf, 0);
-            V_L.Text = Voltage_String(Voltage_Data.Min_Data_log);
-
-            FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, 52, 8);
-            Voltage_Data.Ave_data_log = BitConverter.ToDouble(read_data_buf, 0);
-            V_A.Text = Voltage_String(Voltage_Data.Ave_data_log);
-
-            V_R.Text = Voltage_String(Voltage_Data.Realtime_data_log);
-
-            /*Power*/
-            FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, 60, 8);
-            Power_Data.Max_Data_log = BitConverter.ToDouble(read_data_buf, 0);
-            P_H.Text = Power_String(Power_Data.Max_Data_log);
-            FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, 68, 8);
-            Power_Data.Min_Data_log = BitConverter.ToDouble(read_data_buf, 0);
-            P_L.Text = Power_String(Power_Data.Min_Data_log);
-            FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, 76, 8);
-            Power_Data.Ave_data_log = BitConverter.ToDouble(read_data_buf, 0);
-            P_A.Text = Power_String(Power_Data.Ave_data_log);
-
-            P_R.Text = Power_String(Power_Data.Realtime_data_log);
-            #endregion
-
-            #region charge energy
-            FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, 84, 8);
-            Charge_Value_log = BitConverter.ToDouble(read_data_buf, 0);
-            if (radio_Charge1.Checked == true)
-            {
-                CHARGE_R.Text = Charge_C_String(Charge_Value_log);
-            }
-            else
-            {
-                CHARGE_R.Text = Charge_Ah_String(Charge_Value_log);
-            }
-
-            FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, 92, 8);
-            Energy_Value_log = BitConverter.ToDouble(read_data_buf, 0);
-            if (radio_Power1.Checked == true)
-            {
-                E_R.Text = Energy_J_String(Energy_Value_log);
-            }
-            else
-            {
-                E_R.Text = Energy_Wh_String(Energy_Value_log);
-            }
-            #endregion
-
-            #region display time / num
-            label29.Text = System.Convert.ToString(Measure_time_log / 3600) + "h" + System.Convert.ToString((Measure_time_log / 60) % 60) + "min" + System.Convert.ToString(Measure_time_log % 60) + "s";
-            label21.Text = label29.Text;
-            label14.Text = Data_Attributs.Data_Length.ToString();
-
-            #endregion
-
-            #region Refresh the chart
-            /* draw the chart */
-            Main_Chart_log.Series[0].Points.Clear();
-            Main_Chart_log.Series[1].Points.Clear();
-            Main_Chart_log.Series[2].Points.Clear();
-
-            if ((Check_Voltage_log.Checked == true) && (Test_status_log != -1))
-            {
-                /* add voltage wave*/
-                Main_Chart_log.Series[0].Points.DataBindY(Chart_voltage_buff_log);
-            }
-
-            if ((Check_Current_log.Checked == true) && (Test_status_log != -1))
-            {
-
-                /* add current wave*/
-                Main_Chart_log.Series[1].Points.DataBindY(Chart_current_buff_log);
-            }
-
-            if ((Check_Power_log.Checked == true) && (Test_status_log != -1))
-            {
-
-                /* add power wave*/
-                Main_Chart_log.Series[2].Points.DataBindY(Chart_power_buff_log);
-            }
-
-            /* graph 2 */
-            FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, 3, 7);
-            int time_pos = (int)(read_data_buf[4] * 360000 + read_data_buf[5] * 6000 + read_data_buf[6] * 100 + (double)log_offset_value_Left / (double)Data_Attributs.Sample_Rate * 100.0);
-
-
-            for (int i = 0; i < 9; i++)
-            {
-                time_pos += (int)(((double)read_data_num / (double)Data_Attributs.Sample_Rate) * 10);
-
-                DateTime d = new DateTime(2024, 3, 27, (time_pos / (360000) % 24), (time_pos / (6000) % 60), ((time_pos / (100)) % 60));
-                chart2.ChartAreas[0].AxisX.StripLines[i].Text = d.ToString("HH:mm:ss.", System.Globalization.DateTimeFormatInfo.InvariantInfo) + (time_pos % 100).ToString("00");
-            }
-            #endregion
-
-            #region display stats
-            double V_max = -99999;
-            double V_min = 99999;
-            double V_ave = 0;
-
-            double I_max = -9.99;
-            double I_min = 9.99;
-            double I_ave = 0;
-
-            double P_max = -999.9;
-            double P_min = 999.9;
-            double P_ave = 0;
-
-            double Sum_V = 0;
-            double Sum_I = 0;
-            double Sum_P = 0;
-            if (Stats_Display == true)
-            {
-                // Only the points read from the file count: a recording shorter than the window
-                // leaves the rest of the buffers at zero. One point stays, so an empty file shows
-                // zeros.
-                long window_end = Math.Min((long)Main_Chart_log.ChartAreas[0].AxisX.Maximum, Math.Max(1, (long)(Data_Attributs.Data_Length / unit_point)));
-                for (int j = (int)(Main_Chart_log.ChartAreas[0].AxisX.Minimum); j < window_end; j++)
-                {
-                    if (m_voltage[j] > V_max)
-                    {
-                        V_max = m_voltage[j];
-                    }
-                    if (m_voltage[j] < V_min)
-                    {
-                        V_min = m_voltage[j];
-                    }
-
-                    if (m_current[j] > I_max)
-                    {
-                        I_max = m_current[j];
-                    }
-                    if (m_current[j] < I_min)
-                    {
-                        I_min = m_current[j];
-                    }
-
-                    if (m_power[j] > P_max)
-                    {
-                        P_max = m_power[j];
-                    }
-                    if (m_power[j] < P_min)
-                    {
-                        P_min = m_power[j];
-                    }
-
-                    Sum_V += m_voltage[j];
-                    Sum_I += m_current[j];
-                    Sum_P += m_power[j];
-                }
-                V_ave = Sum_V / (window_end - Main_Chart_log.ChartAreas[0].AxisX.Minimum);
-                I_ave = Sum_I / (window_end - Main_Chart_log.ChartAreas[0].AxisX.Minimum);
-                P_ave = Sum_P / (window_end - Main_Chart_log.ChartAreas[0].AxisX.Minimum);
-
-                label_window_log.Text = "Window Data\n" + "Voltage:  Max  "
-                    + Voltage_String(V_max)
-                    + "    Min  "
-                    + Voltage_String(V_min)
-                    + "    Average  "
-                    + Voltage_String(V_ave)
-                    + "\n" + "Current:   Max  "
-                    + Current_String(I_max)
-                    + "    Min  "
-                    + Current_String(I_min)
-                    + "    Average  "
-                    + Current_String(I_ave)
-                    + "\n" + "Power:    Max  "
-                    + Power_String(P_max)
-                    + "    Min  "
-                    + Power_String(P_min)
-                    + "    Average  "
-                    + Power_String(P_ave);
-            }
-
-            #endregion
-        }
-        #endregion
-
-        #region 
-        /* Trigger*/
-        private void Check_Current_CheckedChanged(System.Object sender, System.EventArgs e)
-        {
-            Ref_Chart();
-        }
-
-        private void Check_Voltage_CheckedChanged(System.Object sender, System.EventArgs e)
-        {
-            Ref_Chart();
-        }
-
-        private void Combo_Trigger_Sig_SelectedIndexChanged(System.Object sender, System.EventArgs e)
-        {
-            trackBar_Left_Scroll(sender, e);
-
-            if (Combo_Trigger_Sig.SelectedIndex == 0)
-            {
-                label1.Text = "Voltage" + "  " + Voltage_String(Trigger_Set.Vol_Amp);
-            }
-            else if (Combo_Trigger_Sig.SelectedIndex == 1)
-            {
-                label1.Text = "Current" + "  " + Current_String(Trigger_Set.Cur_Amp);
-            }
-            else if (Combo_Trigger_Sig.SelectedIndex == 2)
-            {
-                label1.Text = "Power" + "  " + Power_String(Trigger_Set.Pwr_Amp);
-            }
-
-            Trigger_single_flg = false;
-            Trigger_auto_flg = false;
-        }
-
-        private void Combo_Trigger_Updown_SelectedIndexChanged(System.Object sender, System.EventArgs e)
-        {
-            if (Combo_Trigger_Updown.SelectedIndex == 0)
-            {
-                pictureBox3.Image = UPPIC.Image;
-            }
-            else
-            {
-                pictureBox3.Image = DOWNPIC.Image;
-            }
-
-            Trigger_single_flg = false;
-            Trigger_auto_flg = false;
-        }
-
-        private void Combo_Trigger_Style_SelectedIndexChanged(System.Object sender, System.EventArgs e)
-        {
-            if (Combo_Trigger_Style.SelectedIndex == 0)
-            {
-                label2.Text = "Trigger OFF";
-            }
-            else
-            {
-                label2.Text = "Trigger ON";
-            }
-
-            Trigger_single_flg = false;
-            Trigger_auto_flg = false;
-        }
-        #endregion
-
-        #region Measure data functions
-
-        void Measure_Data_Init()
-        {
-            Current_Data.Max_Data = -9.99;
-            Current_Data.Max_Data_log = -9.99;
-            Current_Data.Min_Data = 9.99;
-            Current_Data.Min_Data_log = 9.99;
-            Current_Data.Ave_data = 0;
-            Current_Data.Ave_data_log = 0;
-            Current_Data.Realtime_data = 0;
-            Current_Data.Realtime_data_log = 0;
-
-            Voltage_Data.Max_Data = -99999;
-            Voltage_Data.Max_Data_log = -99999;
-            Voltage_Data.Min_Data = 99999;
-            Voltage_Data.Min_Data_log = 99999;
-            Voltage_Data.Ave_data = 0;
-            Voltage_Data.Ave_data_log = 0;
-            Voltage_Data.Realtime_data = 0;
-            Voltage_Data.Realtime_data_log = 0;
-
-            Power_Data.Max_Data = -999.9;
-            Power_Data.Max_Data_log = -999.9;
-            Power_Data.Min_Data = 999.9;
-            Power_Data.Min_Data_log = 999.9;
-            Power_Data.Ave_data = 0;
-            Power_Data.Ave_data_log = 0;
-            Power_Data.Realtime_data = 0;
-            Power_Data.Realtime_data_log = 0;
-            Measure_time = 0;
-            Real_Measure_time = 0;
-
-            Measure_time_log = 0;
-            Charge_Value = 0;
-            Charge_Value_log = 0;
-            Energy_Value = 0;
-            Energy_Value_log = 0;
-
-            C_R.Text = "0.00A";
-            C_H.Text = "0.00A";
-            C_L.Text = "0.00A";
-            C_A.Text = "0.00A";
-            PT_Config.Current_Trans = 0;
-
-            V_R.Text = "0.000V";
-            V_H.Text = "0.000V";
-            V_L.Text = "0.000V";
-            V_A.Text = "0.000V";
-
-            P_R.Text = "0.000W";
-            P_H.Text = "0.000W";
-            P_L.Text = "0.000W";
-            P_A.Text = "0.000W";
-
-            if (radio_Charge1.Checked == true)
-            {
-                CHARGE_R.Text = "0.000C";
-            }
-            else
-            {
-                CHARGE_R.Text = "0.000Ah";
-            }
-
-            if (radio_Power1.Checked == true)
-            {
-                E_R.Text = "0.000J";
-            }
-            else
-            {
-                E_R.Text = "0.000Wh";
-            }
-        }
-        #endregion
-        #region 
-        /*convert the number to string*/
-		private string Current_String(double current_value) {   // 전류 값 문자열
-
-            return	(Math.Abs(current_value) < 1.0e-6) ? ((current_value * 1.0e9).ToString("#0.00") + "nA") :
-					(Math.Abs(current_value) < 1.0e-3) ? ((current_value * 1.0e6).ToString("#0.00") + "μA") :
-					(Math.Abs(current_value) < 1.0) ? ((current_value * 1.0e3).ToString("#0.00") + "mA") :
-					(current_value.ToString("#0.00") + "A");
-
-        }
-
-		private string Voltage_String(double voltage_value) {    // 전압 값 문자열
-
-            return	(Math.Abs(voltage_value) < 1.0e3) ? (Convert.ToString((int)(voltage_value)) + "mV") :
-					((voltage_value / 1.0e3).ToString("#0.000") + "V");
-
-        }
-
-		private string Power_String(double power_value) {   // 전력 값 문자열
-
-            return	(Math.Abs(power_value) < 1.0e-9) ? ((power_value * 1.0e12).ToString("#0.00") + "pW") :
-					(Math.Abs(power_value) < 1.0e-6) ? ((power_value * 1.0e9).ToString("#0.00") + "nW") :
-					(Math.Abs(power_value) < 1.0e-3) ? ((power_value * 1.0e6).ToString("#0.00") + "μW") :
-					(Math.Abs(power_value) < 1.0) ? ((power_value * 1.0e3).ToString("#0.00") + "mW") :
-					(power_value.ToString("#0.00") + "W");
-
-        }
-
-		private string Charge_C_String(double charge_value_) {   // 전하 값 문자열
-
-            return	(Math.Abs(charge_value_) < 1.0e-6) ? ((charge_value_ * 1.0e9).ToString("#0.00") + "nC") :
-					(Math.Abs(charge_value_) < 1.0e-3) ? ((charge_value_ * 1.0e6).ToString("#0.00") + "μC") :
-					(Math.Abs(charge_value_) < 1.0) ? ((charge_value_ * 1.0e3).ToString("#0.00") + "mC") :
-					(Math.Abs(charge_value_) < 1.0e3) ? (charge_value_.ToString("#0.00") + "C") :
-					((charge_value_ / 1.0e3).ToString("#0.00") + "kC");
-
-        }
-
-		private string Energy_J_String(double energy_value) {    // 에너지 값 문자열(J)
-
-            return	(Math.Abs(energy_value) < 1.0e-9) ? ((energy_value * 1.0e12).ToString("#0.00") + "pJ") :
-					(Math.Abs(energy_value) < 1.0e-6) ? ((energy_value * 1.0e9).ToString("#0.00") + "nJ") :
-					(Math.Abs(energy_value) < 1.0e-3) ? ((energy_value * 1.0e6).ToString("#0.00") + "μJ") :
-					(Math.Abs(energy_value) < 1.0) ? ((energy_value * 1.0e3).ToString("#0.00") + "mJ") :
-					(Math.Abs(energy_value) < 1.0e3) ? (energy_value.ToString("#0.00") + "J") :
-					((energy_value / 1.0e3).ToString("#0.00") + "kJ");
-
-        }
-
-		private string Charge_Ah_String(double charge_value_) {   // 전하 값 문자열(Ah)
-
-            charge_value_ /= 3600.0;
-
-            return	(Math.Abs(charge_value_) < 1.0e-12) ? ((charge_value_ * 1.0e15).ToString("#0.00") + "fAh") :
-					(Math.Abs(charge_value_) < 1.0e-9) ? ((charge_value_ * 1.0e12).ToString("#0.00") + "pAh") :
-					(Math.Abs(charge_value_) < 1.0e-6) ? ((charge_value_ * 1.0e9).ToString("#0.00") + "nAh") :
-					(Math.Abs(charge_value_) < 1.0e-3) ? ((charge_value_ * 1.0e6).ToString("#0.00") + "μAh") :
-					(Math.Abs(charge_value_) < 1.0) ? ((charge_value_ * 1.0e3).ToString("#0.00") + "mAh") :
-					(Math.Abs(charge_value_) < 1.0e3) ? (charge_value_.ToString("#0.00") + "Ah") :
-					 ((charge_value_ / 1.0e3).ToString("#0.00") + "kAh");
-
-        }
-
-		private string Energy_Wh_String(double energy_value) {    // 에너지 값 문자열(Wh)
-
-            energy_value /= 3600.0;
-
-            return	(Math.Abs(energy_value) < 1.0e-12) ? ((energy_value * 1.0e15).ToString("#0.00") + "fWh") :
-					(Math.Abs(energy_value) < 1.0e-9) ? ((energy_value * 1.0e12).ToString("#0.00") + "pWh") :
-					(Math.Abs(energy_value) < 1.0e-6) ? ((energy_value * 1.0e9).ToString("#0.00") + "nWh") :
-					(Math.Abs(energy_value) < 1.0e-3) ? ((energy_value * 1.0e6).ToString("#0.00") + "μWh") :
-					(Math.Abs(energy_value) < 1.0) ? ((energy_value * 1.0e3).ToString("#0.00") + "mWh") :
-					(Math.Abs(energy_value) < 1.0e3) ? (energy_value.ToString("#0.00") + "Wh") :
-					((energy_value / 1.0e3).ToString("#0.00") + "kWh");
+	public partial class MainForm : Form
+	{
+		/// <summary>
+		/// Designer layout; chart series, timers and handlers wired here.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			components = new Container();
+			ComponentResourceManager componentResourceManager = new ComponentResourceManager(typeof(MainForm));
 
+			ChartArea chartArea = new ChartArea();
+
+            StripLine TimeStripLine = new StripLine();
+
+            StripLine UnderTriggerStripLine = new StripLine();
+
+            Series series = new Series();
+
+            Series series2 = new Series();
+
+            Series series3 = new Series();
+
+            ChartArea chartArea2 = new ChartArea();
+
+			StripLine TimeStripLine2 = new StripLine();
+
+			StripLine StripLine1 = new StripLine();
+
+			StripLine StripLine2 = new StripLine();
+
+			StripLine StripLine3 = new StripLine();
+
+			StripLine StripLine4 = new StripLine();
+
+			StripLine StripLine5 = new StripLine();
+
+			StripLine StripLine6 = new StripLine();
+
+			StripLine StripLine7 = new StripLine();
+
+			StripLine StripLine8 = new StripLine();
+
+			StripLine StripLine9 = new StripLine();
+
+			StripLine StripLine10 = new StripLine();
+
+			StripLine StripLine11 = new StripLine();
+
+			StripLine StripLine12 = new StripLine();
+
+			StripLine StripLine13 = new StripLine();
+
+			StripLine StripLine14 = new StripLine();
+
+			StripLine StripLine15 = new StripLine();
+
+			StripLine StripLine16 = new StripLine();
+
+			StripLine StripLine17 = new StripLine();
+
+			StripLine StripLine18 = new StripLine();
+
+			StripLine StripLine19 = new StripLine();
+
+			StripLine StripLine20 = new StripLine();
+
+			StripLine StripLine21 = new StripLine();
+
+            ChartArea chartArea3 = new ChartArea();
+
+            Series series4 = new Series();
+
+            Series series5 = new Series();
+
+            Series series6 = new Series();
+
+            ChartArea chartArea4 = new ChartArea();
+
+            StripLine TimeStripLine3 = new StripLine();
+
+            StripLine StripLine31 = new StripLine();
+
+            StripLine StripLine32 = new StripLine();
+
+            StripLine StripLine33 = new StripLine();
+
+            StripLine StripLine34 = new StripLine();
+
+            StripLine StripLine35 = new StripLine();
+
+            StripLine StripLine36 = new StripLine();
+
+            StripLine StripLine37 = new StripLine();
+
+            StripLine StripLine38 = new StripLine();
+
+            Data_TIM = new System.Windows.Forms.Timer(components);
+			Chart_TIM = new System.Windows.Forms.Timer(components);
+			Main_Tool = new ToolStrip();
+			LED = new ToolStripLabel();
+			Menu_Device = new ToolStripLabel();
+			ToolStripSeparator3 = new ToolStripSeparator();
+			Menu_SaveSetting = new ToolStripButton();
+			Meun_Loadsetting = new ToolStripButton();
+			toolStripSeparator6 = new ToolStripSeparator();
+			Menu_Analizer = new ToolStripButton();
+			Menu_Logger = new ToolStripButton();
+            toolStripSeparator5 = new ToolStripSeparator();
+			Menu_OpenData = new ToolStripButton();
+			Menu_SaveData = new ToolStripButton();
+			Menu_SaveCurve = new ToolStripButton();
+			ToolStripSeparator2 = new ToolStripSeparator();
+			Menu_Start = new ToolStripButton();
+			Menu_Stop = new ToolStripButton();
+			ToolStripSeparator1 = new ToolStripSeparator();
+			Menu_stats = new ToolStripButton();
+			Menu_Cursor = new ToolStripButton();
+			toolStripSeparator4 = new ToolStripSeparator();
+			Meun_Option = new ToolStripSplitButton();
+			Menu_Option_Display = new ToolStripMenuItem();
+			Menu_Option_Cal = new ToolStripMenuItem();
+			Meun_Tool = new ToolStripSplitButton();
+			Menu_Tool_Batt = new ToolStripMenuItem();
+			Menu_Language = new ToolStripSplitButton();
+			Menu_Language_English = new ToolStripMenuItem();
+			Menu_Language_SCh = new ToolStripMenuItem();
+			Menu_Language_Jap = new ToolStripMenuItem();
+			Menu_Help = new ToolStripSplitButton();
+			Menu_Help_Help = new ToolStripMenuItem();
+			Menu_Help_About = new ToolStripMenuItem();
+			SSlogo = new ToolStripLabel();
+			Menu_FA = new ToolStripButton();
+			Main_Panel = new Panel();
+			Main_Split = new SplitContainer();
+			groupBox2 = new GroupBox();
+			panel8 = new Panel();
+			tableLayoutPanel1 = new TableLayoutPanel();
+			tableLayoutPanel6 = new TableLayoutPanel();
+			V_A = new Label();
+			label43 = new Label();
+			V_R = new Label();
+			V_L = new Label();
+			label46 = new Label();
+			V_H = new Label();
+			label48 = new Label();
+			label49 = new Label();
+			tableLayoutPanel5 = new TableLayoutPanel();
+			P_A = new Label();
+			label35 = new Label();
+			P_R = new Label();
+			P_L = new Label();
+			label38 = new Label();
+			P_H = new Label();
+			label40 = new Label();
+			label41 = new Label();
+			tableLayoutPanel4 = new TableLayoutPanel();
+			label8 = new Label();
+			label3 = new Label();
+			CHARGE_R = new Label();
+			label29 = new Label();
+			label33 = new Label();
+			radio_Charge1 = new RadioButton();
+			radio_Charge2 = new RadioButton();
+			tableLayoutPanel3 = new TableLayoutPanel();
+			label12 = new Label();
+			label9 = new Label();
+			E_R = new Label();
+			label21 = new Label();
+			label25 = new Label();
+			radio_Power1 = new RadioButton();
+			radio_Power2 = new RadioButton();
+			tableLayoutPanel2 = new TableLayoutPanel();
+			C_A = new Label();
+			label16 = new Label();
+			C_R = new Label();
+			C_L = new Label();
+			label13 = new Label();
+			C_H = new Label();
+			label11 = new Label();
+			label10 = new Label();
+			panel18 = new Panel();
+			Main_Strip = new StatusStrip();
+			TIP1 = new ToolStripStatusLabel();
+			panel17 = new Panel();
+			tabControl_mode = new TabControl();
+			tabPage_analizer = new TabPage();
+			Display_Status = new GroupBox();
+			combo_Power = new ComboBox();
+			Check_Power = new CheckBox();
+			trackBar_Power = new TrackBar();
+			combo_Voltage = new ComboBox();
+			Check_Voltage = new CheckBox();
+			combo_Current = new ComboBox();
+			Check_Current = new CheckBox();
+			label4 = new Label();
+			combo_Time = new ComboBox();
+			trackBar_Time = new TrackBar();
+			trackBar_Current = new TrackBar();
+			trackBar_Voltage = new TrackBar();
+			panel16 = new Panel();
+			LED_Red = new PictureBox();
+			LED_Rotate = new PictureBox();
+			DOWNPIC = new PictureBox();
+			UPPIC = new PictureBox();
+			LED_GRAY = new PictureBox();
+			LED_GREEN = new PictureBox();
+			groupBox1 = new GroupBox();
+			Combo_Trigger_Sig = new ComboBox();
+			Combo_Trigger_Updown = new ComboBox();
+			label7 = new Label();
+			label6 = new Label();
+			Combo_Trigger_Style = new ComboBox();
+			label5 = new Label();
+			tabPage_logger = new TabPage();
+			Display_Status_log = new GroupBox();
+			combo_Power_log = new ComboBox();
+			Check_Power_log = new CheckBox();
+			trackBar_Power_log = new TrackBar();
+			combo_Voltage_log = new ComboBox();
+			Check_Voltage_log = new CheckBox();
+			combo_Current_log = new ComboBox();
+			Check_Current_log = new CheckBox();
+			label32 = new Label();
+			combo_Time_log = new ComboBox();
+			trackBar_Time_log = new TrackBar();
+			trackBar_Current_log = new TrackBar();
+			trackBar_Voltage_log = new TrackBar();
+			panel34 = new Panel();
+			groupBox3 = new GroupBox();
+			combo_Sa = new ComboBox();
+			label_size = new Label();
+			textBox_path = new TextBox();
+			button2 = new Button();
+			label17 = new Label();
+			label28 = new Label();
+			label30 = new Label();
+			label31 = new Label();
+			splitContainer1 = new SplitContainer();
+			panel4 = new Panel();
+			panel14 = new Panel();
+			label1 = new Label();
+			pictureBox3 = new PictureBox();
+			panel12 = new Panel();
+			label2 = new Label();
+			panel7 = new Panel();
+			button1 = new Button();
+			panel3 = new Panel();
+			panel15 = new Panel();
+			label_Sa = new Label();
+			label_Time = new Label();
+			panel1 = new Panel();
+			Time_Label = new Label();
+			panel13 = new Panel();
+			Label_Power = new Label();
+			Label_Voltage = new Label();
+			Label_Current = new Label();
+			panel6 = new Panel();
+			panel2 = new Panel();
+			label_window = new Label();
+			label_Cur = new Label();
+			Main_Chart = new System.Windows.Forms.DataVisualization.Charting.Chart();
+			trackBar_Left = new TrackBar();
+			trackBar_Right = new TrackBar();
+			trackBar_Top = new TrackBar();
+			panel25 = new Panel();
+			panel26 = new Panel();
+			label_Sa_log = new Label();
+			label_Time_log = new Label();
+			panel27 = new Panel();
+			Time_Label_log = new Label();
+			panel28 = new Panel();
+			Label_Power_log = new Label();
+			Label_Voltage_log = new Label();
+			Label_Current_log = new Label();
+			panel31 = new Panel();
+			panel32 = new Panel();
+			label18 = new Label();
+			label_window_log = new Label();
+			label_Cur_log = new Label();
+			Main_Chart_log = new System.Windows.Forms.DataVisualization.Charting.Chart();
+			chart_Cur = new System.Windows.Forms.DataVisualization.Charting.Chart();
+			chart_Vol = new System.Windows.Forms.DataVisualization.Charting.Chart();
+			chart_Pwr = new System.Windows.Forms.DataVisualization.Charting.Chart();
+			panel33 = new Panel();
+			chart2 = new System.Windows.Forms.DataVisualization.Charting.Chart();
+			tableLayoutPanel7 = new TableLayoutPanel();
+			label27 = new Label();
+			label26 = new Label();
+			label24 = new Label();
+			trackBar_Left_log = new TrackBar();
+			panel19 = new Panel();
+			panel22 = new Panel();
+			button4 = new Button();
+			panel20 = new Panel();
+			label14 = new Label();
+			panel21 = new Panel();
+			label15 = new Label();
+			Start_TIM = new System.Windows.Forms.Timer(components);
+			Status_TIM = new System.Windows.Forms.Timer(components);
+			Dia_save_image = new SaveFileDialog();
+			Dia_save_setting = new SaveFileDialog();
+			Dia_open_setting = new OpenFileDialog();
+			Dia_save_data = new SaveFileDialog();
+			LOG_TIM = new System.Windows.Forms.Timer(components);
+			Main_Tool.SuspendLayout();
+			Main_Panel.SuspendLayout();
+			((ISupportInitialize)Main_Split).BeginInit();
+			Main_Split.Panel1.SuspendLayout();
+			Main_Split.Panel2.SuspendLayout();
+			Main_Split.SuspendLayout();
+			groupBox2.SuspendLayout();
+			panel8.SuspendLayout();
+			tableLayoutPanel1.SuspendLayout();
+			tableLayoutPanel6.SuspendLayout();
+			tableLayoutPanel5.SuspendLayout();
+			tableLayoutPanel4.SuspendLayout();
+			tableLayoutPanel3.SuspendLayout();
+			tableLayoutPanel2.SuspendLayout();
+			Main_Strip.SuspendLayout();
+			tabControl_mode.SuspendLayout();
+			tabPage_analizer.SuspendLayout();
+			Display_Status.SuspendLayout();
+			((ISupportInitialize)trackBar_Power).BeginInit();
+			((ISupportInitialize)trackBar_Time).BeginInit();
+			((ISupportInitialize)trackBar_Current).BeginInit();
+			((ISupportInitialize)trackBar_Voltage).BeginInit();
+			panel16.SuspendLayout();
+			((ISupportInitialize)LED_Red).BeginInit();
+			((ISupportInitialize)LED_Rotate).BeginInit();
+			((ISupportInitialize)DOWNPIC).BeginInit();
+			((ISupportInitialize)UPPIC).BeginInit();
+			((ISupportInitialize)LED_GRAY).BeginInit();
+			((ISupportInitialize)LED_GREEN).BeginInit();
+			groupBox1.SuspendLayout();
+			tabPage_logger.SuspendLayout();
+			Display_Status_log.SuspendLayout();
+			((ISupportInitialize)trackBar_Power_log).BeginInit();
+			((ISupportInitialize)trackBar_Time_log).BeginInit();
+			((ISupportInitialize)trackBar_Current_log).BeginInit();
+			((ISupportInitialize)trackBar_Voltage_log).BeginInit();
+			groupBox3.SuspendLayout();
+			((ISupportInitialize)splitContainer1).BeginInit();
+			splitContainer1.Panel1.SuspendLayout();
+			splitContainer1.Panel2.SuspendLayout();
+			splitContainer1.SuspendLayout();
+			panel4.SuspendLayout();
+			panel14.SuspendLayout();
+			((ISupportInitialize)pictureBox3).BeginInit();
+			panel12.SuspendLayout();
+			panel7.SuspendLayout();
+			panel3.SuspendLayout();
+			panel15.SuspendLayout();
+			panel1.SuspendLayout();
+			panel13.SuspendLayout();
+			panel2.SuspendLayout();
+			((ISupportInitialize)Main_Chart).BeginInit();
+			((ISupportInitialize)trackBar_Left).BeginInit();
+			((ISupportInitialize)trackBar_Right).BeginInit();
+			((ISupportInitialize)trackBar_Top).BeginInit();
+			panel25.SuspendLayout();
+			panel26.SuspendLayout();
+			panel27.SuspendLayout();
+			panel28.SuspendLayout();
+			panel32.SuspendLayout();
+			((ISupportInitialize)Main_Chart_log).BeginInit();
+			((ISupportInitialize)chart_Cur).BeginInit();
+			((ISupportInitialize)chart_Vol).BeginInit();
+			((ISupportInitialize)chart_Pwr).BeginInit();
+			panel33.SuspendLayout();
+			((ISupportInitialize)chart2).BeginInit();
+			tableLayoutPanel7.SuspendLayout();
+			((ISupportInitialize)trackBar_Left_log).BeginInit();
+			panel19.SuspendLayout();
+			panel22.SuspendLayout();
+			panel20.SuspendLayout();
+			panel21.SuspendLayout();
+			SuspendLayout();
+			Data_TIM.Interval = 130;
+			Data_TIM.Tick += Data_TIM_Tick;
+			Chart_TIM.Tick += Chart_TIM_Tick;
+			Main_Tool.AutoSize = false;
+			Main_Tool.BackColor = SystemColors.Control;
+			Main_Tool.GripStyle = ToolStripGripStyle.Hidden;
+			ToolStripItem[] items = new ToolStripItem[25]
+			{
+				LED,
+				Menu_Device,
+				ToolStripSeparator3,
+				Menu_SaveSetting,
+				Meun_Loadsetting,
+				toolStripSeparator6,
+				Menu_Analizer,
+				Menu_Logger,
+				toolStripSeparator5,
+				Menu_OpenData,
+				Menu_SaveData,
+				Menu_SaveCurve,
+				ToolStripSeparator2,
+				Menu_Start,
+				Menu_Stop,
+				ToolStripSeparator1,
+				Menu_stats,
+				Menu_Cursor,
+				toolStripSeparator4,
+				Meun_Option,
+				Meun_Tool,
+				Menu_Language,
+				Menu_Help,
+				SSlogo,
+				Menu_FA
+			};
+			Main_Tool.Items.AddRange(items);
+			Main_Tool.Location = new Point(0, 0);
+			Main_Tool.Name = "Main_Tool";
+			Main_Tool.RenderMode = ToolStripRenderMode.Professional;
+			Main_Tool.Size = new Size(1008, 48);
+			Main_Tool.TabIndex = 17;
+			Main_Tool.Text = "Main_Tool";
+			LED.AutoSize = false;
+			LED.DisplayStyle = ToolStripItemDisplayStyle.Image;
+			LED.Image = (Image)componentResourceManager.GetObject("LED.Image");
+			LED.ImageScaling = ToolStripItemImageScaling.None;
+			LED.Name = "LED";
+			LED.Size = new Size(50, 42);
+
+			Menu_Device.AutoSize = false;
+			Menu_Device.AutoToolTip = true;
+			Menu_Device.BackColor = Color.Transparent;
+			Menu_Device.Image = (Image)componentResourceManager.GetObject("Menu_Device.Image");
+			Menu_Device.Name = "Menu_Device";
+			Menu_Device.Size = new Size(84, 42);
+			Menu_Device.Text = "Unconnected";
+			Menu_Device.TextAlign = ContentAlignment.BottomCenter;
+			Menu_Device.TextImageRelation = TextImageRelation.ImageAboveText;
+			ToolStripSeparator3.Name = "ToolStripSeparator3";
+			ToolStripSeparator3.Size = new Size(6, 48);
+			Menu_SaveSetting.AutoSize = false;
+			Menu_SaveSetting.BackColor = Color.Transparent;
+			Menu_SaveSetting.Image = (Image)componentResourceManager.GetObject("Menu_SaveSetting.Image");
+			Menu_SaveSetting.ImageTransparentColor = Color.Moccasin;
+
+			Menu_SaveSetting.Name = "Menu_SaveSetting";
+			Menu_SaveSetting.RightToLeftAutoMirrorImage = true;
+			Menu_SaveSetting.Size = new Size(80, 42);
+			Menu_SaveSetting.Text = "Save Config";
+			Menu_SaveSetting.TextAlign = ContentAlignment.BottomCenter;
+			Menu_SaveSetting.TextImageRelation = TextImageRelation.ImageAboveText;
+			Menu_SaveSetting.Click += Menu_SaveSetting_Click;
+			Meun_Loadsetting.AutoSize = false;
+			Meun_Loadsetting.BackColor = Color.Transparent;
+			Meun_Loadsetting.Image = (Image)componentResourceManager.GetObject("Meun_Loadsetting.Image");
+			Meun_Loadsetting.ImageTransparentColor = Color.Moccasin;
+			Meun_Loadsetting.Name = "Meun_Loadsetting";
+			Meun_Loadsetting.Size = new Size(80, 42);
+			Meun_Loadsetting.Text = "Load Config";
+			Meun_Loadsetting.TextAlign = ContentAlignment.BottomCenter;
+			Meun_Loadsetting.TextImageRelation = TextImageRelation.ImageAboveText;
+			Meun_Loadsetting.Click += Meun_Loadsetting_Click;
+			toolStripSeparator6.Name = "toolStripSeparator6";
+			toolStripSeparator6.Size = new Size(6, 48);
+			Menu_Analizer.AutoSize = false;
+			Menu_Analizer.BackColor = Color.Transparent;
+			Menu_Analizer.ForeColor = SystemColors.ControlText;
+			Menu_Analizer.Image = (Image)componentResourceManager.GetObject("Menu_Analizer.Image");
+			Menu_Analizer.ImageTransparentColor = Color.Moccasin;
+			Menu_Analizer.Name = "Menu_Analizer";
+			Menu_Analizer.RightToLeftAutoMirrorImage = true;
+			Menu_Analizer.Size = new Size(80, 42);
+			Menu_Analizer.Text = "分析模式";
+			Menu_Analizer.TextAlign = ContentAlignment.BottomCenter;
+			Menu_Analizer.TextImageRelation = TextImageRelation.ImageAboveText;
+			Menu_Analizer.Click += Menu_Analizer_Click;
+			Menu_Logger.AutoSize = false;
+			Menu_Logger.BackColor = Color.Transparent;
+			Menu_Logger.ForeColor = SystemColors.ControlText;
+			Menu_Logger.Image = (Image)componentResourceManager.GetObject("Menu_Logger.Image");
+			Menu_Logger.ImageTransparentColor = Color.Moccasin;
+			Menu_Logger.Name = "Menu_Logger";
+			Menu_Logger.RightToLeftAutoMirrorImage = true;
+			Menu_Logger.Size = new Size(80, 42);
+			Menu_Logger.Text = "记录模式";
+			Menu_Logger.TextAlign = ContentAlignment.BottomCenter;
+			Menu_Logger.TextImageRelation = TextImageRelation.ImageAboveText;
+			Menu_Logger.Click += Menu_Logger_Click;
+			toolStripSeparator5.Name = "toolStripSeparator5";
+			toolStripSeparator5.Size = new Size(6, 48);
+			Menu_OpenData.AutoSize = false;
+			Menu_OpenData.BackColor = Color.Transparent;
+			Menu_OpenData.Image = (Image)componentResourceManager.GetObject("Menu_OpenData.Image");
+			Menu_OpenData.ImageTransparentColor = Color.Moccasin;
+			Menu_OpenData.Name = "Menu_OpenData";
+			Menu_OpenData.RightToLeftAutoMirrorImage = true;
+			Menu_OpenData.Size = new Size(80, 42);
+			Menu_OpenData.Text = "打开文件";
+			Menu_OpenData.TextAlign = ContentAlignment.BottomCenter;
+			Menu_OpenData.TextImageRelation = TextImageRelation.ImageAboveText;
+			Menu_OpenData.Click += Menu_OpenData_Click;
+			Menu_SaveData.AutoSize = false;
+			Menu_SaveData.BackColor = Color.Transparent;
+			Menu_SaveData.Image = (Image)componentResourceManager.GetObject("Menu_SaveData.Image");
+			Menu_SaveData.ImageTransparentColor = Color.Moccasin;
+			Menu_SaveData.Name = "Menu_SaveData";
+			Menu_SaveData.RightToLeftAutoMirrorImage = true;
+			Menu_SaveData.Size = new Size(80, 42);
+			Menu_SaveData.Text = "Export Data";
+			Menu_SaveData.TextAlign = ContentAlignment.BottomCenter;
+			Menu_SaveData.TextImageRelation = TextImageRelation.ImageAboveText;
+			Menu_SaveData.Click += Menu_SaveData_Click;
+			Menu_SaveCurve.AutoSize = false;
+			Menu_SaveCurve.BackColor = Color.Transparent;
+			Menu_SaveCurve.Image = (Image)componentResourceManager.GetObject("Menu_SaveCurve.Image");
+			Menu_SaveCurve.ImageTransparentColor = Color.Moccasin;
+			Menu_SaveCurve.Name = "Menu_SaveCurve";
+			Menu_SaveCurve.RightToLeftAutoMirrorImage = true;
+			Menu_SaveCurve.Size = new Size(80, 42);
+			Menu_SaveCurve.Text = "Save Image";
+			Menu_SaveCurve.TextAlign = ContentAlignment.BottomCenter;
+			Menu_SaveCurve.TextImageRelation = TextImageRelation.ImageAboveText;
+			Menu_SaveCurve.Click += Menu_SaveCurve_Click;
+			ToolStripSeparator2.Name = "ToolStripSeparator2";
+			ToolStripSeparator2.Size = new Size(6, 48);
+			Menu_Start.AutoSize = false;
+			Menu_Start.BackColor = Color.Transparent;
+			Menu_Start.Enabled = false;
+			Menu_Start.Image = (Image)componentResourceManager.GetObject("Menu_Start.Image");
+			Menu_Start.ImageTransparentColor = Color.Moccasin;
+			Menu_Start.Name = "Menu_Start";
+			Menu_Start.RightToLeftAutoMirrorImage = true;
+			Menu_Start.Size = new Size(60, 42);
+			Menu_Start.Text = "Start";
+			Menu_Start.TextAlign = ContentAlignment.BottomCenter;
+			Menu_Start.TextImageRelation = TextImageRelation.ImageAboveText;
+			Menu_Start.Click += Menu_Start_Click;
+			Menu_Stop.AutoSize = false;
+			Menu_Stop.BackColor = Color.Transparent;
+			Menu_Stop.Enabled = false;
+			Menu_Stop.Image = (Image)componentResourceManager.GetObject("Menu_Stop.Image");
+			Menu_Stop.ImageTransparentColor = Color.Moccasin;
+			Menu_Stop.Name = "Menu_Stop";
+			Menu_Stop.RightToLeftAutoMirrorImage = true;
+			Menu_Stop.Size = new Size(60, 42);
+			Menu_Stop.Text = "Stop";
+			Menu_Stop.TextAlign = ContentAlignment.BottomCenter;
+			Menu_Stop.TextImageRelation = TextImageRelation.ImageAboveText;
+			Menu_Stop.Click += Menu_Stop_Click;
+			ToolStripSeparator1.Name = "ToolStripSeparator1";
+			ToolStripSeparator1.Size = new Size(6, 48);
+			Menu_stats.AutoSize = false;
+			Menu_stats.BackColor = Color.Transparent;
+			Menu_stats.Image = (Image)componentResourceManager.GetObject("Menu_stats.Image");
+			Menu_stats.ImageTransparentColor = Color.Moccasin;
+			Menu_stats.Name = "Menu_stats";
+			Menu_stats.Size = new Size(64, 42);
+			Menu_stats.Text = "Stats";
+			Menu_stats.TextAlign = ContentAlignment.BottomCenter;
+			Menu_stats.TextImageRelation = TextImageRelation.ImageAboveText;
+			Menu_stats.Click += Menu_stats_Click;
+			Menu_Cursor.AutoSize = false;
+			Menu_Cursor.BackColor = Color.Transparent;
+			Menu_Cursor.Image = (Image)componentResourceManager.GetObject("Menu_Cursor.Image");
+			Menu_Cursor.ImageTransparentColor = Color.Moccasin;
+			Menu_Cursor.Name = "Menu_Cursor";
+			Menu_Cursor.Size = new Size(64, 42);
+			Menu_Cursor.Text = "Cursor";
+			Menu_Cursor.TextAlign = ContentAlignment.BottomCenter;
+			Menu_Cursor.TextImageRelation = TextImageRelation.ImageAboveText;
+			Menu_Cursor.Click += Menu_Cursor_Click;
+			toolStripSeparator4.Name = "toolStripSeparator4";
+			toolStripSeparator4.Size = new Size(6, 48);
+			Meun_Option.AutoSize = false;
+			Meun_Option.BackColor = Color.Transparent;
+			Meun_Option.DropDownButtonWidth = 20;
+			ToolStripItem[] dropDownItems = new ToolStripItem[2]
+			{
+				Menu_Option_Display,
+				Menu_Option_Cal
+			};
+			Meun_Option.DropDownItems.AddRange(dropDownItems);
+			Meun_Option.Image = (Image)componentResourceManager.GetObject("Meun_Option.Image");
+			Meun_Option.ImageTransparentColor = Color.Moccasin;
+			Meun_Option.Name = "Meun_Option";
+			Meun_Option.Size = new Size(72, 42);
+			Meun_Option.Text = "Opition";
+			Meun_Option.TextAlign = ContentAlignment.BottomCenter;
+			Meun_Option.TextImageRelation = TextImageRelation.ImageAboveText;
+			Menu_Option_Display.BackColor = Color.Transparent;
+			Menu_Option_Display.Name = "Menu_Option_Display";
+			Menu_Option_Display.Size = new Size(159, 22);
+			Menu_Option_Display.Text = "Curve Settings";
+			Menu_Option_Display.Click += Menu_Option_Display_Click;
+			Menu_Option_Cal.BackColor = Color.Transparent;
+			Menu_Option_Cal.Enabled = false;
+			Menu_Option_Cal.Name = "Menu_Option_Cal";
+			Menu_Option_Cal.Size = new Size(159, 22);
+			Menu_Option_Cal.Text = "Calibration";
+			Menu_Option_Cal.Click += Menu_Option_Cal_Click;
+			Meun_Tool.AutoSize = false;
+			Meun_Tool.BackColor = Color.Transparent;
+			Meun_Tool.DropDownButtonWidth = 20;
+			ToolStripItem[] dropDownItems2 = new ToolStripItem[1]
+			{
+				Menu_Tool_Batt
+			};
+			Meun_Tool.DropDownItems.AddRange(dropDownItems2);
+			Meun_Tool.Image = (Image)componentResourceManager.GetObject("Meun_Tool.Image");
+			Meun_Tool.ImageTransparentColor = Color.Moccasin;
+			Meun_Tool.Name = "Meun_Tool";
+			Meun_Tool.Size = new Size(72, 42);
+			Meun_Tool.Text = "Tools";
+			Meun_Tool.TextAlign = ContentAlignment.BottomCenter;
+			Meun_Tool.TextImageRelation = TextImageRelation.ImageAboveText;
+			Menu_Tool_Batt.BackColor = Color.Transparent;
+			Menu_Tool_Batt.Name = "Menu_Tool_Batt";
+			Menu_Tool_Batt.Size = new Size(203, 22);
+			Menu_Tool_Batt.Text = "Battery Life Calculator";
+			Menu_Tool_Batt.Click += Menu_Tool_Batt_Click;
+			Menu_Language.AutoSize = false;
+			Menu_Language.BackColor = Color.Transparent;
+			Menu_Language.DropDownButtonWidth = 20;
+			ToolStripItem[] dropDownItems3 = new ToolStripItem[3]
+			{
+				Menu_Language_English,
+				Menu_Language_SCh,
+				Menu_Language_Jap
+			};
+			Menu_Language.DropDownItems.AddRange(dropDownItems3);
+			Menu_Language.Image = (Image)componentResourceManager.GetObject("Menu_Language.Image");
+			Menu_Language.ImageTransparentColor = Color.Moccasin;
+			Menu_Language.Name = "Menu_Language";
+			Menu_Language.Size = new Size(72, 42);
+			Menu_Language.Text = "语言";
+			Menu_Language.TextAlign = ContentAlignment.BottomCenter;
+			Menu_Language.TextImageRelation = TextImageRelation.ImageAboveText;
+			Menu_Language_English.BackColor = Color.Transparent;
+			Menu_Language_English.Checked = true;
+			Menu_Language_English.CheckState = CheckState.Checked;
+			Menu_Language_English.Name = "Menu_Language_English";
+			Menu_Language_English.Size = new Size(117, 22);
+			Menu_Language_English.Text = "English";
+			Menu_Language_English.Click += Menu_Language_English_Click;
+			Menu_Language_SCh.BackColor = Color.Transparent;
+			Menu_Language_SCh.Name = "Menu_Language_SCh";
+			Menu_Language_SCh.Size = new Size(117, 22);
+			Menu_Language_SCh.Text = "中文";
+			Menu_Language_SCh.Click += Menu_Language_SCh_Click;
+			Menu_Language_Jap.BackColor = Color.Transparent;
+			Menu_Language_Jap.Enabled = false;
+			Menu_Language_Jap.Name = "Menu_Language_Jap";
+			Menu_Language_Jap.Size = new Size(117, 22);
+			Menu_Language_Jap.Text = "日本語";
+			Menu_Language_Jap.Visible = false;
+			Menu_Language_Jap.Click += Menu_Language_Jap_Click;
+			Menu_Help.AutoSize = false;
+			Menu_Help.BackColor = Color.Transparent;
+			Menu_Help.DropDownButtonWidth = 20;
+			ToolStripItem[] dropDownItems4 = new ToolStripItem[2]
+			{
+				Menu_Help_Help,
+				Menu_Help_About
+			};
+			Menu_Help.DropDownItems.AddRange(dropDownItems4);
+			Menu_Help.Image = (Image)componentResourceManager.GetObject("Menu_Help.Image");
+			Menu_Help.ImageTransparentColor = Color.Moccasin;
+			Menu_Help.Name = "Menu_Help";
+			Menu_Help.Size = new Size(72, 42);
+			Menu_Help.Text = "Help";
+			Menu_Help.TextAlign = ContentAlignment.BottomCenter;
+			Menu_Help.TextImageRelation = TextImageRelation.ImageAboveText;
+			Menu_Help_Help.BackColor = Color.Transparent;
+			Menu_Help_Help.Name = "Menu_Help_Help";
+			Menu_Help_Help.Size = new Size(111, 22);
+			Menu_Help_Help.Text = "Help";
+			Menu_Help_Help.Click += Menu_Help_Help_Click;
+			Menu_Help_About.BackColor = Color.Transparent;
+			Menu_Help_About.Name = "Menu_Help_About";
+			Menu_Help_About.Size = new Size(111, 22);
+			Menu_Help_About.Text = "About";
+			Menu_Help_About.Click += Menu_Help_About_Click;
+
+			SSlogo.Alignment = ToolStripItemAlignment.Right;
+			SSlogo.AutoSize = false;
+			SSlogo.BackColor = Color.Transparent;
+			SSlogo.DisplayStyle = ToolStripItemDisplayStyle.Image;
+			SSlogo.Image = (Image)componentResourceManager.GetObject("SSlogo.Image");
+			SSlogo.ImageScaling = ToolStripItemImageScaling.None;
+			SSlogo.IsLink = true;
+			SSlogo.LinkBehavior = LinkBehavior.NeverUnderline;
+			SSlogo.LinkColor = Color.Transparent;
+			SSlogo.Name = "SSlogo";
+			SSlogo.Size = new Size(100, 42);
+			SSlogo.Click += SSlogo_Click;
+			Menu_FA.Alignment = ToolStripItemAlignment.Right;
+			Menu_FA.AutoSize = false;
+			Menu_FA.BackColor = Color.Transparent;
+			Menu_FA.Image = (Image)componentResourceManager.GetObject("Menu_FA.Image");
+			Menu_FA.ImageTransparentColor = Color.Moccasin;
+			Menu_FA.Name = "Menu_FA";
+			Menu_FA.Size = new Size(96, 37);
+			Menu_FA.Text = "FA Parameters";
+			Menu_FA.TextAlign = ContentAlignment.BottomCenter;
+			Menu_FA.TextImageRelation = TextImageRelation.ImageAboveText;
+			Menu_FA.Click += Menu_FA_Click;
+			Main_Panel.Controls.Add(Main_Split);
+			Main_Panel.Controls.Add(Main_Tool);
+			Main_Panel.Dock = DockStyle.Fill;
+			Main_Panel.Location = new Point(0, 0);
+			Main_Panel.Name = "Main_Panel";
+			Main_Panel.Size = new Size(1008, 729);
+			Main_Panel.TabIndex = 19;
+			Main_Split.Dock = DockStyle.Fill;
+			Main_Split.FixedPanel = FixedPanel.Panel1;
+			Main_Split.IsSplitterFixed = true;
+			Main_Split.Location = new Point(0, 48);
+			Main_Split.Name = "Main_Split";
+			Main_Split.Panel1.Controls.Add(groupBox2);
+			Main_Split.Panel1.Controls.Add(panel18);
+			Main_Split.Panel1.Controls.Add(Main_Strip);
+			Main_Split.Panel1.Controls.Add(panel17);
+			Main_Split.Panel1.Controls.Add(tabControl_mode);
+			Main_Split.Panel2.BackColor = SystemColors.ControlDark;
+			Main_Split.Panel2.Controls.Add(splitContainer1);
+			Main_Split.Panel2.Font = new Font("Microsoft Sans Serif", 9f);
+			Main_Split.Size = new Size(1008, 681);
+			Main_Split.SplitterDistance = 240;
+			Main_Split.TabIndex = 3;
+			Main_Split.TabStop = false;
+			groupBox2.Controls.Add(panel8);
+			groupBox2.Dock = DockStyle.Fill;
+			groupBox2.Location = new Point(0, 514);
+			groupBox2.Name = "groupBox2";
+			groupBox2.Size = new Size(240, 145);
+			groupBox2.TabIndex = 19;
+			groupBox2.TabStop = false;
+			groupBox2.Text = "Results";
+			panel8.AutoScroll = true;
+			panel8.Controls.Add(tableLayoutPanel1);
+			panel8.Dock = DockStyle.Fill;
+			panel8.Location = new Point(3, 19);
+			panel8.Name = "panel8";
+			panel8.Size = new Size(234, 123);
+			panel8.TabIndex = 0;
+			tableLayoutPanel1.BackColor = Color.Transparent;
+			tableLayoutPanel1.CellBorderStyle = TableLayoutPanelCellBorderStyle.InsetDouble;
+			tableLayoutPanel1.ColumnCount = 1;
+			tableLayoutPanel1.ColumnStyles.Add(new ColumnStyle());
+			tableLayoutPanel1.Controls.Add(tableLayoutPanel6, 0, 1);
+			tableLayoutPanel1.Controls.Add(tableLayoutPanel5, 0, 2);
+			tableLayoutPanel1.Controls.Add(tableLayoutPanel4, 0, 3);
+			tableLayoutPanel1.Controls.Add(tableLayoutPanel3, 0, 4);
+			tableLayoutPanel1.Controls.Add(tableLayoutPanel2, 0, 0);
+			tableLayoutPanel1.Dock = DockStyle.Top;
+			tableLayoutPanel1.Location = new Point(0, 0);
+			tableLayoutPanel1.Name = "tableLayoutPanel1";
+			tableLayoutPanel1.RowCount = 5;
+			tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Percent, 20f));
+			tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Percent, 20f));
+			tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Percent, 20f));
+			tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Percent, 20f));
+			tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Percent, 20f));
+			tableLayoutPanel1.Size = new Size(217, 400);
+			tableLayoutPanel1.TabIndex = 3;
+			tableLayoutPanel6.ColumnCount = 4;
+			tableLayoutPanel6.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 32f));
+			tableLayoutPanel6.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 30f));
+			tableLayoutPanel6.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 38f));
+			tableLayoutPanel6.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 22f));
+			tableLayoutPanel6.Controls.Add(V_A, 2, 2);
+			tableLayoutPanel6.Controls.Add(label43, 1, 2);
+			tableLayoutPanel6.Controls.Add(V_R, 0, 2);
+			tableLayoutPanel6.Controls.Add(V_L, 2, 1);
+			tableLayoutPanel6.Controls.Add(label46, 1, 1);
+			tableLayoutPanel6.Controls.Add(V_H, 2, 0);
+			tableLayoutPanel6.Controls.Add(label48, 1, 0);
+			tableLayoutPanel6.Controls.Add(label49, 0, 0);
+			tableLayoutPanel6.Dock = DockStyle.Fill;
+			tableLayoutPanel6.Location = new Point(6, 85);
+			tableLayoutPanel6.Name = "tableLayoutPanel6";
+			tableLayoutPanel6.RowCount = 3;
+			tableLayoutPanel6.RowStyles.Add(new RowStyle(SizeType.Percent, 33.33f));
+			tableLayoutPanel6.RowStyles.Add(new RowStyle(SizeType.Percent, 33.34f));
+			tableLayoutPanel6.RowStyles.Add(new RowStyle(SizeType.Percent, 33.33f));
+			tableLayoutPanel6.Size = new Size(222, 70);
+			tableLayoutPanel6.TabIndex = 9;
+			V_A.Dock = DockStyle.Fill;
+			V_A.Font = new Font("Microsoft YaHei UI", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
+			V_A.Location = new Point(127, 46);
+			V_A.Name = "V_A";
+			V_A.Size = new Size(70, 24);
+			V_A.TabIndex = 7;
+			V_A.TextAlign = ContentAlignment.MiddleRight;
+			label43.Dock = DockStyle.Fill;
+			label43.ImageAlign = ContentAlignment.MiddleRight;
+			label43.Location = new Point(67, 46);
+			label43.Name = "label43";
+			label43.Size = new Size(54, 24);
+			label43.TabIndex = 6;
+			label43.Text = "Ave:";
+			label43.TextAlign = ContentAlignment.MiddleRight;
+			V_R.Dock = DockStyle.Fill;
+			V_R.Font = new Font("Microsoft YaHei UI", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
+			V_R.Location = new Point(3, 46);
+			V_R.Name = "V_R";
+			V_R.Size = new Size(58, 24);
+			V_R.TabIndex = 5;
+			V_R.TextAlign = ContentAlignment.MiddleCenter;
+			V_L.Dock = DockStyle.Fill;
+			V_L.Font = new Font("Microsoft YaHei UI", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
+			V_L.Location = new Point(127, 23);
+			V_L.Name = "V_L";
+			V_L.Size = new Size(70, 23);
+			V_L.TabIndex = 4;
+			V_L.TextAlign = ContentAlignment.MiddleRight;
+			label46.Dock = DockStyle.Fill;
+			label46.ImageAlign = ContentAlignment.MiddleRight;
+			label46.Location = new Point(67, 23);
+			label46.Name = "label46";
+			label46.Size = new Size(54, 23);
+			label46.TabIndex = 3;
+			label46.Text = "Min:";
+			label46.TextAlign = ContentAlignment.MiddleRight;
+			V_H.Dock = DockStyle.Fill;
+			V_H.Font = new Font("Microsoft YaHei UI", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
+			V_H.Location = new Point(127, 0);
+			V_H.Name = "V_H";
+			V_H.Size = new Size(70, 23);
+			V_H.TabIndex = 2;
+			V_H.TextAlign = ContentAlignment.MiddleRight;
+			label48.Dock = DockStyle.Fill;
+			label48.ImageAlign = ContentAlignment.MiddleRight;
+			label48.Location = new Point(67, 0);
+			label48.Name = "label48";
+			label48.Size = new Size(54, 23);
+			label48.TabIndex = 1;
+			label48.Text = "Max:";
+			label48.TextAlign = ContentAlignment.MiddleRight;
+			label49.Dock = DockStyle.Fill;
+			label49.Font = new Font("Microsoft YaHei UI", 9f, FontStyle.Bold, GraphicsUnit.Point, 134);
+			label49.Location = new Point(3, 0);
+			label49.Name = "label49";
+			tableLayoutPanel6.SetRowSpan(label49, 2);
+			label49.Size = new Size(58, 46);
+			label49.TabIndex = 0;
+			label49.Text = "Voltage";
+			label49.TextAlign = ContentAlignment.MiddleCenter;
+			tableLayoutPanel5.ColumnCount = 4;
+			tableLayoutPanel5.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 32f));
+			tableLayoutPanel5.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 30f));
+			tableLayoutPanel5.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 38f));
+			tableLayoutPanel5.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 22f));
+			tableLayoutPanel5.Controls.Add(P_A, 2, 2);
+			tableLayoutPanel5.Controls.Add(label35, 1, 2);
+			tableLayoutPanel5.Controls.Add(P_R, 0, 2);
+			tableLayoutPanel5.Controls.Add(P_L, 2, 1);
+			tableLayoutPanel5.Controls.Add(label38, 1, 1);
+			tableLayoutPanel5.Controls.Add(P_H, 2, 0);
+			tableLayoutPanel5.Controls.Add(label40, 1, 0);
+			tableLayoutPanel5.Controls.Add(label41, 0, 0);
+			tableLayoutPanel5.Dock = DockStyle.Fill;
+			tableLayoutPanel5.Location = new Point(6, 164);
+			tableLayoutPanel5.Name = "tableLayoutPanel5";
+			tableLayoutPanel5.RowCount = 3;
+			tableLayoutPanel5.RowStyles.Add(new RowStyle(SizeType.Percent, 33.33f));
+			tableLayoutPanel5.RowStyles.Add(new RowStyle(SizeType.Percent, 33.34f));
+			tableLayoutPanel5.RowStyles.Add(new RowStyle(SizeType.Percent, 33.33f));
+			tableLayoutPanel5.Size = new Size(222, 70);
+			tableLayoutPanel5.TabIndex = 8;
+			P_A.Dock = DockStyle.Fill;
+			P_A.Font = new Font("Microsoft YaHei UI", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
+			P_A.Location = new Point(127, 46);
+			P_A.Name = "P_A";
+			P_A.Size = new Size(70, 24);
+			P_A.TabIndex = 7;
+			P_A.TextAlign = ContentAlignment.MiddleRight;
+			label35.Dock = DockStyle.Fill;
+			label35.ImageAlign = ContentAlignment.MiddleRight;
+			label35.Location = new Point(67, 46);
+			label35.Name = "label35";
+			label35.Size = new Size(54, 24);
+			label35.TabIndex = 6;
+			label35.Text = "Ave:";
+			label35.TextAlign = ContentAlignment.MiddleRight;
+			P_R.Dock = DockStyle.Fill;
+			P_R.Font = new Font("Microsoft YaHei UI", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
+			P_R.Location = new Point(3, 46);
+			P_R.Name = "P_R";
+			P_R.Size = new Size(58, 24);
+			P_R.TabIndex = 5;
+			P_R.TextAlign = ContentAlignment.MiddleCenter;
+			P_L.Dock = DockStyle.Fill;
+			P_L.Font = new Font("Microsoft YaHei UI", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
+			P_L.Location = new Point(127, 23);
+			P_L.Name = "P_L";
+			P_L.Size = new Size(70, 23);
+			P_L.TabIndex = 4;
+			P_L.TextAlign = ContentAlignment.MiddleRight;
+			label38.Dock = DockStyle.Fill;
+			label38.ImageAlign = ContentAlignment.MiddleRight;
+			label38.Location = new Point(67, 23);
+			label38.Name = "label38";
+			label38.Size = new Size(54, 23);
+			label38.TabIndex = 3;
+			label38.Text = "Min:";
+			label38.TextAlign = ContentAlignment.MiddleRight;
+			P_H.Dock = DockStyle.Fill;
+			P_H.Font = new Font("Microsoft YaHei UI", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
+			P_H.Location = new Point(127, 0);
+			P_H.Name = "P_H";
+			P_H.Size = new Size(70, 23);
+			P_H.TabIndex = 2;
+			P_H.TextAlign = ContentAlignment.MiddleRight;
+			label40.Dock = DockStyle.Fill;
+			label40.ImageAlign = ContentAlignment.MiddleRight;
+			label40.Location = new Point(67, 0);
+			label40.Name = "label40";
+			label40.Size = new Size(54, 23);
+			label40.TabIndex = 1;
+			label40.Text = "Max:";
+			label40.TextAlign = ContentAlignment.MiddleRight;
+			label41.Dock = DockStyle.Fill;
+			label41.Font = new Font("Microsoft YaHei UI", 9f, FontStyle.Bold, GraphicsUnit.Point, 134);
+			label41.Location = new Point(3, 0);
+			label41.Name = "label41";
+			tableLayoutPanel5.SetRowSpan(label41, 2);
+			label41.Size = new Size(58, 46);
+			label41.TabIndex = 0;
+			label41.Text = "Power";
+			label41.TextAlign = ContentAlignment.MiddleCenter;
+			tableLayoutPanel4.ColumnCount = 4;
+			tableLayoutPanel4.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 32f));
+			tableLayoutPanel4.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 30f));
+			tableLayoutPanel4.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 38f));
+			tableLayoutPanel4.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 22f));
+			tableLayoutPanel4.Controls.Add(label8, 1, 2);
+			tableLayoutPanel4.Controls.Add(label3, 1, 0);
+			tableLayoutPanel4.Controls.Add(CHARGE_R, 0, 2);
+			tableLayoutPanel4.Controls.Add(label29, 2, 2);
+			tableLayoutPanel4.Controls.Add(label33, 0, 0);
+			tableLayoutPanel4.Controls.Add(radio_Charge1, 2, 0);
+			tableLayoutPanel4.Controls.Add(radio_Charge2, 2, 1);
+			tableLayoutPanel4.Dock = DockStyle.Fill;
+			tableLayoutPanel4.Location = new Point(6, 243);
+			tableLayoutPanel4.Name = "tableLayoutPanel4";
+			tableLayoutPanel4.RowCount = 3;
+			tableLayoutPanel4.RowStyles.Add(new RowStyle(SizeType.Percent, 33.33f));
+			tableLayoutPanel4.RowStyles.Add(new RowStyle(SizeType.Percent, 33.34f));
+			tableLayoutPanel4.RowStyles.Add(new RowStyle(SizeType.Percent, 33.33f));
+			tableLayoutPanel4.Size = new Size(222, 70);
+			tableLayoutPanel4.TabIndex = 7;
+			label8.Dock = DockStyle.Fill;
+			label8.ImageAlign = ContentAlignment.MiddleRight;
+			label8.Location = new Point(67, 46);
+			label8.Name = "label8";
+			label8.Size = new Size(54, 24);
+			label8.TabIndex = 7;
+			label8.Text = "Time:";
+			label8.TextAlign = ContentAlignment.MiddleRight;
+			label3.Dock = DockStyle.Fill;
+			label3.ImageAlign = ContentAlignment.MiddleRight;
+			label3.Location = new Point(67, 0);
+			label3.Name = "label3";
+			tableLayoutPanel4.SetRowSpan(label3, 2);
+			label3.Size = new Size(54, 46);
+			label3.TabIndex = 6;
+			label3.Text = "Unit:";
+			label3.TextAlign = ContentAlignment.MiddleRight;
+			CHARGE_R.Dock = DockStyle.Fill;
+			CHARGE_R.Font = new Font("Microsoft YaHei UI", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
+			CHARGE_R.Location = new Point(3, 46);
+			CHARGE_R.Name = "CHARGE_R";
+			CHARGE_R.Size = new Size(58, 24);
+			CHARGE_R.TabIndex = 5;
+			CHARGE_R.TextAlign = ContentAlignment.MiddleCenter;
+			label29.Dock = DockStyle.Fill;
+			label29.Font = new Font("Microsoft YaHei UI", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
+			label29.Location = new Point(127, 46);
+			label29.Name = "label29";
+			label29.Size = new Size(70, 24);
+			label29.TabIndex = 4;
+			label29.Text = "0h0min0s";
+			label29.TextAlign = ContentAlignment.MiddleRight;
+			label33.Dock = DockStyle.Fill;
+			label33.Font = new Font("Microsoft YaHei UI", 9f, FontStyle.Bold, GraphicsUnit.Point, 134);
+			label33.Location = new Point(3, 0);
+			label33.Name = "label33";
+			tableLayoutPanel4.SetRowSpan(label33, 2);
+			label33.Size = new Size(58, 46);
+			label33.TabIndex = 0;
+			label33.Text = "Charge";
+			label33.TextAlign = ContentAlignment.MiddleCenter;
+			radio_Charge1.Checked = true;
+			radio_Charge1.Dock = DockStyle.Right;
+			radio_Charge1.Font = new Font("Microsoft YaHei UI", 7.5f);
+			radio_Charge1.Location = new Point(142, 3);
+			radio_Charge1.Name = "radio_Charge1";
+			radio_Charge1.Size = new Size(55, 17);
+			radio_Charge1.TabIndex = 8;
+			radio_Charge1.TabStop = true;
+			radio_Charge1.Text = "( C ) ";
+			radio_Charge1.UseVisualStyleBackColor = true;
+			radio_Charge1.CheckedChanged += radio_Charge1_CheckedChanged;
+			radio_Charge2.Dock = DockStyle.Right;
+			radio_Charge2.Font = new Font("Microsoft YaHei UI", 7.5f);
+			radio_Charge2.Location = new Point(142, 26);
+			radio_Charge2.Name = "radio_Charge2";
+			radio_Charge2.Size = new Size(55, 17);
+			radio_Charge2.TabIndex = 9;
+			radio_Charge2.Text = "( Ah ) ";
+			radio_Charge2.UseVisualStyleBackColor = true;
+			radio_Charge2.CheckedChanged += radio_Charge1_CheckedChanged;
+			tableLayoutPanel3.ColumnCount = 4;
+			tableLayoutPanel3.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 32f));
+			tableLayoutPanel3.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 30f));
+			tableLayoutPanel3.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 38f));
+			tableLayoutPanel3.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 22f));
+			tableLayoutPanel3.Controls.Add(label12, 1, 2);
+			tableLayoutPanel3.Controls.Add(label9, 1, 0);
+			tableLayoutPanel3.Controls.Add(E_R, 0, 2);
+			tableLayoutPanel3.Controls.Add(label21, 2, 2);
+			tableLayoutPanel3.Controls.Add(label25, 0, 0);
+			tableLayoutPanel3.Controls.Add(radio_Power1, 2, 0);
+			tableLayoutPanel3.Controls.Add(radio_Power2, 2, 1);
+			tableLayoutPanel3.Dock = DockStyle.Fill;
+			tableLayoutPanel3.Location = new Point(6, 322);
+			tableLayoutPanel3.Name = "tableLayoutPanel3";
+			tableLayoutPanel3.RowCount = 3;
+			tableLayoutPanel3.RowStyles.Add(new RowStyle(SizeType.Percent, 33.33f));
+			tableLayoutPanel3.RowStyles.Add(new RowStyle(SizeType.Percent, 33.34f));
+			tableLayoutPanel3.RowStyles.Add(new RowStyle(SizeType.Percent, 33.33f));
+			tableLayoutPanel3.Size = new Size(222, 72);
+			tableLayoutPanel3.TabIndex = 6;
+			label12.Dock = DockStyle.Fill;
+			label12.ImageAlign = ContentAlignment.MiddleRight;
+			label12.Location = new Point(67, 47);
+			label12.Name = "label12";
+			label12.Size = new Size(54, 25);
+			label12.TabIndex = 7;
+			label12.Text = "Time:";
+			label12.TextAlign = ContentAlignment.MiddleRight;
+			label9.Dock = DockStyle.Fill;
+			label9.ImageAlign = ContentAlignment.MiddleRight;
+			label9.Location = new Point(67, 0);
+			label9.Name = "label9";
+			tableLayoutPanel3.SetRowSpan(label9, 2);
+			label9.Size = new Size(54, 47);
+			label9.TabIndex = 6;
+			label9.Text = "Unit:";
+			label9.TextAlign = ContentAlignment.MiddleRight;
+			E_R.Dock = DockStyle.Fill;
+			E_R.Font = new Font("Microsoft YaHei UI", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
+			E_R.Location = new Point(3, 47);
+			E_R.Name = "E_R";
+			E_R.Size = new Size(58, 25);
+			E_R.TabIndex = 5;
+			E_R.TextAlign = ContentAlignment.MiddleCenter;
+			label21.Dock = DockStyle.Fill;
+			label21.Font = new Font("Microsoft YaHei UI", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
+			label21.Location = new Point(127, 47);
+			label21.Name = "label21";
+			label21.Size = new Size(70, 25);
+			label21.TabIndex = 4;
+			label21.Text = "0h0min0s";
+			label21.TextAlign = ContentAlignment.MiddleRight;
+			label25.Dock = DockStyle.Fill;
+			label25.Font = new Font("Microsoft YaHei UI", 9f, FontStyle.Bold, GraphicsUnit.Point, 134);
+			label25.Location = new Point(3, 0);
+			label25.Name = "label25";
+			tableLayoutPanel3.SetRowSpan(label25, 2);
+			label25.Size = new Size(58, 47);
+			label25.TabIndex = 0;
+			label25.Text = "Energy";
+			label25.TextAlign = ContentAlignment.MiddleCenter;
+			radio_Power1.Checked = true;
+			radio_Power1.Dock = DockStyle.Right;
+			radio_Power1.Font = new Font("Microsoft YaHei UI", 7.5f);
+			radio_Power1.Location = new Point(142, 3);
+			radio_Power1.Name = "radio_Power1";
+			radio_Power1.Size = new Size(55, 17);
+			radio_Power1.TabIndex = 8;
+			radio_Power1.TabStop = true;
+			radio_Power1.Text = "( J ) ";
+			radio_Power1.UseVisualStyleBackColor = true;
+			radio_Power1.CheckedChanged += radio_Power1_CheckedChanged;
+			radio_Power2.Dock = DockStyle.Right;
+			radio_Power2.Font = new Font("Microsoft YaHei UI", 7.5f);
+			radio_Power2.Location = new Point(142, 26);
+			radio_Power2.Name = "radio_Power2";
+			radio_Power2.Size = new Size(55, 18);
+			radio_Power2.TabIndex = 9;
+			radio_Power2.Text = "( Wh ) ";
+			radio_Power2.UseVisualStyleBackColor = true;
+			radio_Power2.CheckedChanged += radio_Power1_CheckedChanged;
+			tableLayoutPanel2.ColumnCount = 4;
+			tableLayoutPanel2.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 32f));
+			tableLayoutPanel2.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 30f));
+			tableLayoutPanel2.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 38f));
+			tableLayoutPanel2.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 22f));
+			tableLayoutPanel2.Controls.Add(C_A, 2, 2);
+			tableLayoutPanel2.Controls.Add(label16, 1, 2);
+			tableLayoutPanel2.Controls.Add(C_R, 0, 2);
+			tableLayoutPanel2.Controls.Add(C_L, 2, 1);
+			tableLayoutPanel2.Controls.Add(label13, 1, 1);
+			tableLayoutPanel2.Controls.Add(C_H, 2, 0);
+			tableLayoutPanel2.Controls.Add(label11, 1, 0);
+			tableLayoutPanel2.Controls.Add(label10, 0, 0);
+			tableLayoutPanel2.Dock = DockStyle.Fill;
+			tableLayoutPanel2.Location = new Point(6, 6);
+			tableLayoutPanel2.Name = "tableLayoutPanel2";
+			tableLayoutPanel2.RowCount = 3;
+			tableLayoutPanel2.RowStyles.Add(new RowStyle(SizeType.Percent, 33.33f));
+			tableLayoutPanel2.RowStyles.Add(new RowStyle(SizeType.Percent, 33.34f));
+			tableLayoutPanel2.RowStyles.Add(new RowStyle(SizeType.Percent, 33.33f));
+			tableLayoutPanel2.Size = new Size(222, 70);
+			tableLayoutPanel2.TabIndex = 4;
+			C_A.Dock = DockStyle.Fill;
+			C_A.Font = new Font("Microsoft YaHei UI", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
+			C_A.Location = new Point(127, 46);
+			C_A.Name = "C_A";
+			C_A.Size = new Size(70, 24);
+			C_A.TabIndex = 7;
+			C_A.TextAlign = ContentAlignment.MiddleRight;
+			label16.Dock = DockStyle.Fill;
+			label16.ImageAlign = ContentAlignment.MiddleRight;
+			label16.Location = new Point(67, 46);
+			label16.Name = "label16";
+			label16.Size = new Size(54, 24);
+			label16.TabIndex = 6;
+			label16.Text = "Ave:";
+			label16.TextAlign = ContentAlignment.MiddleRight;
+			C_R.Dock = DockStyle.Fill;
+			C_R.Font = new Font("Microsoft YaHei UI", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
+			C_R.Location = new Point(3, 46);
+			C_R.Name = "C_R";
+			C_R.Size = new Size(58, 24);
+			C_R.TabIndex = 5;
+			C_R.TextAlign = ContentAlignment.MiddleCenter;
+			C_L.Dock = DockStyle.Fill;
+			C_L.Font = new Font("Microsoft YaHei UI", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
+			C_L.Location = new Point(127, 23);
+			C_L.Name = "C_L";
+			C_L.Size = new Size(70, 23);
+			C_L.TabIndex = 4;
+			C_L.TextAlign = ContentAlignment.MiddleRight;
+			label13.Dock = DockStyle.Fill;
+			label13.ImageAlign = ContentAlignment.MiddleRight;
+			label13.Location = new Point(67, 23);
+			label13.Name = "label13";
+			label13.Size = new Size(54, 23);
+			label13.TabIndex = 3;
+			label13.Text = "Min:";
+			label13.TextAlign = ContentAlignment.MiddleRight;
+			C_H.Dock = DockStyle.Fill;
+			C_H.Font = new Font("Microsoft YaHei UI", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 134);
+			C_H.Location = new Point(127, 0);
+			C_H.Name = "C_H";
+			C_H.Size = new Size(70, 23);
+			C_H.TabIndex = 2;
+			C_H.TextAlign = ContentAlignment.MiddleRight;
+			label11.Dock = DockStyle.Fill;
+			label11.ImageAlign = ContentAlignment.MiddleRight;
+			label11.Location = new Point(67, 0);
+			label11.Name = "label11";
+			label11.Size = new Size(54, 23);
+			label11.TabIndex = 1;
+			label11.Text = "Max:";
+			label11.TextAlign = ContentAlignment.MiddleRight;
+			label10.Dock = DockStyle.Fill;
+			label10.Font = new Font("Microsoft YaHei UI", 9f, FontStyle.Bold, GraphicsUnit.Point, 134);
+			label10.Location = new Point(3, 0);
+			label10.Name = "label10";
+			tableLayoutPanel2.SetRowSpan(label10, 2);
+			label10.Size = new Size(58, 46);
+			label10.TabIndex = 0;
+			label10.Text = "Current";
+			label10.TextAlign = ContentAlignment.MiddleCenter;
+			panel18.Dock = DockStyle.Top;
+			panel18.Location = new Point(0, 504);
+			panel18.Name = "panel18";
+			panel18.Size = new Size(240, 10);
+			panel18.TabIndex = 23;
+			Main_Strip.Items.AddRange(new ToolStripItem[1]
+			{
+				TIP1
+			});
+			Main_Strip.Location = new Point(0, 659);
+			Main_Strip.Name = "Main_Strip";
+			Main_Strip.Padding = new Padding(2, 0, 33, 0);
+			Main_Strip.Size = new Size(240, 22);
+			Main_Strip.SizingGrip = false;
+			Main_Strip.TabIndex = 20;
+			Main_Strip.Text = "Main_Strip";
+			TIP1.BackColor = Color.Transparent;
+			TIP1.BackgroundImageLayout = ImageLayout.None;
+			TIP1.Image = (Image)componentResourceManager.GetObject("TIP1.Image");
+			TIP1.ImageTransparentColor = Color.Transparent;
+			TIP1.Name = "TIP1";
+			TIP1.Size = new Size(100, 17);
+			TIP1.Text = "Unconnected";
+			panel17.Dock = DockStyle.Top;
+			panel17.Location = new Point(0, 500);
+			panel17.Name = "panel17";
+			panel17.Size = new Size(240, 4);
+			panel17.TabIndex = 22;
+			tabControl_mode.Controls.Add(tabPage_analizer);
+			tabControl_mode.Controls.Add(tabPage_logger);
+			tabControl_mode.Dock = DockStyle.Top;
+			tabControl_mode.Location = new Point(0, 0);
+			tabControl_mode.Margin = new Padding(0);
+			tabControl_mode.Name = "tabControl_mode";
+			tabControl_mode.Padding = new Point(0, 0);
+			tabControl_mode.SelectedIndex = 0;
+			tabControl_mode.Size = new Size(240, 500);
+			tabControl_mode.SizeMode = TabSizeMode.Fixed;
+			tabControl_mode.TabIndex = 24;
+			tabControl_mode.TabStop = false;
+			tabControl_mode.SelectedIndexChanged += tabControl_mode_SelectedIndexChanged;
+			tabPage_analizer.BackColor = SystemColors.Control;
+			tabPage_analizer.Controls.Add(Display_Status);
+			tabPage_analizer.Controls.Add(panel16);
+			tabPage_analizer.Controls.Add(groupBox1);
+			tabPage_analizer.Location = new Point(4, 26);
+			tabPage_analizer.Margin = new Padding(0);
+			tabPage_analizer.Name = "tabPage_analizer";
+			tabPage_analizer.Size = new Size(232, 470);
+			tabPage_analizer.TabIndex = 0;
+			tabPage_analizer.Text = "分析模式";
+			Display_Status.Controls.Add(combo_Power);
+			Display_Status.Controls.Add(Check_Power);
+			Display_Status.Controls.Add(trackBar_Power);
+			Display_Status.Controls.Add(combo_Voltage);
+			Display_Status.Controls.Add(Check_Voltage);
+			Display_Status.Controls.Add(combo_Current);
+			Display_Status.Controls.Add(Check_Current);
+			Display_Status.Controls.Add(label4);
+			Display_Status.Controls.Add(combo_Time);
+			Display_Status.Controls.Add(trackBar_Time);
+			Display_Status.Controls.Add(trackBar_Current);
+			Display_Status.Controls.Add(trackBar_Voltage);
+			Display_Status.Dock = DockStyle.Bottom;
+			Display_Status.Location = new Point(0, 8);
+			Display_Status.Name = "Display_Status";
+			Display_Status.Size = new Size(232, 312);
+			Display_Status.TabIndex = 15;
+			Display_Status.TabStop = false;
+			Display_Status.Text = "Curve";
+			combo_Power.DropDownStyle = ComboBoxStyle.DropDownList;
+			combo_Power.FormattingEnabled = true;
+			object[] items2 = new object[32]
+			{
+				"1nW",
+				"2nW",
+				"5nW",
+				"10nW",
+				"20nW",
+				"50nW",
+				"100nW",
+				"200nW",
+				"500nW",
+				"1μW",
+				"2μW",
+				"5μW",
+				"10μW",
+				"20μW",
+				"50μW",
+				"100μW",
+				"200μW",
+				"500μW",
+				"1mW",
+				"2mW",
+				"5mW",
+				"10mW",
+				"20mW",
+				"50mW",
+				"100mW",
+				"200mW",
+				"500mW",
+				"1W",
+				"2W",
+				"5W",
+				"10W",
+				"20W"
+			};
+			combo_Power.Items.AddRange(items2);
+			combo_Power.Location = new Point(13, 252);
+			combo_Power.Name = "combo_Power";
+			combo_Power.Size = new Size(90, 25);
+			combo_Power.TabIndex = 31;
+			combo_Power.TabStop = false;
+			combo_Power.SelectedIndexChanged += combo_Power_SelectedIndexChanged;
+			Check_Power.AutoSize = true;
+			Check_Power.Checked = true;
+			Check_Power.CheckState = CheckState.Checked;
+			Check_Power.Location = new Point(122, 254);
+			Check_Power.Name = "Check_Power";
+			Check_Power.Size = new Size(89, 21);
+			Check_Power.TabIndex = 32;
+			Check_Power.TabStop = false;
+			Check_Power.Text = "Power(Div)";
+			Check_Power.UseVisualStyleBackColor = true;
+			Check_Power.CheckedChanged += Check_Power_CheckedChanged;
+			trackBar_Power.LargeChange = 1;
+			trackBar_Power.Location = new Point(8, 272);
+			trackBar_Power.Maximum = 0;
+			trackBar_Power.Minimum = -31;
+			trackBar_Power.Name = "trackBar_Power";
+			trackBar_Power.Size = new Size(220, 45);
+			trackBar_Power.TabIndex = 33;
+			trackBar_Power.TabStop = false;
+			trackBar_Power.TickStyle = TickStyle.Both;
+			trackBar_Power.Scroll += trackBar_Power_Scroll;
+			combo_Voltage.DropDownStyle = ComboBoxStyle.DropDownList;
+			combo_Voltage.FormattingEnabled = true;
+			object[] items3 = new object[13]
+			{
+				"1mV",
+				"2mV",
+				"5mV",
+				"10mV",
+				"20mV",
+				"50mV",
+				"100mV",
+				"200mV",
+				"500mV",
+				"1V",
+				"2V",
+				"5V",
+				"10V"
+			};
+			combo_Voltage.Items.AddRange(items3);
+			combo_Voltage.Location = new Point(13, 177);
+			combo_Voltage.Name = "combo_Voltage";
+			combo_Voltage.Size = new Size(90, 25);
+			combo_Voltage.TabIndex = 0;
+			combo_Voltage.TabStop = false;
+			combo_Voltage.SelectedIndexChanged += combo_Voltage_SelectedIndexChanged;
+			Check_Voltage.AutoSize = true;
+			Check_Voltage.Checked = true;
+			Check_Voltage.CheckState = CheckState.Checked;
+			Check_Voltage.Location = new Point(122, 179);
+			Check_Voltage.Name = "Check_Voltage";
+			Check_Voltage.Size = new Size(98, 21);
+			Check_Voltage.TabIndex = 0;
+			Check_Voltage.TabStop = false;
+			Check_Voltage.Text = "Voltage(Div)";
+			Check_Voltage.UseVisualStyleBackColor = true;
+			Check_Voltage.CheckedChanged += Check_Voltage_CheckedChanged;
+			combo_Current.DropDownStyle = ComboBoxStyle.DropDownList;
+			combo_Current.FormattingEnabled = true;
+			object[] items4 = new object[29]
+			{
+				"1nA",
+				"2nA",
+				"5nA",
+				"10nA",
+				"20nA",
+				"50nA",
+				"100nA",
+				"200nA",
+				"500nA",
+				"1μA",
+				"2μA",
+				"5μA",
+				"10μA",
+				"20μA",
+				"50μA",
+				"100μA",
+				"200μA",
+				"500μA",
+				"1mA",
+				"2mA",
+				"5mA",
+				"10mA",
+				"20mA",
+				"50mA",
+				"100mA",
+				"200mA",
+				"500mA",
+				"1A",
+				"2A"
+			};
+			combo_Current.Items.AddRange(items4);
+			combo_Current.Location = new Point(13, 102);
+			combo_Current.Name = "combo_Current";
+			combo_Current.Size = new Size(90, 25);
+			combo_Current.TabIndex = 0;
+			combo_Current.TabStop = false;
+			combo_Current.SelectedIndexChanged += combo_Current_SelectedIndexChanged;
+			Check_Current.AutoSize = true;
+			Check_Current.Checked = true;
+			Check_Current.CheckState = CheckState.Checked;
+			Check_Current.Location = new Point(122, 104);
+			Check_Current.Name = "Check_Current";
+			Check_Current.Size = new Size(96, 21);
+			Check_Current.TabIndex = 0;
+			Check_Current.TabStop = false;
+			Check_Current.Text = "Current(Div)";
+			Check_Current.UseVisualStyleBackColor = true;
+			Check_Current.CheckedChanged += Check_Current_CheckedChanged;
+			label4.AutoSize = true;
+			label4.Location = new Point(139, 31);
+			label4.Name = "label4";
+			label4.Size = new Size(62, 17);
+			label4.TabIndex = 7;
+			label4.Text = "Time(Div)";
+			combo_Time.DropDownStyle = ComboBoxStyle.DropDownList;
+			combo_Time.FormattingEnabled = true;
+			combo_Time.ImeMode = ImeMode.NoControl;
+			object[] items5 = new object[10]
+			{
+				"100μs",
+				"200μs",
+				"400μs",
+				"1ms",
+				"2ms",
+				"4ms",
+				"10ms",
+				"20ms",
+				"40ms",
+				"100ms"
+			};
+			combo_Time.Items.AddRange(items5);
+			combo_Time.Location = new Point(13, 27);
+			combo_Time.Name = "combo_Time";
+			combo_Time.Size = new Size(107, 25);
+			combo_Time.TabIndex = 0;
+			combo_Time.TabStop = false;
+			combo_Time.SelectedIndexChanged += combo_Time_SelectedIndexChanged;
+			trackBar_Time.LargeChange = 1;
+			trackBar_Time.Location = new Point(8, 47);
+			trackBar_Time.Maximum = 0;
+			trackBar_Time.Minimum = -9;
+			trackBar_Time.Name = "trackBar_Time";
+			trackBar_Time.Size = new Size(220, 45);
+			trackBar_Time.TabIndex = 17;
+			trackBar_Time.TabStop = false;
+			trackBar_Time.TickStyle = TickStyle.Both;
+			trackBar_Time.Scroll += trackBar_Time_Scroll;
+			trackBar_Current.LargeChange = 1;
+			trackBar_Current.Location = new Point(8, 122);
+			trackBar_Current.Maximum = 0;
+			trackBar_Current.Minimum = -28;
+			trackBar_Current.Name = "trackBar_Current";
+			trackBar_Current.Size = new Size(220, 45);
+			trackBar_Current.TabIndex = 30;
+			trackBar_Current.TabStop = false;
+			trackBar_Current.TickStyle = TickStyle.Both;
+			trackBar_Current.Scroll += trackBar_Current_Scroll;
+			trackBar_Voltage.LargeChange = 1;
+			trackBar_Voltage.Location = new Point(8, 197);
+			trackBar_Voltage.Maximum = 0;
+			trackBar_Voltage.Minimum = -12;
+			trackBar_Voltage.Name = "trackBar_Voltage";
+			trackBar_Voltage.Size = new Size(220, 45);
+			trackBar_Voltage.TabIndex = 19;
+			trackBar_Voltage.TabStop = false;
+			trackBar_Voltage.TickStyle = TickStyle.Both;
+			trackBar_Voltage.Scroll += trackBar_Voltage_Scroll;
+			panel16.Controls.Add(LED_Red);
+			panel16.Controls.Add(LED_Rotate);
+			panel16.Controls.Add(DOWNPIC);
+			panel16.Controls.Add(UPPIC);
+			panel16.Controls.Add(LED_GRAY);
+			panel16.Controls.Add(LED_GREEN);
+			panel16.Dock = DockStyle.Bottom;
+			panel16.Location = new Point(0, 320);
+			panel16.Name = "panel16";
+			panel16.Size = new Size(232, 10);
+			panel16.TabIndex = 37;
+			LED_Red.Image = (Image)componentResourceManager.GetObject("LED_Red.Image");
+			LED_Red.Location = new Point(147, 3);
+			LED_Red.Name = "LED_Red";
+			LED_Red.Size = new Size(32, 32);
+			LED_Red.SizeMode = PictureBoxSizeMode.AutoSize;
+			LED_Red.TabIndex = 7;
+			LED_Red.TabStop = false;
+			LED_Red.Visible = false;
+			LED_Rotate.Image = (Image)componentResourceManager.GetObject("LED_Rotate.Image");
+			LED_Rotate.Location = new Point(179, 0);
+			LED_Rotate.Name = "LED_Rotate";
+			LED_Rotate.Size = new Size(32, 32);
+			LED_Rotate.SizeMode = PictureBoxSizeMode.StretchImage;
+			LED_Rotate.TabIndex = 6;
+			LED_Rotate.TabStop = false;
+			LED_Rotate.Visible = false;
+			DOWNPIC.Image = (Image)componentResourceManager.GetObject("DOWNPIC.Image");
+			DOWNPIC.Location = new Point(135, 11);
+			DOWNPIC.Name = "DOWNPIC";
+			DOWNPIC.Size = new Size(25, 19);
+			DOWNPIC.TabIndex = 5;
+			DOWNPIC.TabStop = false;
+			DOWNPIC.Visible = false;
+			UPPIC.Image = (Image)componentResourceManager.GetObject("UPPIC.Image");
+			UPPIC.Location = new Point(100, 11);
+			UPPIC.Name = "UPPIC";
+			UPPIC.Size = new Size(25, 19);
+			UPPIC.TabIndex = 4;
+			UPPIC.TabStop = false;
+			UPPIC.Visible = false;
+			LED_GRAY.Image = (Image)componentResourceManager.GetObject("LED_GRAY.Image");
+			LED_GRAY.Location = new Point(58, 0);
+			LED_GRAY.Name = "LED_GRAY";
+			LED_GRAY.Size = new Size(32, 32);
+			LED_GRAY.SizeMode = PictureBoxSizeMode.AutoSize;
+			LED_GRAY.TabIndex = 3;
+			LED_GRAY.TabStop = false;
+			LED_GRAY.Visible = false;
+			LED_GREEN.Image = (Image)componentResourceManager.GetObject("LED_GREEN.Image");
+			LED_GREEN.Location = new Point(11, 3);
+			LED_GREEN.Name = "LED_GREEN";
+			LED_GREEN.Size = new Size(32, 32);
+			LED_GREEN.SizeMode = PictureBoxSizeMode.AutoSize;
+			LED_GREEN.TabIndex = 0;
+			LED_GREEN.TabStop = false;
+			LED_GREEN.Visible = false;
+			groupBox1.Controls.Add(Combo_Trigger_Sig);
+			groupBox1.Controls.Add(Combo_Trigger_Updown);
+			groupBox1.Controls.Add(label7);
+			groupBox1.Controls.Add(label6);
+			groupBox1.Controls.Add(Combo_Trigger_Style);
+			groupBox1.Controls.Add(label5);
+			groupBox1.Dock = DockStyle.Bottom;
+			groupBox1.Location = new Point(0, 330);
+			groupBox1.Name = "groupBox1";
+			groupBox1.Size = new Size(232, 140);
+			groupBox1.TabIndex = 36;
+			groupBox1.TabStop = false;
+			groupBox1.Text = "Trigger";
+			Combo_Trigger_Sig.DropDownStyle = ComboBoxStyle.DropDownList;
+			Combo_Trigger_Sig.FormattingEnabled = true;
+			object[] items6 = new object[3]
+			{
+				"Voltage",
+				"Current",
+				"Power"
+			};
+			Combo_Trigger_Sig.Items.AddRange(items6);
+			Combo_Trigger_Sig.Location = new Point(100, 99);
+			Combo_Trigger_Sig.Name = "Combo_Trigger_Sig";
+			Combo_Trigger_Sig.Size = new Size(112, 25);
+			Combo_Trigger_Sig.TabIndex = 0;
+			Combo_Trigger_Sig.TabStop = false;
+			Combo_Trigger_Sig.SelectedIndexChanged += Combo_Trigger_Sig_SelectedIndexChanged;
+			Combo_Trigger_Updown.DropDownStyle = ComboBoxStyle.DropDownList;
+			Combo_Trigger_Updown.FormattingEnabled = true;
+			object[] items7 = new object[2]
+			{
+				"Rising edge",
+				"Falling edge"
+			};
+			Combo_Trigger_Updown.Items.AddRange(items7);
+			Combo_Trigger_Updown.Location = new Point(100, 63);
+			Combo_Trigger_Updown.Name = "Combo_Trigger_Updown";
+			Combo_Trigger_Updown.Size = new Size(112, 25);
+			Combo_Trigger_Updown.TabIndex = 0;
+			Combo_Trigger_Updown.TabStop = false;
+			Combo_Trigger_Updown.SelectedIndexChanged += Combo_Trigger_Updown_SelectedIndexChanged;
+			label7.AutoSize = true;
+			label7.Location = new Point(16, 103);
+			label7.Name = "label7";
+			label7.Size = new Size(46, 17);
+			label7.TabIndex = 20;
+			label7.Text = "Signal:";
+			label6.AutoSize = true;
+			label6.Location = new Point(16, 31);
+			label6.Name = "label6";
+			label6.Size = new Size(39, 17);
+			label6.TabIndex = 19;
+			label6.Text = "Type:";
+			Combo_Trigger_Style.DropDownStyle = ComboBoxStyle.DropDownList;
+			Combo_Trigger_Style.FormattingEnabled = true;
+			object[] items8 = new object[3]
+			{
+				"OFF",
+				"Auto",
+				"Single"
+			};
+			Combo_Trigger_Style.Items.AddRange(items8);
+			Combo_Trigger_Style.Location = new Point(100, 27);
+			Combo_Trigger_Style.Name = "Combo_Trigger_Style";
+			Combo_Trigger_Style.Size = new Size(112, 25);
+			Combo_Trigger_Style.TabIndex = 0;
+			Combo_Trigger_Style.TabStop = false;
+			Combo_Trigger_Style.SelectedIndexChanged += Combo_Trigger_Style_SelectedIndexChanged;
+			label5.AutoSize = true;
+			label5.Location = new Point(16, 67);
+			label5.Name = "label5";
+			label5.Size = new Size(57, 17);
+			label5.TabIndex = 0;
+			label5.Text = "Method:";
+			tabPage_logger.BackColor = SystemColors.Control;
+			tabPage_logger.Controls.Add(Display_Status_log);
+			tabPage_logger.Controls.Add(panel34);
+			tabPage_logger.Controls.Add(groupBox3);
+			tabPage_logger.Location = new Point(4, 22);
+			tabPage_logger.Margin = new Padding(0);
+			tabPage_logger.Name = "tabPage_logger";
+			tabPage_logger.Size = new Size(232, 474);
+			tabPage_logger.TabIndex = 1;
+			tabPage_logger.Text = "记录模式";
+			Display_Status_log.Controls.Add(combo_Power_log);
+			Display_Status_log.Controls.Add(Check_Power_log);
+			Display_Status_log.Controls.Add(trackBar_Power_log);
+			Display_Status_log.Controls.Add(combo_Voltage_log);
+			Display_Status_log.Controls.Add(Check_Voltage_log);
+			Display_Status_log.Controls.Add(combo_Current_log);
+			Display_Status_log.Controls.Add(Check_Current_log);
+			Display_Status_log.Controls.Add(label32);
+			Display_Status_log.Controls.Add(combo_Time_log);
+			Display_Status_log.Controls.Add(trackBar_Time_log);
+			Display_Status_log.Controls.Add(trackBar_Current_log);
+			Display_Status_log.Controls.Add(trackBar_Voltage_log);
+			Display_Status_log.Dock = DockStyle.Bottom;
+			Display_Status_log.Location = new Point(0, 12);
+			Display_Status_log.Name = "Display_Status_log";
+			Display_Status_log.Size = new Size(232, 312);
+			Display_Status_log.TabIndex = 38;
+			Display_Status_log.TabStop = false;
+			Display_Status_log.Text = "Curve";
+			combo_Power_log.DropDownStyle = ComboBoxStyle.DropDownList;
+			combo_Power_log.FormattingEnabled = true;
+			object[] items9 = new object[32]
+			{
+				"1nW",
+				"2nW",
+				"5nW",
+				"10nW",
+				"20nW",
+				"50nW",
+				"100nW",
+				"200nW",
+				"500nW",
+				"1μW",
+				"2μW",
+				"5μW",
+				"10μW",
+				"20μW",
+				"50μW",
+				"100μW",
+				"200μW",
+				"500μW",
+				"1mW",
+				"2mW",
+				"5mW",
+				"10mW",
+				"20mW",
+				"50mW",
+				"100mW",
+				"200mW",
+				"500mW",
+				"1W",
+				"2W",
+				"5W",
+				"10W",
+				"20W"
+			};
+			combo_Power_log.Items.AddRange(items9);
+			combo_Power_log.Location = new Point(13, 252);
+			combo_Power_log.Name = "combo_Power_log";
+			combo_Power_log.Size = new Size(90, 25);
+			combo_Power_log.TabIndex = 31;
+			combo_Power_log.TabStop = false;
+			combo_Power_log.SelectedIndexChanged += combo_Power_log_SelectedIndexChanged;
+			Check_Power_log.AutoSize = true;
+			Check_Power_log.Checked = true;
+			Check_Power_log.CheckState = CheckState.Checked;
+			Check_Power_log.Location = new Point(122, 254);
+			Check_Power_log.Name = "Check_Power_log";
+			Check_Power_log.Size = new Size(89, 21);
+			Check_Power_log.TabIndex = 32;
+			Check_Power_log.TabStop = false;
+			Check_Power_log.Text = "Power(Div)";
+			Check_Power_log.UseVisualStyleBackColor = true;
+			Check_Power_log.CheckedChanged += Check_Power_log_CheckedChanged;
+			trackBar_Power_log.LargeChange = 1;
+			trackBar_Power_log.Location = new Point(8, 272);
+			trackBar_Power_log.Maximum = 0;
+			trackBar_Power_log.Minimum = -31;
+			trackBar_Power_log.Name = "trackBar_Power_log";
+			trackBar_Power_log.Size = new Size(220, 45);
+			trackBar_Power_log.TabIndex = 33;
+			trackBar_Power_log.TabStop = false;
+			trackBar_Power_log.TickStyle = TickStyle.Both;
+			trackBar_Power_log.Scroll += trackBar_Power_log_Scroll;
+			combo_Voltage_log.DropDownStyle = ComboBoxStyle.DropDownList;
+			combo_Voltage_log.FormattingEnabled = true;
+			object[] items10 = new object[13]
+			{
+				"1mV",
+				"2mV",
+				"5mV",
+				"10mV",
+				"20mV",
+				"50mV",
+				"100mV",
+				"200mV",
+				"500mV",
+				"1V",
+				"2V",
+				"5V",
+				"10V"
+			};
+			combo_Voltage_log.Items.AddRange(items10);
+			combo_Voltage_log.Location = new Point(13, 177);
+			combo_Voltage_log.Name = "combo_Voltage_log";
+			combo_Voltage_log.Size = new Size(90, 25);
+			combo_Voltage_log.TabIndex = 0;
+			combo_Voltage_log.TabStop = false;
+			combo_Voltage_log.SelectedIndexChanged += combo_Voltage_log_SelectedIndexChanged;
+			Check_Voltage_log.AutoSize = true;
+			Check_Voltage_log.Checked = true;
+			Check_Voltage_log.CheckState = CheckState.Checked;
+			Check_Voltage_log.Location = new Point(122, 179);
+			Check_Voltage_log.Name = "Check_Voltage_log";
+			Check_Voltage_log.Size = new Size(98, 21);
+			Check_Voltage_log.TabIndex = 0;
+			Check_Voltage_log.TabStop = false;
+			Check_Voltage_log.Text = "Voltage(Div)";
+			Check_Voltage_log.UseVisualStyleBackColor = true;
+			Check_Voltage_log.CheckedChanged += Check_Voltage_log_CheckedChanged;
+			combo_Current_log.DropDownStyle = ComboBoxStyle.DropDownList;
+			combo_Current_log.FormattingEnabled = true;
+			object[] items11 = new object[29]
+			{
+				"1nA",
+				"2nA",
+				"5nA",
+				"10nA",
+				"20nA",
+				"50nA",
+				"100nA",
+				"200nA",
+				"500nA",
+				"1μA",
+				"2μA",
+				"5μA",
+				"10μA",
+				"20μA",
+				"50μA",
+				"100μA",
+				"200μA",
+				"500μA",
+				"1mA",
+				"2mA",
+				"5mA",
+				"10mA",
+				"20mA",
+				"50mA",
+				"100mA",
+				"200mA",
+				"500mA",
+				"1A",
+				"2A"
+			};
+			combo_Current_log.Items.AddRange(items11);
+			combo_Current_log.Location = new Point(13, 102);
+			combo_Current_log.Name = "combo_Current_log";
+			combo_Current_log.Size = new Size(90, 25);
+			combo_Current_log.TabIndex = 0;
+			combo_Current_log.TabStop = false;
+			combo_Current_log.SelectedIndexChanged += combo_Current_log_SelectedIndexChanged;
+			Check_Current_log.AutoSize = true;
+			Check_Current_log.Checked = true;
+			Check_Current_log.CheckState = CheckState.Checked;
+			Check_Current_log.Location = new Point(122, 104);
+			Check_Current_log.Name = "Check_Current_log";
+			Check_Current_log.Size = new Size(96, 21);
+			Check_Current_log.TabIndex = 0;
+			Check_Current_log.TabStop = false;
+			Check_Current_log.Text = "Current(Div)";
+			Check_Current_log.UseVisualStyleBackColor = true;
+			Check_Current_log.CheckedChanged += Check_Current_log_CheckedChanged;
+			label32.AutoSize = true;
+			label32.Location = new Point(139, 31);
+			label32.Name = "label32";
+			label32.Size = new Size(62, 17);
+			label32.TabIndex = 7;
+			label32.Text = "Time(Div)";
+			combo_Time_log.DropDownStyle = ComboBoxStyle.DropDownList;
+			combo_Time_log.FormattingEnabled = true;
+			combo_Time_log.ImeMode = ImeMode.NoControl;
+			object[] items12 = new object[19]
+			{
+				"10ms",
+				"20ms",
+				"40ms",
+				"100ms",
+				"200ms",
+				"400ms",
+				"1s",
+				"2s",
+				"4s",
+				"10s",
+				"20s",
+				"40s",
+				"1min",
+				"2min",
+				"4min",
+				"10min",
+				"20min",
+				"40min",
+				"1h"
+			};
+			combo_Time_log.Items.AddRange(items12);
+			combo_Time_log.Location = new Point(13, 27);
+			combo_Time_log.Name = "combo_Time_log";
+			combo_Time_log.Size = new Size(107, 25);
+			combo_Time_log.TabIndex = 0;
+			combo_Time_log.TabStop = false;
+			combo_Time_log.SelectedIndexChanged += combo_Time_log_SelectedIndexChanged;
+			trackBar_Time_log.LargeChange = 1;
+			trackBar_Time_log.Location = new Point(8, 47);
+			trackBar_Time_log.Maximum = 0;
+			trackBar_Time_log.Minimum = -18;
+			trackBar_Time_log.Name = "trackBar_Time_log";
+			trackBar_Time_log.Size = new Size(220, 45);
+			trackBar_Time_log.TabIndex = 17;
+			trackBar_Time_log.TabStop = false;
+			trackBar_Time_log.TickStyle = TickStyle.Both;
+			trackBar_Time_log.Scroll += trackBar_Time_log_Scroll;
+			trackBar_Current_log.LargeChange = 1;
+			trackBar_Current_log.Location = new Point(8, 122);
+			trackBar_Current_log.Maximum = 0;
+			trackBar_Current_log.Minimum = -28;
+			trackBar_Current_log.Name = "trackBar_Current_log";
+			trackBar_Current_log.Size = new Size(220, 45);
+			trackBar_Current_log.TabIndex = 30;
+			trackBar_Current_log.TabStop = false;
+			trackBar_Current_log.TickStyle = TickStyle.Both;
+			trackBar_Current_log.Scroll += trackBar_Current_log_Scroll;
+			trackBar_Voltage_log.LargeChange = 1;
+			trackBar_Voltage_log.Location = new Point(8, 197);
+			trackBar_Voltage_log.Maximum = 0;
+			trackBar_Voltage_log.Minimum = -12;
+			trackBar_Voltage_log.Name = "trackBar_Voltage_log";
+			trackBar_Voltage_log.Size = new Size(220, 45);
+			trackBar_Voltage_log.TabIndex = 19;
+			trackBar_Voltage_log.TabStop = false;
+			trackBar_Voltage_log.TickStyle = TickStyle.Both;
+			trackBar_Voltage_log.Scroll += trackBar_Voltage_log_Scroll;
+			panel34.Dock = DockStyle.Bottom;
+			panel34.Location = new Point(0, 324);
+			panel34.Name = "panel34";
+			panel34.Size = new Size(232, 10);
+			panel34.TabIndex = 40;
+			groupBox3.Controls.Add(combo_Sa);
+			groupBox3.Controls.Add(label_size);
+			groupBox3.Controls.Add(textBox_path);
+			groupBox3.Controls.Add(button2);
+			groupBox3.Controls.Add(label17);
+			groupBox3.Controls.Add(label28);
+			groupBox3.Controls.Add(label30);
+			groupBox3.Controls.Add(label31);
+			groupBox3.Dock = DockStyle.Bottom;
+			groupBox3.Location = new Point(0, 334);
+			groupBox3.Name = "groupBox3";
+			groupBox3.Size = new Size(232, 140);
+			groupBox3.TabIndex = 39;
+			groupBox3.TabStop = false;
+			groupBox3.Text = "数据缓存";
+			combo_Sa.DropDownStyle = ComboBoxStyle.DropDownList;
+			combo_Sa.FormattingEnabled = true;
+			object[] items13 = new object[10]
+			{
+				"10kSa/s",
+				"5kSa/s",
+				"2.5kSa/s",
+				"1kSa/s",
+				"500Sa/s",
+				"250Sa/s",
+				"100Sa/s",
+				"50Sa/s",
+				"25Sa/s",
+				"10Sa/s"
+			};
+			combo_Sa.Items.AddRange(items13);
+			combo_Sa.Location = new Point(75, 27);
+			combo_Sa.Name = "combo_Sa";
+			combo_Sa.Size = new Size(75, 25);
+			combo_Sa.TabIndex = 0;
+			combo_Sa.TabStop = false;
+			combo_Sa.SelectedIndexChanged += combo_Sa_SelectedIndexChanged;
+			label_size.AutoSize = true;
+			label_size.Location = new Point(150, 31);
+			label_size.Name = "label_size";
+			label_size.Size = new Size(61, 17);
+			label_size.TabIndex = 22;
+			label_size.Text = "144MB/h";
+			textBox_path.BackColor = Color.White;
+			textBox_path.Location = new Point(75, 100);
+			textBox_path.Name = "textBox_path";
+			textBox_path.ReadOnly = true;
+			textBox_path.Size = new Size(117, 23);
+			textBox_path.TabIndex = 23;
+			textBox_path.TabStop = false;
+			textBox_path.DoubleClick += textBox_path_DoubleClick;
+			button2.Location = new Point(195, 99);
+			button2.Name = "button2";
+			button2.Size = new Size(25, 25);
+			button2.TabIndex = 24;
+			button2.TabStop = false;
+			button2.Text = "···";
+			button2.UseVisualStyleBackColor = true;
+			button2.Click += button2_Click;
+			button2.MouseLeave += button2_MouseLeave;
+			label17.AutoSize = true;
+			label17.Location = new Point(75, 67);
+			label17.Name = "label17";
+			label17.Size = new Size(41, 17);
+			label17.TabIndex = 21;
+			label17.Text = "40.3G";
+			label28.AutoSize = true;
+			label28.Location = new Point(13, 103);
+			label28.Name = "label28";
+			label28.Size = new Size(59, 17);
+			label28.TabIndex = 20;
+			label28.Text = "缓存地址:";
+			label30.AutoSize = true;
+			label30.Location = new Point(13, 31);
+			label30.Name = "label30";
+			label30.Size = new Size(55, 17);
+			label30.TabIndex = 19;
+			label30.Text = "采 样 率:";
+			label31.AutoSize = true;
+			label31.Location = new Point(13, 67);
+			label31.Name = "label31";
+			label31.Size = new Size(59, 17);
+			label31.TabIndex = 0;
+			label31.Text = "硬盘空间:";
+			splitContainer1.Dock = DockStyle.Fill;
+			splitContainer1.Location = new Point(0, 0);
+			splitContainer1.Margin = new Padding(0);
+			splitContainer1.Name = "splitContainer1";
+			splitContainer1.Panel1.Controls.Add(panel4);
+			splitContainer1.Panel1.Controls.Add(panel3);
+			splitContainer1.Panel1.Controls.Add(panel2);
+			splitContainer1.Panel1.Controls.Add(trackBar_Left);
+			splitContainer1.Panel1.Controls.Add(trackBar_Right);
+			splitContainer1.Panel1.Controls.Add(trackBar_Top);
+			splitContainer1.Panel2.Controls.Add(panel25);
+			splitContainer1.Panel2.Controls.Add(panel32);
+			splitContainer1.Panel2.Controls.Add(trackBar_Left_log);
+			splitContainer1.Panel2.Controls.Add(panel19);
+			splitContainer1.Size = new Size(764, 681);
+			splitContainer1.SplitterDistance = 308;
+			splitContainer1.TabIndex = 0;
+			panel4.Controls.Add(panel14);
+			panel4.Controls.Add(panel12);
+			panel4.Controls.Add(panel7);
+			panel4.Dock = DockStyle.Top;
+			panel4.Font = new Font("Microsoft Sans Serif", 9f);
+			panel4.Location = new Point(0, 0);
+			panel4.Name = "panel4";
+			panel4.Size = new Size(308, 20);
+			panel4.TabIndex = 11;
+			panel14.BackColor = SystemColors.ControlDarkDark;
+			panel14.BorderStyle = BorderStyle.Fixed3D;
+			panel14.Controls.Add(label1);
+			panel14.Controls.Add(pictureBox3);
+			panel14.Dock = DockStyle.Right;
+			panel14.Location = new Point(178, 0);
+			panel14.Name = "panel14";
+			panel14.Size = new Size(130, 20);
+			panel14.TabIndex = 10;
+			label1.Dock = DockStyle.Fill;
+			label1.Font = new Font("Microsoft Sans Serif", 9f);
+			label1.ForeColor = SystemColors.Control;
+			label1.Location = new Point(16, 0);
+			label1.Name = "label1";
+			label1.Size = new Size(110, 16);
+			label1.TabIndex = 10;
+			label1.Text = "Voltage  5000mV";
+			label1.TextAlign = ContentAlignment.TopRight;
+			pictureBox3.Dock = DockStyle.Left;
+			pictureBox3.Image = (Image)componentResourceManager.GetObject("pictureBox3.Image");
+			pictureBox3.Location = new Point(0, 0);
+			pictureBox3.Name = "pictureBox3";
+			pictureBox3.Size = new Size(16, 16);
+			pictureBox3.SizeMode = PictureBoxSizeMode.CenterImage;
+			pictureBox3.TabIndex = 9;
+			pictureBox3.TabStop = false;
+			panel12.BackColor = SystemColors.ControlDarkDark;
+			panel12.BorderStyle = BorderStyle.Fixed3D;
+			panel12.Controls.Add(label2);
+			panel12.Dock = DockStyle.Left;
+			panel12.Location = new Point(0, 0);
+			panel12.Name = "panel12";
+			panel12.Size = new Size(80, 20);
+			panel12.TabIndex = 9;
+			label2.BackColor = SystemColors.ControlDarkDark;
+			label2.Dock = DockStyle.Fill;
+			label2.Font = new Font("Microsoft Sans Serif", 9f);
+			label2.ForeColor = SystemColors.Control;
+			label2.Location = new Point(0, 0);
+			label2.Name = "label2";
+			label2.Size = new Size(76, 16);
+			label2.TabIndex = 2;
+			label2.Text = "Trigger OFF";
+			panel7.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom);
+			panel7.BackColor = SystemColors.ControlDarkDark;
+			panel7.BorderStyle = BorderStyle.Fixed3D;
+			panel7.Controls.Add(button1);
+			panel7.Location = new Point(54, 0);
+			panel7.Name = "panel7";
+			panel7.Size = new Size(200, 20);
+			panel7.TabIndex = 2;
+			button1.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom);
+			button1.BackColor = SystemColors.ActiveCaptionText;
+			button1.Cursor = Cursors.SizeWE;
+			button1.FlatStyle = FlatStyle.Popup;
+			button1.ForeColor = Color.Black;
+			button1.Location = new Point(0, 0);
+			button1.Margin = new Padding(0);
+			button1.Name = "button1";
+			button1.Size = new Size(200, 16);
+			button1.TabIndex = 1;
+			button1.TabStop = false;
+			button1.UseVisualStyleBackColor = false;
+			button1.MouseDown += button1_MouseDown;
+			button1.MouseLeave += button1_MouseLeave;
+			button1.MouseMove += button1_MouseMove;
+			button1.MouseUp += button1_MouseUp;
+			panel3.Controls.Add(panel15);
+			panel3.Controls.Add(panel1);
+			panel3.Controls.Add(panel13);
+			panel3.Controls.Add(panel6);
+			panel3.Dock = DockStyle.Bottom;
+			panel3.Location = new Point(0, 657);
+			panel3.Name = "panel3";
+			panel3.Size = new Size(308, 24);
+			panel3.TabIndex = 12;
+			panel15.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom);
+			panel15.BackColor = SystemColors.ControlDarkDark;
+			panel15.BorderStyle = BorderStyle.Fixed3D;
+			panel15.Controls.Add(label_Sa);
+			panel15.Controls.Add(label_Time);
+			panel15.Font = new Font("Microsoft Sans Serif", 9f);
+			panel15.Location = new Point(192, 4);
+			panel15.Name = "panel15";
+			panel15.Size = new Size(150, 20);
+			panel15.TabIndex = 23;
+			label_Sa.BackColor = SystemColors.ControlDarkDark;
+			label_Sa.Dock = DockStyle.Fill;
+			label_Sa.Font = new Font("Microsoft Sans Serif", 9f);
+			label_Sa.ForeColor = SystemColors.Control;
+			label_Sa.Location = new Point(75, 0);
+			label_Sa.Name = "label_Sa";
+			label_Sa.Size = new Size(71, 16);
+			label_Sa.TabIndex = 23;
+			label_Sa.Text = "100kSa/s";
+			label_Sa.TextAlign = ContentAlignment.TopCenter;
+			label_Time.BackColor = SystemColors.ControlDarkDark;
+			label_Time.Dock = DockStyle.Left;
+			label_Time.Font = new Font("Microsoft Sans Serif", 9f);
+			label_Time.ForeColor = SystemColors.Control;
+			label_Time.Location = new Point(0, 0);
+			label_Time.Name = "label_Time";
+			label_Time.Size = new Size(75, 16);
+			label_Time.TabIndex = 22;
+			label_Time.Text = "200ms/Div";
+			label_Time.TextAlign = ContentAlignment.TopCenter;
+			panel1.BackColor = SystemColors.ControlDarkDark;
+			panel1.BorderStyle = BorderStyle.Fixed3D;
+			panel1.Controls.Add(Time_Label);
+			panel1.Dock = DockStyle.Right;
+			panel1.Font = new Font("Microsoft Sans Serif", 9f);
+			panel1.Location = new Point(172, 4);
+			panel1.Name = "panel1";
+			panel1.Size = new Size(136, 20);
+			panel1.TabIndex = 22;
+			Time_Label.BackColor = SystemColors.ControlDarkDark;
+			Time_Label.Dock = DockStyle.Fill;
+			Time_Label.Font = new Font("Microsoft Sans Serif", 9f);
+			Time_Label.ForeColor = SystemColors.Control;
+			Time_Label.ImageAlign = ContentAlignment.TopRight;
+			Time_Label.Location = new Point(0, 0);
+			Time_Label.Name = "Time_Label";
+			Time_Label.Size = new Size(132, 16);
+			Time_Label.TabIndex = 22;
+			Time_Label.Text = "0000/00/00  00:00:00";
+			Time_Label.TextAlign = ContentAlignment.TopRight;
+			panel13.BackColor = SystemColors.ControlDarkDark;
+			panel13.BorderStyle = BorderStyle.Fixed3D;
+			panel13.Controls.Add(Label_Power);
+			panel13.Controls.Add(Label_Voltage);
+			panel13.Controls.Add(Label_Current);
+			panel13.Dock = DockStyle.Left;
+			panel13.Location = new Point(0, 4);
+			panel13.Name = "panel13";
+			panel13.Size = new Size(360, 20);
+			panel13.TabIndex = 10;
+			Label_Power.BackColor = SystemColors.ControlDarkDark;
+			Label_Power.Cursor = Cursors.Hand;
+			Label_Power.Dock = DockStyle.Left;
+			Label_Power.Font = new Font("Microsoft Sans Serif", 9f);
+			Label_Power.ForeColor = Color.WhiteSmoke;
+			Label_Power.Location = new Point(230, 0);
+			Label_Power.Name = "Label_Power";
+			Label_Power.Size = new Size(115, 16);
+			Label_Power.TabIndex = 4;
+			Label_Power.Text = "—— Power 200mW";
+			Label_Power.Click += Menu_Option_Display_Click;
+			Label_Voltage.BackColor = SystemColors.ControlDarkDark;
+			Label_Voltage.Cursor = Cursors.Hand;
+			Label_Voltage.Dock = DockStyle.Left;
+			Label_Voltage.Font = new Font("Microsoft Sans Serif", 9f);
+			Label_Voltage.ForeColor = Color.Yellow;
+			Label_Voltage.Location = new Point(115, 0);
+			Label_Voltage.Name = "Label_Voltage";
+			Label_Voltage.Size = new Size(115, 16);
+			Label_Voltage.TabIndex = 3;
+			Label_Voltage.Text = "—— Voltage 200mV";
+			Label_Voltage.Click += Menu_Option_Display_Click;
+			Label_Current.BackColor = SystemColors.ControlDarkDark;
+			Label_Current.Cursor = Cursors.Hand;
+			Label_Current.Dock = DockStyle.Left;
+			Label_Current.Font = new Font("Microsoft Sans Serif", 9f);
+			Label_Current.ForeColor = Color.LightSkyBlue;
+			Label_Current.Location = new Point(0, 0);
+			Label_Current.Name = "Label_Current";
+			Label_Current.Size = new Size(115, 16);
+			Label_Current.TabIndex = 2;
+			Label_Current.Text = "—— Current 200mA";
+			Label_Current.Click += Menu_Option_Display_Click;
+			panel6.BackColor = SystemColors.Control;
+			panel6.Dock = DockStyle.Top;
+			panel6.Location = new Point(0, 0);
+			panel6.Name = "panel6";
+			panel6.Size = new Size(308, 4);
+			panel6.TabIndex = 0;
+			panel2.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			panel2.BackColor = SystemColors.ControlDark;
+			panel2.BorderStyle = BorderStyle.Fixed3D;
+			panel2.Controls.Add(label_window);
+			panel2.Controls.Add(label_Cur);
+			panel2.Controls.Add(Main_Chart);
+			panel2.Location = new Point(24, 40);
+			panel2.Name = "panel2";
+			panel2.Size = new Size(259, 612);
+			panel2.TabIndex = 16;
+			label_window.AutoSize = true;
+			label_window.BackColor = Color.Black;
+			label_window.Font = new Font("Microsoft Sans Serif", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 0);
+			label_window.ForeColor = SystemColors.Control;
+			label_window.Location = new Point(10, 10);
+			label_window.Name = "label_window";
+			label_window.Size = new Size(225, 52);
+			label_window.TabIndex = 11;
+			label_window.Text = "Window Data\r\nVoltage:  Max 0mV    Min 0mV    Average 0mV\r\nCurrent:   Max 0nA    Min 0nA    Average 0nA\r\nPower:    Max 0nW    Min 0nW    Average 0nW";
+			label_window.Visible = false;
+			label_Cur.AutoSize = true;
+			label_Cur.BackColor = Color.Black;
+			label_Cur.Font = new Font("Microsoft Sans Serif", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 0);
+			label_Cur.ForeColor = SystemColors.Control;
+			label_Cur.Location = new Point(182, 195);
+			label_Cur.Name = "label_Cur";
+			label_Cur.Size = new Size(85, 39);
+			label_Cur.TabIndex = 4;
+			label_Cur.Text = "Voltage: -500mV\r\nCurrent: -500nA\r\nPower:  250nW";
+			label_Cur.Visible = false;
+			label_Cur.MouseMove += label_Cur_MouseMove;
+			Main_Chart.BackColor = Color.Black;
+			Main_Chart.BorderSkin.BackColor = SystemColors.Control;
+			Main_Chart.BorderSkin.BorderColor = Color.Transparent;
+			chartArea.AxisX.Enabled = AxisEnabled.True;
+			chartArea.AxisX.Interval = 100.0;
+			chartArea.AxisX.LabelStyle.Enabled = false;
+			chartArea.AxisX.MajorGrid.LineColor = Color.FromArgb(96, 96, 96);
+			chartArea.AxisX.MajorGrid.LineDashStyle = ChartDashStyle.Dot;
+			chartArea.AxisX.MajorTickMark.LineColor = Color.White;
+			chartArea.AxisX.MajorTickMark.Size = 0.8f;
+			chartArea.AxisX.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea.AxisX.Maximum = 1000.0;
+			chartArea.AxisX.Minimum = 0.0;
+			chartArea.AxisX.MinorTickMark.Enabled = true;
+			chartArea.AxisX.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea.AxisX.MinorTickMark.Size = 0.3f;
+			chartArea.AxisX.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea.AxisX2.Enabled = AxisEnabled.True;
+			chartArea.AxisX2.Interval = 100.0;
+			chartArea.AxisX2.MajorGrid.Enabled = false;
+			chartArea.AxisX2.MajorTickMark.LineColor = Color.White;
+			chartArea.AxisX2.MajorTickMark.Size = 0.8f;
+			chartArea.AxisX2.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea.AxisX2.Maximum = 1000.0;
+			chartArea.AxisX2.Minimum = 0.0;
+			chartArea.AxisX2.MinorTickMark.Enabled = true;
+			chartArea.AxisX2.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea.AxisX2.MinorTickMark.Size = 0.3f;
+			chartArea.AxisX2.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea.AxisY.Enabled = AxisEnabled.True;
+			chartArea.AxisY.Interval = 20.0;
+			chartArea.AxisY.LabelStyle.Enabled = false;
+			chartArea.AxisY.MajorGrid.LineColor = Color.FromArgb(96, 96, 96);
+			chartArea.AxisY.MajorGrid.LineDashStyle = ChartDashStyle.Dot;
+			chartArea.AxisY.MajorTickMark.LineColor = Color.White;
+			chartArea.AxisY.MajorTickMark.Size = 0.6f;
+			chartArea.AxisY.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea.AxisY.Maximum = 100.0;
+			chartArea.AxisY.Minimum = -100.0;
+			chartArea.AxisY.MinorTickMark.Enabled = true;
+			chartArea.AxisY.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea.AxisY.MinorTickMark.Size = 0.1f;
+			chartArea.AxisY.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			TimeStripLine.BorderColor = Color.WhiteSmoke;
+			TimeStripLine.BorderDashStyle = ChartDashStyle.Dash;
+			TimeStripLine.Font = new Font("Microsoft Sans Serif", 9f, FontStyle.Regular, GraphicsUnit.Point, 0);
+			TimeStripLine.ForeColor = Color.WhiteSmoke;
+			TimeStripLine.Text = "0";
+			TimeStripLine.TextAlignment = StringAlignment.Near;
+			TimeStripLine.TextLineAlignment = StringAlignment.Far;
+			UnderTriggerStripLine.BackColor = Color.Red;
+			UnderTriggerStripLine.BorderColor = Color.Red;
+			UnderTriggerStripLine.BorderDashStyle = ChartDashStyle.Dot;
+			UnderTriggerStripLine.Font = new Font("Microsoft Sans Serif", 9f, FontStyle.Regular, GraphicsUnit.Point, 0);
+			UnderTriggerStripLine.ForeColor = Color.Red;
+			UnderTriggerStripLine.IntervalOffset = 100.0;
+			UnderTriggerStripLine.Text = "T";
+			UnderTriggerStripLine.TextLineAlignment = StringAlignment.Far;
+			chartArea.AxisY.StripLines.Add(TimeStripLine);
+			chartArea.AxisY.StripLines.Add(UnderTriggerStripLine);
+			chartArea.AxisY2.Enabled = AxisEnabled.True;
+			chartArea.AxisY2.Interval = 20.0;
+			chartArea.AxisY2.LabelStyle.Enabled = false;
+			chartArea.AxisY2.MajorGrid.Enabled = false;
+			chartArea.AxisY2.MajorTickMark.LineColor = Color.White;
+			chartArea.AxisY2.MajorTickMark.Size = 0.6f;
+			chartArea.AxisY2.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea.AxisY2.Maximum = 100.0;
+			chartArea.AxisY2.Minimum = -100.0;
+			chartArea.AxisY2.MinorTickMark.Enabled = true;
+			chartArea.AxisY2.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea.AxisY2.MinorTickMark.Size = 0.1f;
+			chartArea.AxisY2.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea.BackColor = Color.Black;
+			chartArea.BorderColor = Color.Transparent;
+			chartArea.CursorX.LineColor = Color.Gray;
+			chartArea.CursorY.LineColor = Color.Gray;
+			chartArea.InnerPlotPosition.Auto = false;
+			chartArea.InnerPlotPosition.Height = 100f;
+			chartArea.InnerPlotPosition.Width = 100f;
+			chartArea.Name = "ChartArea_Main";
+			chartArea.Position.Auto = false;
+			chartArea.Position.Height = 100f;
+			chartArea.Position.Width = 100f;
+			Main_Chart.ChartAreas.Add(chartArea);
+			Main_Chart.Dock = DockStyle.Fill;
+			Main_Chart.Location = new Point(0, 0);
+			Main_Chart.Margin = new Padding(0);
+			Main_Chart.Name = "Main_Chart";
+			series.BorderColor = Color.White;
+			series.BorderWidth = 2;
+			series.ChartArea = "ChartArea_Main";
+			series.ChartType = SeriesChartType.FastLine;
+			series.Color = Color.Yellow;
+			series.Name = "Series_Voltage";
+			series.YValueType = ChartValueType.Double;
+			series2.BorderColor = Color.White;
+			series2.BorderWidth = 2;
+			series2.ChartArea = "ChartArea_Main";
+			series2.ChartType = SeriesChartType.FastLine;
+			series2.Color = Color.LightSkyBlue;
+			series2.Name = "Series_Current";
+			series2.YAxisType = AxisType.Secondary;
+			series2.YValueType = ChartValueType.Double;
+			series3.BorderColor = Color.White;
+			series3.BorderWidth = 2;
+			series3.ChartArea = "ChartArea_Main";
+			series3.ChartType = SeriesChartType.FastLine;
+			series3.Color = Color.WhiteSmoke;
+			series3.Name = "Series_Power";
+			series3.YAxisType = AxisType.Secondary;
+			series3.YValueType = ChartValueType.Double;
+			Main_Chart.Series.Add(series);
+			Main_Chart.Series.Add(series2);
+			Main_Chart.Series.Add(series3);
+			Main_Chart.Size = new Size(255, 608);
+			Main_Chart.TabIndex = 3;
+			Main_Chart.TabStop = false;
+			Main_Chart.Text = "Main_Chart";
+			Main_Chart.MouseLeave += Main_Chart_MouseLeave;
+			Main_Chart.MouseMove += Main_Chart_MouseMove;
+			trackBar_Left.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left);
+			trackBar_Left.AutoSize = false;
+			trackBar_Left.BackColor = SystemColors.ControlDark;
+			trackBar_Left.Cursor = Cursors.SizeNS;
+			trackBar_Left.Location = new Point(0, 30);
+			trackBar_Left.Margin = new Padding(0);
+			trackBar_Left.Maximum = 100;
+			trackBar_Left.Minimum = -100;
+			trackBar_Left.Name = "trackBar_Left";
+			trackBar_Left.Orientation = Orientation.Vertical;
+			trackBar_Left.Size = new Size(24, 632);
+			trackBar_Left.TabIndex = 14;
+			trackBar_Left.TabStop = false;
+			trackBar_Left.TickStyle = TickStyle.None;
+			trackBar_Left.Scroll += trackBar_Left_Scroll;
+			trackBar_Left.ValueChanged += trackBar_Left_Scroll;
+			trackBar_Right.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Right);
+			trackBar_Right.AutoSize = false;
+			trackBar_Right.BackColor = SystemColors.ControlDark;
+			trackBar_Right.Cursor = Cursors.SizeNS;
+			trackBar_Right.Location = new Point(274, 30);
+			trackBar_Right.Margin = new Padding(0);
+			trackBar_Right.Maximum = 100;
+			trackBar_Right.Minimum = -100;
+			trackBar_Right.Name = "trackBar_Right";
+			trackBar_Right.Orientation = Orientation.Vertical;
+			trackBar_Right.Size = new Size(40, 632);
+			trackBar_Right.TabIndex = 15;
+			trackBar_Right.TabStop = false;
+			trackBar_Right.TickStyle = TickStyle.TopLeft;
+			trackBar_Right.Scroll += trackBar_Right_Scroll;
+			trackBar_Right.MouseLeave += trackBar_Right_MouseLeave;
+			trackBar_Right.MouseUp += trackBar_Right_MouseUp;
+			trackBar_Top.Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
+			trackBar_Top.AutoSize = false;
+			trackBar_Top.BackColor = SystemColors.ControlDark;
+			trackBar_Top.Cursor = Cursors.SizeWE;
+			trackBar_Top.Location = new Point(14, 18);
+			trackBar_Top.Margin = new Padding(0);
+			trackBar_Top.Maximum = 1000;
+			trackBar_Top.Name = "trackBar_Top";
+			trackBar_Top.Size = new Size(280, 24);
+			trackBar_Top.TabIndex = 13;
+			trackBar_Top.TabStop = false;
+			trackBar_Top.TickStyle = TickStyle.None;
+			trackBar_Top.Value = 500;
+			trackBar_Top.Scroll += trackBar_Top_Scroll;
+			panel25.Controls.Add(panel26);
+			panel25.Controls.Add(panel27);
+			panel25.Controls.Add(panel28);
+			panel25.Controls.Add(panel31);
+			panel25.Dock = DockStyle.Bottom;
+			panel25.Location = new Point(0, 657);
+			panel25.Name = "panel25";
+			panel25.Size = new Size(452, 24);
+			panel25.TabIndex = 13;
+			panel26.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom);
+			panel26.BackColor = SystemColors.ControlDarkDark;
+			panel26.BorderStyle = BorderStyle.Fixed3D;
+			panel26.Controls.Add(label_Sa_log);
+			panel26.Controls.Add(label_Time_log);
+			panel26.Font = new Font("Microsoft Sans Serif", 9f);
+			panel26.Location = new Point(264, 4);
+			panel26.Name = "panel26";
+			panel26.Size = new Size(150, 20);
+			panel26.TabIndex = 23;
+			label_Sa_log.BackColor = SystemColors.ControlDarkDark;
+			label_Sa_log.Dock = DockStyle.Fill;
+			label_Sa_log.Font = new Font("Microsoft Sans Serif", 9f);
+			label_Sa_log.ForeColor = SystemColors.Control;
+			label_Sa_log.Location = new Point(75, 0);
+			label_Sa_log.Name = "label_Sa_log";
+			label_Sa_log.Size = new Size(71, 16);
+			label_Sa_log.TabIndex = 23;
+			label_Sa_log.Text = "10kSa/s";
+			label_Sa_log.TextAlign = ContentAlignment.TopCenter;
+			label_Time_log.BackColor = SystemColors.ControlDarkDark;
+			label_Time_log.Dock = DockStyle.Left;
+			label_Time_log.Font = new Font("Microsoft Sans Serif", 9f);
+			label_Time_log.ForeColor = SystemColors.Control;
+			label_Time_log.Location = new Point(0, 0);
+			label_Time_log.Name = "label_Time_log";
+			label_Time_log.Size = new Size(75, 16);
+			label_Time_log.TabIndex = 22;
+			label_Time_log.Text = "200ms/Div";
+			label_Time_log.TextAlign = ContentAlignment.TopCenter;
+			panel27.BackColor = SystemColors.ControlDarkDark;
+			panel27.BorderStyle = BorderStyle.Fixed3D;
+			panel27.Controls.Add(Time_Label_log);
+			panel27.Dock = DockStyle.Right;
+			panel27.Font = new Font("Microsoft Sans Serif", 9f);
+			panel27.Location = new Point(316, 4);
+			panel27.Name = "panel27";
+			panel27.Size = new Size(136, 20);
+			panel27.TabIndex = 22;
+			Time_Label_log.BackColor = SystemColors.ControlDarkDark;
+			Time_Label_log.Dock = DockStyle.Fill;
+			Time_Label_log.Font = new Font("Microsoft Sans Serif", 9f);
+			Time_Label_log.ForeColor = SystemColors.Control;
+			Time_Label_log.ImageAlign = ContentAlignment.TopRight;
+			Time_Label_log.Location = new Point(0, 0);
+			Time_Label_log.Name = "Time_Label_log";
+			Time_Label_log.Size = new Size(132, 16);
+			Time_Label_log.TabIndex = 22;
+			Time_Label_log.Text = "0000/00/00  00:00:00";
+			Time_Label_log.TextAlign = ContentAlignment.TopRight;
+			panel28.BackColor = SystemColors.ControlDarkDark;
+			panel28.BorderStyle = BorderStyle.Fixed3D;
+			panel28.Controls.Add(Label_Power_log);
+			panel28.Controls.Add(Label_Voltage_log);
+			panel28.Controls.Add(Label_Current_log);
+			panel28.Dock = DockStyle.Left;
+			panel28.Location = new Point(0, 4);
+			panel28.Name = "panel28";
+			panel28.Size = new Size(360, 20);
+			panel28.TabIndex = 10;
+			Label_Power_log.BackColor = SystemColors.ControlDarkDark;
+			Label_Power_log.Cursor = Cursors.Hand;
+			Label_Power_log.Dock = DockStyle.Left;
+			Label_Power_log.Font = new Font("Microsoft Sans Serif", 9f);
+			Label_Power_log.ForeColor = Color.WhiteSmoke;
+			Label_Power_log.Location = new Point(230, 0);
+			Label_Power_log.Name = "Label_Power_log";
+			Label_Power_log.Size = new Size(115, 16);
+			Label_Power_log.TabIndex = 4;
+			Label_Power_log.Text = "—— Power 200mW";
+			Label_Power_log.Click += Menu_Option_Display_Click;
+			Label_Voltage_log.BackColor = SystemColors.ControlDarkDark;
+			Label_Voltage_log.Cursor = Cursors.Hand;
+			Label_Voltage_log.Dock = DockStyle.Left;
+			Label_Voltage_log.Font = new Font("Microsoft Sans Serif", 9f);
+			Label_Voltage_log.ForeColor = Color.Yellow;
+			Label_Voltage_log.Location = new Point(115, 0);
+			Label_Voltage_log.Name = "Label_Voltage_log";
+			Label_Voltage_log.Size = new Size(115, 16);
+			Label_Voltage_log.TabIndex = 3;
+			Label_Voltage_log.Text = "—— Voltage 200mV";
+			Label_Voltage_log.Click += Menu_Option_Display_Click;
+			Label_Current_log.BackColor = SystemColors.ControlDarkDark;
+			Label_Current_log.Cursor = Cursors.Hand;
+			Label_Current_log.Dock = DockStyle.Left;
+			Label_Current_log.Font = new Font("Microsoft Sans Serif", 9f);
+			Label_Current_log.ForeColor = Color.LightSkyBlue;
+			Label_Current_log.Location = new Point(0, 0);
+			Label_Current_log.Name = "Label_Current_log";
+			Label_Current_log.Size = new Size(115, 16);
+			Label_Current_log.TabIndex = 2;
+			Label_Current_log.Text = "—— Current 200mA";
+			Label_Current_log.Click += Menu_Option_Display_Click;
+			panel31.BackColor = SystemColors.Control;
+			panel31.Dock = DockStyle.Top;
+			panel31.Location = new Point(0, 0);
+			panel31.Name = "panel31";
+			panel31.Size = new Size(452, 4);
+			panel31.TabIndex = 0;
+			panel32.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			panel32.BackColor = SystemColors.ControlDark;
+			panel32.BorderStyle = BorderStyle.Fixed3D;
+			panel32.Controls.Add(label18);
+			panel32.Controls.Add(label_window_log);
+			panel32.Controls.Add(label_Cur_log);
+			panel32.Controls.Add(Main_Chart_log);
+			panel32.Controls.Add(chart_Cur);
+			panel32.Controls.Add(chart_Vol);
+			panel32.Controls.Add(chart_Pwr);
+			panel32.Controls.Add(panel33);
+			panel32.Font = new Font("Microsoft Sans Serif", 8f);
+			panel32.Location = new Point(24, 24);
+			panel32.Name = "panel32";
+			panel32.Size = new Size(426, 628);
+			panel32.TabIndex = 17;
+			label18.Anchor = AnchorStyles.None;
+			label18.BackColor = Color.Black;
+			label18.Font = new Font("微软雅黑", 12f, FontStyle.Regular, GraphicsUnit.Point, 0);
+			label18.ForeColor = Color.White;
+			label18.Location = new Point(114, 285);
+			label18.Name = "label18";
+			label18.Size = new Size(200, 100);
+			label18.TabIndex = 11;
+			label18.Text = "数据导出中......0%";
+			label18.TextAlign = ContentAlignment.MiddleCenter;
+			label18.Visible = false;
+			label_window_log.AutoSize = true;
+			label_window_log.BackColor = Color.Black;
+			label_window_log.Font = new Font("Microsoft Sans Serif", 7.5f);
+			label_window_log.ForeColor = SystemColors.Control;
+			label_window_log.Location = new Point(10, 30);
+			label_window_log.Name = "label_window_log";
+			label_window_log.Size = new Size(225, 52);
+			label_window_log.TabIndex = 10;
+			label_window_log.Text = "Window Data\r\nVoltage:  Max 0mV    Min 0mV    Average 0mV\r\nCurrent:   Max 0nA    Min 0nA    Average 0nA\r\nPower:    Max 0nW    Min 0nW    Average 0nW";
+			label_window_log.Visible = false;
+			label_Cur_log.AutoSize = true;
+			label_Cur_log.BackColor = Color.Black;
+			label_Cur_log.Font = new Font("Microsoft Sans Serif", 7.5f, FontStyle.Regular, GraphicsUnit.Point, 0);
+			label_Cur_log.ForeColor = SystemColors.Control;
+			label_Cur_log.Location = new Point(22, 211);
+			label_Cur_log.Name = "label_Cur_log";
+			label_Cur_log.Size = new Size(85, 39);
+			label_Cur_log.TabIndex = 9;
+			label_Cur_log.Text = "Voltage: -500mV\r\nCurrent: -500nA\r\nPower:  250nW";
+			label_Cur_log.Visible = false;
+			Main_Chart_log.BackColor = Color.Black;
+			Main_Chart_log.BorderSkin.BackColor = SystemColors.Control;
+			Main_Chart_log.BorderSkin.BorderColor = Color.Transparent;
+			chartArea2.AxisX.Enabled = AxisEnabled.True;
+			chartArea2.AxisX.Interval = 100.0;
+			chartArea2.AxisX.LabelStyle.Enabled = false;
+			chartArea2.AxisX.MajorGrid.LineColor = Color.FromArgb(96, 96, 96);
+			chartArea2.AxisX.MajorGrid.LineDashStyle = ChartDashStyle.Dot;
+			chartArea2.AxisX.MajorTickMark.LineColor = Color.White;
+			chartArea2.AxisX.MajorTickMark.Size = 0.8f;
+			chartArea2.AxisX.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea2.AxisX.Maximum = 1000.0;
+			chartArea2.AxisX.Minimum = 0.0;
+			chartArea2.AxisX.MinorTickMark.Enabled = true;
+			chartArea2.AxisX.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea2.AxisX.MinorTickMark.Size = 0.3f;
+			chartArea2.AxisX.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea2.AxisX2.Enabled = AxisEnabled.True;
+			chartArea2.AxisX2.Interval = 100.0;
+			chartArea2.AxisX2.MajorGrid.Enabled = false;
+			chartArea2.AxisX2.MajorTickMark.LineColor = Color.White;
+			chartArea2.AxisX2.MajorTickMark.Size = 0.8f;
+			chartArea2.AxisX2.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea2.AxisX2.Maximum = 1000.0;
+			chartArea2.AxisX2.Minimum = 0.0;
+			chartArea2.AxisX2.MinorTickMark.Enabled = true;
+			chartArea2.AxisX2.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea2.AxisX2.MinorTickMark.Size = 0.3f;
+			chartArea2.AxisX2.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea2.AxisY.Enabled = AxisEnabled.True;
+			chartArea2.AxisY.Interval = 20.0;
+			chartArea2.AxisY.LabelStyle.Enabled = false;
+			chartArea2.AxisY.MajorGrid.LineColor = Color.FromArgb(96, 96, 96);
+			chartArea2.AxisY.MajorGrid.LineDashStyle = ChartDashStyle.Dot;
+			chartArea2.AxisY.MajorTickMark.LineColor = Color.White;
+			chartArea2.AxisY.MajorTickMark.Size = 0.6f;
+			chartArea2.AxisY.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea2.AxisY.Maximum = 100.0;
+			chartArea2.AxisY.Minimum = -100.0;
+			chartArea2.AxisY.MinorTickMark.Enabled = true;
+			chartArea2.AxisY.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea2.AxisY.MinorTickMark.Size = 0.1f;
+			chartArea2.AxisY.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea2.AxisY.ScaleBreakStyle.CollapsibleSpaceThreshold = 20;
+			TimeStripLine2.BackColor = Color.WhiteSmoke;
+			TimeStripLine2.BorderColor = Color.WhiteSmoke;
+			TimeStripLine2.BorderDashStyle = ChartDashStyle.Dash;
+			TimeStripLine2.Font = new Font("Microsoft Sans Serif", 9f, FontStyle.Regular, GraphicsUnit.Point, 0);
+			TimeStripLine2.ForeColor = Color.WhiteSmoke;
+			TimeStripLine2.Text = "0";
+			TimeStripLine2.TextAlignment = StringAlignment.Near;
+			TimeStripLine2.TextLineAlignment = StringAlignment.Far;
+			chartArea2.AxisY.StripLines.Add(TimeStripLine2);
+			chartArea2.AxisY2.Enabled = AxisEnabled.True;
+			chartArea2.AxisY2.Interval = 20.0;
+			chartArea2.AxisY2.LabelStyle.Enabled = false;
+			chartArea2.AxisY2.MajorGrid.Enabled = false;
+			chartArea2.AxisY2.MajorTickMark.LineColor = Color.White;
+			chartArea2.AxisY2.MajorTickMark.Size = 0.6f;
+			chartArea2.AxisY2.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea2.AxisY2.Maximum = 100.0;
+			chartArea2.AxisY2.Minimum = -100.0;
+			chartArea2.AxisY2.MinorTickMark.Enabled = true;
+			chartArea2.AxisY2.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea2.AxisY2.MinorTickMark.Size = 0.1f;
+			chartArea2.AxisY2.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea2.BackColor = Color.Black;
+			chartArea2.BorderColor = Color.Transparent;
+			chartArea2.CursorX.LineColor = Color.Gray;
+			chartArea2.CursorX.SelectionColor = SystemColors.ControlDark;
+			chartArea2.CursorY.LineColor = Color.Gray;
+			chartArea2.InnerPlotPosition.Auto = false;
+			chartArea2.InnerPlotPosition.Height = 100f;
+			chartArea2.InnerPlotPosition.Width = 100f;
+			chartArea2.Name = "ChartArea_Main";
+			chartArea2.Position.Auto = false;
+			chartArea2.Position.Height = 100f;
+			chartArea2.Position.Width = 100f;
+			Main_Chart_log.ChartAreas.Add(chartArea2);
+			Main_Chart_log.Cursor = Cursors.Hand;
+			Main_Chart_log.Dock = DockStyle.Fill;
+			Main_Chart_log.Location = new Point(0, 20);
+			Main_Chart_log.Margin = new Padding(0);
+			Main_Chart_log.Name = "Main_Chart_log";
+			series4.BorderColor = Color.White;
+			series4.BorderWidth = 2;
+			series4.ChartArea = "ChartArea_Main";
+			series4.ChartType = SeriesChartType.FastLine;
+			series4.Color = Color.Yellow;
+			series4.Name = "Series_Voltage";
+			series4.YValueType = ChartValueType.Double;
+			series5.BorderColor = Color.White;
+			series5.BorderWidth = 2;
+			series5.ChartArea = "ChartArea_Main";
+			series5.ChartType = SeriesChartType.FastLine;
+			series5.Color = Color.LightSkyBlue;
+			series5.Name = "Series_Current";
+			series5.YAxisType = AxisType.Secondary;
+			series5.YValueType = ChartValueType.Double;
+			series6.BorderColor = Color.White;
+			series6.BorderWidth = 2;
+			series6.ChartArea = "ChartArea_Main";
+			series6.ChartType = SeriesChartType.FastLine;
+			series6.Color = Color.WhiteSmoke;
+			series6.Name = "Series_Power";
+			series6.YAxisType = AxisType.Secondary;
+			series6.YValueType = ChartValueType.Double;
+			Main_Chart_log.Series.Add(series4);
+			Main_Chart_log.Series.Add(series5);
+			Main_Chart_log.Series.Add(series6);
+			Main_Chart_log.Size = new Size(314, 604);
+			Main_Chart_log.TabIndex = 3;
+			Main_Chart_log.TabStop = false;
+			Main_Chart_log.Text = "Main_Chart_log";
+			Main_Chart_log.MouseDown += Main_Chart_log_MouseDown;
+			Main_Chart_log.MouseEnter += Main_Chart_log_MouseEnter;
+			Main_Chart_log.MouseLeave += Main_Chart_log_MouseLeave;
+			Main_Chart_log.MouseMove += Main_Chart_log_MouseMove;
+			Main_Chart_log.MouseUp += Main_Chart_log_MouseUp;
+			chart_Cur.BackColor = SystemColors.ControlDarkDark;
+			chart_Cur.BorderSkin.BackColor = SystemColors.Control;
+			chart_Cur.BorderSkin.BorderColor = Color.Transparent;
+			chartArea3.AxisX.Enabled = AxisEnabled.True;
+			chartArea3.AxisX.Interval = 100.0;
+			chartArea3.AxisX.LabelStyle.Enabled = false;
+			chartArea3.AxisX.MajorGrid.Enabled = false;
+			chartArea3.AxisX.MajorGrid.LineColor = Color.FromArgb(96, 96, 96);
+			chartArea3.AxisX.MajorGrid.LineDashStyle = ChartDashStyle.Dot;
+			chartArea3.AxisX.MajorTickMark.Enabled = false;
+			chartArea3.AxisX.MajorTickMark.LineColor = Color.White;
+			chartArea3.AxisX.MajorTickMark.Size = 0.8f;
+			chartArea3.AxisX.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea3.AxisX.Maximum = 100.0;
+			chartArea3.AxisX.Minimum = 0.0;
+			chartArea3.AxisX.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea3.AxisX.MinorTickMark.Size = 0.3f;
+			chartArea3.AxisX.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea3.AxisX2.Enabled = AxisEnabled.True;
+			chartArea3.AxisX2.Interval = 100.0;
+			chartArea3.AxisX2.MajorGrid.Enabled = false;
+			chartArea3.AxisX2.MajorTickMark.Enabled = false;
+			chartArea3.AxisX2.MajorTickMark.LineColor = Color.White;
+			chartArea3.AxisX2.MajorTickMark.Size = 0.8f;
+			chartArea3.AxisX2.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea3.AxisX2.Maximum = 1000.0;
+			chartArea3.AxisX2.Minimum = 0.0;
+			chartArea3.AxisX2.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea3.AxisX2.MinorTickMark.Size = 0.3f;
+			chartArea3.AxisX2.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea3.AxisY.Enabled = AxisEnabled.True;
+			chartArea3.AxisY.Interval = 1000.0;
+			chartArea3.AxisY.LabelStyle.Enabled = false;
+			chartArea3.AxisY.MajorGrid.Enabled = false;
+			chartArea3.AxisY.MajorGrid.LineColor = Color.Silver;
+			chartArea3.AxisY.MajorGrid.LineDashStyle = ChartDashStyle.Dot;
+			chartArea3.AxisY.MajorTickMark.Enabled = false;
+			chartArea3.AxisY.MajorTickMark.LineColor = Color.White;
+			chartArea3.AxisY.MajorTickMark.Size = 15f;
+			chartArea3.AxisY.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea3.AxisY.Maximum = 100.0;
+			chartArea3.AxisY.Minimum = -100.0;
+			chartArea3.AxisY.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea3.AxisY.MinorTickMark.Size = 6f;
+			chartArea3.AxisY.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			StripLine1.BorderColor = Color.WhiteSmoke;
+			StripLine1.BorderDashStyle = ChartDashStyle.Dash;
+			StripLine1.ForeColor = SystemColors.Control;
+			StripLine1.TextAlignment = StringAlignment.Center;
+			StripLine1.TextLineAlignment = StringAlignment.Center;
+			StripLine2.ForeColor = SystemColors.Control;
+			StripLine2.IntervalOffset = 20.0;
+			StripLine2.Text = "20";
+			StripLine2.TextAlignment = StringAlignment.Center;
+			StripLine2.TextLineAlignment = StringAlignment.Center;
+			StripLine3.ForeColor = SystemColors.Control;
+			StripLine3.IntervalOffset = 40.0;
+			StripLine3.Text = "40";
+			StripLine3.TextAlignment = StringAlignment.Center;
+			StripLine3.TextLineAlignment = StringAlignment.Center;
+			StripLine4.ForeColor = SystemColors.Control;
+			StripLine4.IntervalOffset = 60.0;
+			StripLine4.Text = "60";
+			StripLine4.TextAlignment = StringAlignment.Center;
+			StripLine4.TextLineAlignment = StringAlignment.Center;
+			StripLine5.ForeColor = SystemColors.Control;
+			StripLine5.IntervalOffset = 80.0;
+			StripLine5.Text = "80";
+			StripLine5.TextAlignment = StringAlignment.Center;
+			StripLine5.TextLineAlignment = StringAlignment.Center;
+			StripLine6.ForeColor = SystemColors.Control;
+			StripLine6.IntervalOffset = 100.0;
+			StripLine6.Text = "100";
+			StripLine6.TextAlignment = StringAlignment.Center;
+			StripLine6.TextLineAlignment = StringAlignment.Center;
+			StripLine7.ForeColor = SystemColors.Control;
+			StripLine7.IntervalOffset = 120.0;
+			StripLine7.Text = "120";
+			StripLine7.TextAlignment = StringAlignment.Center;
+			StripLine7.TextLineAlignment = StringAlignment.Center;
+			StripLine8.ForeColor = SystemColors.Control;
+			StripLine8.IntervalOffset = 140.0;
+			StripLine8.Text = "140";
+			StripLine8.TextAlignment = StringAlignment.Center;
+			StripLine8.TextLineAlignment = StringAlignment.Center;
+			StripLine9.ForeColor = SystemColors.Control;
+			StripLine9.IntervalOffset = 160.0;
+			StripLine9.Text = "160";
+			StripLine9.TextAlignment = StringAlignment.Center;
+			StripLine9.TextLineAlignment = StringAlignment.Center;
+			StripLine10.ForeColor = SystemColors.Control;
+			StripLine10.IntervalOffset = 180.0;
+			StripLine10.Text = "180";
+			StripLine10.TextAlignment = StringAlignment.Center;
+			StripLine10.TextLineAlignment = StringAlignment.Center;
+			StripLine11.ForeColor = SystemColors.Control;
+			StripLine11.IntervalOffset = 200.0;
+			StripLine11.Text = "200";
+			StripLine11.TextAlignment = StringAlignment.Center;
+			StripLine11.TextLineAlignment = StringAlignment.Center;
+			StripLine12.ForeColor = SystemColors.Control;
+			StripLine12.IntervalOffset = -20.0;
+			StripLine12.Text = "-20";
+			StripLine12.TextAlignment = StringAlignment.Center;
+			StripLine12.TextLineAlignment = StringAlignment.Center;
+			StripLine13.ForeColor = SystemColors.Control;
+			StripLine13.IntervalOffset = -40.0;
+			StripLine13.Text = "-40";
+			StripLine13.TextAlignment = StringAlignment.Center;
+			StripLine13.TextLineAlignment = StringAlignment.Center;
+			StripLine14.ForeColor = SystemColors.Control;
+			StripLine14.IntervalOffset = -60.0;
+			StripLine14.Text = "-60";
+			StripLine14.TextAlignment = StringAlignment.Center;
+			StripLine14.TextLineAlignment = StringAlignment.Center;
+			StripLine15.ForeColor = SystemColors.Control;
+			StripLine15.IntervalOffset = -80.0;
+			StripLine15.Text = "-80";
+			StripLine15.TextAlignment = StringAlignment.Center;
+			StripLine15.TextLineAlignment = StringAlignment.Center;
+			StripLine16.ForeColor = SystemColors.Control;
+			StripLine16.IntervalOffset = -100.0;
+			StripLine16.Text = "-100";
+			StripLine16.TextAlignment = StringAlignment.Center;
+			StripLine16.TextLineAlignment = StringAlignment.Center;
+			StripLine17.ForeColor = SystemColors.Control;
+			StripLine17.IntervalOffset = -120.0;
+			StripLine17.Text = "-120";
+			StripLine17.TextAlignment = StringAlignment.Center;
+			StripLine17.TextLineAlignment = StringAlignment.Center;
+			StripLine18.ForeColor = SystemColors.Control;
+			StripLine18.IntervalOffset = -140.0;
+			StripLine18.Text = "-140";
+			StripLine18.TextAlignment = StringAlignment.Center;
+			StripLine18.TextLineAlignment = StringAlignment.Center;
+			StripLine19.ForeColor = SystemColors.Control;
+			StripLine19.IntervalOffset = -160.0;
+			StripLine19.Text = "-160";
+			StripLine19.TextAlignment = StringAlignment.Center;
+			StripLine19.TextLineAlignment = StringAlignment.Center;
+			StripLine20.ForeColor = SystemColors.Control;
+			StripLine20.IntervalOffset = -180.0;
+			StripLine20.Text = "-180";
+			StripLine20.TextAlignment = StringAlignment.Center;
+			StripLine20.TextLineAlignment = StringAlignment.Center;
+			StripLine21.ForeColor = SystemColors.Control;
+			StripLine21.IntervalOffset = -200.0;
+			StripLine21.Text = "-200";
+			StripLine21.TextAlignment = StringAlignment.Center;
+			StripLine21.TextLineAlignment = StringAlignment.Center;
+			chartArea3.AxisY.StripLines.Add(StripLine1);
+			chartArea3.AxisY.StripLines.Add(StripLine2);
+			chartArea3.AxisY.StripLines.Add(StripLine3);
+			chartArea3.AxisY.StripLines.Add(StripLine4);
+			chartArea3.AxisY.StripLines.Add(StripLine5);
+			chartArea3.AxisY.StripLines.Add(StripLine6);
+			chartArea3.AxisY.StripLines.Add(StripLine7);
+			chartArea3.AxisY.StripLines.Add(StripLine8);
+			chartArea3.AxisY.StripLines.Add(StripLine9);
+			chartArea3.AxisY.StripLines.Add(StripLine10);
+			chartArea3.AxisY.StripLines.Add(StripLine11);
+			chartArea3.AxisY.StripLines.Add(StripLine12);
+			chartArea3.AxisY.StripLines.Add(StripLine13);
+			chartArea3.AxisY.StripLines.Add(StripLine14);
+			chartArea3.AxisY.StripLines.Add(StripLine15);
+			chartArea3.AxisY.StripLines.Add(StripLine16);
+			chartArea3.AxisY.StripLines.Add(StripLine17);
+			chartArea3.AxisY.StripLines.Add(StripLine18);
+			chartArea3.AxisY.StripLines.Add(StripLine19);
+			chartArea3.AxisY.StripLines.Add(StripLine20);
+			chartArea3.AxisY.StripLines.Add(StripLine21);
+			chartArea3.AxisY2.Enabled = AxisEnabled.True;
+			chartArea3.AxisY2.Interval = 20.0;
+			chartArea3.AxisY2.LabelStyle.Enabled = false;
+			chartArea3.AxisY2.MajorGrid.Enabled = false;
+			chartArea3.AxisY2.MajorTickMark.LineColor = Color.White;
+			chartArea3.AxisY2.MajorTickMark.Size = 15f;
+			chartArea3.AxisY2.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea3.AxisY2.Maximum = 100.0;
+			chartArea3.AxisY2.Minimum = -100.0;
+			chartArea3.AxisY2.MinorTickMark.Enabled = true;
+			chartArea3.AxisY2.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea3.AxisY2.MinorTickMark.Size = 6f;
+			chartArea3.AxisY2.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea3.BackColor = SystemColors.ControlDarkDark;
+			chartArea3.BorderColor = Color.Transparent;
+			chartArea3.CursorX.LineColor = Color.Gray;
+			chartArea3.CursorY.LineColor = Color.Gray;
+			chartArea3.InnerPlotPosition.Auto = false;
+			chartArea3.InnerPlotPosition.Height = 100f;
+			chartArea3.InnerPlotPosition.Width = 100f;
+			chartArea3.Name = "ChartArea_Main";
+			chartArea3.Position.Auto = false;
+			chartArea3.Position.Height = 100f;
+			chartArea3.Position.Width = 100f;
+			chart_Cur.ChartAreas.Add(chartArea3);
+			chart_Cur.Dock = DockStyle.Right;
+			chart_Cur.Location = new Point(314, 20);
+			chart_Cur.Margin = new Padding(0);
+			chart_Cur.Name = "chart_Cur";
+			chart_Cur.Size = new Size(36, 604);
+			chart_Cur.TabIndex = 6;
+			chart_Cur.TabStop = false;
+			chart_Cur.Text = "chart_Cur";
+			chart_Vol.BackColor = SystemColors.ControlDarkDark;
+			chart_Vol.BorderSkin.BackColor = SystemColors.Control;
+			chart_Vol.BorderSkin.BorderColor = Color.Transparent;
+			ChartArea chartArea5 = new ChartArea();
+			chartArea5.AxisX.Enabled = AxisEnabled.True;
+			chartArea5.AxisX.Interval = 100.0;
+			chartArea5.AxisX.LabelStyle.Enabled = false;
+			chartArea5.AxisX.MajorGrid.Enabled = false;
+			chartArea5.AxisX.MajorGrid.LineColor = Color.FromArgb(96, 96, 96);
+			chartArea5.AxisX.MajorGrid.LineDashStyle = ChartDashStyle.Dot;
+			chartArea5.AxisX.MajorTickMark.Enabled = false;
+			chartArea5.AxisX.MajorTickMark.LineColor = Color.White;
+			chartArea5.AxisX.MajorTickMark.Size = 0.8f;
+			chartArea5.AxisX.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea5.AxisX.Maximum = 100.0;
+			chartArea5.AxisX.Minimum = 0.0;
+			chartArea5.AxisX.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea5.AxisX.MinorTickMark.Size = 0.3f;
+			chartArea5.AxisX.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea5.AxisX2.Enabled = AxisEnabled.True;
+			chartArea5.AxisX2.Interval = 100.0;
+			chartArea5.AxisX2.MajorGrid.Enabled = false;
+			chartArea5.AxisX2.MajorTickMark.Enabled = false;
+			chartArea5.AxisX2.MajorTickMark.LineColor = Color.White;
+			chartArea5.AxisX2.MajorTickMark.Size = 0.8f;
+			chartArea5.AxisX2.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea5.AxisX2.Maximum = 1000.0;
+			chartArea5.AxisX2.Minimum = 0.0;
+			chartArea5.AxisX2.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea5.AxisX2.MinorTickMark.Size = 0.3f;
+			chartArea5.AxisX2.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea5.AxisY.Enabled = AxisEnabled.True;
+			chartArea5.AxisY.Interval = 1000.0;
+			chartArea5.AxisY.LabelStyle.Enabled = false;
+			chartArea5.AxisY.MajorGrid.Enabled = false;
+			chartArea5.AxisY.MajorGrid.LineColor = Color.Silver;
+			chartArea5.AxisY.MajorGrid.LineDashStyle = ChartDashStyle.Dot;
+			chartArea5.AxisY.MajorTickMark.Enabled = false;
+			chartArea5.AxisY.MajorTickMark.LineColor = Color.White;
+			chartArea5.AxisY.MajorTickMark.Size = 10f;
+			chartArea5.AxisY.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea5.AxisY.Maximum = 100.0;
+			chartArea5.AxisY.Minimum = -100.0;
+			chartArea5.AxisY.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea5.AxisY.MinorTickMark.Size = 0.1f;
+			chartArea5.AxisY.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			StripLine stripLine = new StripLine();
+			stripLine.BorderColor = Color.WhiteSmoke;
+			stripLine.BorderDashStyle = ChartDashStyle.Dash;
+			stripLine.ForeColor = SystemColors.Control;
+			stripLine.TextAlignment = StringAlignment.Center;
+			stripLine.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine2 = new StripLine();
+			stripLine2.ForeColor = SystemColors.Control;
+			stripLine2.IntervalOffset = 20.0;
+			stripLine2.Text = "20";
+			stripLine2.TextAlignment = StringAlignment.Center;
+			stripLine2.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine3 = new StripLine();
+			stripLine3.ForeColor = SystemColors.Control;
+			stripLine3.IntervalOffset = 40.0;
+			stripLine3.Text = "40";
+			stripLine3.TextAlignment = StringAlignment.Center;
+			stripLine3.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine4 = new StripLine();
+			stripLine4.ForeColor = SystemColors.Control;
+			stripLine4.IntervalOffset = 60.0;
+			stripLine4.Text = "60";
+			stripLine4.TextAlignment = StringAlignment.Center;
+			stripLine4.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine5 = new StripLine();
+			stripLine5.ForeColor = SystemColors.Control;
+			stripLine5.IntervalOffset = 80.0;
+			stripLine5.Text = "80";
+			stripLine5.TextAlignment = StringAlignment.Center;
+			stripLine5.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine6 = new StripLine();
+			stripLine6.ForeColor = SystemColors.Control;
+			stripLine6.IntervalOffset = 100.0;
+			stripLine6.Text = "100";
+			stripLine6.TextAlignment = StringAlignment.Center;
+			stripLine6.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine7 = new StripLine();
+			stripLine7.ForeColor = SystemColors.Control;
+			stripLine7.IntervalOffset = 120.0;
+			stripLine7.Text = "120";
+			stripLine7.TextAlignment = StringAlignment.Center;
+			stripLine7.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine8 = new StripLine();
+			stripLine8.ForeColor = SystemColors.Control;
+			stripLine8.IntervalOffset = 140.0;
+			stripLine8.Text = "140";
+			stripLine8.TextAlignment = StringAlignment.Center;
+			stripLine8.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine9 = new StripLine();
+			stripLine9.ForeColor = SystemColors.Control;
+			stripLine9.IntervalOffset = 160.0;
+			stripLine9.Text = "160";
+			stripLine9.TextAlignment = StringAlignment.Center;
+			stripLine9.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine10 = new StripLine();
+			stripLine10.ForeColor = SystemColors.Control;
+			stripLine10.IntervalOffset = 180.0;
+			stripLine10.Text = "180";
+			stripLine10.TextAlignment = StringAlignment.Center;
+			stripLine10.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine11 = new StripLine();
+			stripLine11.ForeColor = SystemColors.Control;
+			stripLine11.IntervalOffset = 200.0;
+			stripLine11.Text = "200";
+			stripLine11.TextAlignment = StringAlignment.Center;
+			stripLine11.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine12 = new StripLine();
+			stripLine12.ForeColor = SystemColors.Control;
+			stripLine12.IntervalOffset = -20.0;
+			stripLine12.Text = "-20";
+			stripLine12.TextAlignment = StringAlignment.Center;
+			stripLine12.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine13 = new StripLine();
+			stripLine13.ForeColor = SystemColors.Control;
+			stripLine13.IntervalOffset = -40.0;
+			stripLine13.Text = "-40";
+			stripLine13.TextAlignment = StringAlignment.Center;
+			stripLine13.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine14 = new StripLine();
+			stripLine14.ForeColor = SystemColors.Control;
+			stripLine14.IntervalOffset = -60.0;
+			stripLine14.Text = "-60";
+			stripLine14.TextAlignment = StringAlignment.Center;
+			stripLine14.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine15 = new StripLine();
+			stripLine15.ForeColor = SystemColors.Control;
+			stripLine15.IntervalOffset = -80.0;
+			stripLine15.Text = "-80";
+			stripLine15.TextAlignment = StringAlignment.Center;
+			stripLine15.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine16 = new StripLine();
+			stripLine16.ForeColor = SystemColors.Control;
+			stripLine16.IntervalOffset = -100.0;
+			stripLine16.Text = "-100";
+			stripLine16.TextAlignment = StringAlignment.Center;
+			stripLine16.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine17 = new StripLine();
+			stripLine17.ForeColor = SystemColors.Control;
+			stripLine17.IntervalOffset = -120.0;
+			stripLine17.Text = "-120";
+			stripLine17.TextAlignment = StringAlignment.Center;
+			stripLine17.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine18 = new StripLine();
+			stripLine18.ForeColor = SystemColors.Control;
+			stripLine18.IntervalOffset = -140.0;
+			stripLine18.Text = "-140";
+			stripLine18.TextAlignment = StringAlignment.Center;
+			stripLine18.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine19 = new StripLine();
+			stripLine19.ForeColor = SystemColors.Control;
+			stripLine19.IntervalOffset = -160.0;
+			stripLine19.Text = "-160";
+			stripLine19.TextAlignment = StringAlignment.Center;
+			stripLine19.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine20 = new StripLine();
+			stripLine20.ForeColor = SystemColors.Control;
+			stripLine20.IntervalOffset = -180.0;
+			stripLine20.Text = "-180";
+			stripLine20.TextAlignment = StringAlignment.Center;
+			stripLine20.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine21 = new StripLine();
+			stripLine21.ForeColor = SystemColors.Control;
+			stripLine21.IntervalOffset = -200.0;
+			stripLine21.Text = "-200";
+			stripLine21.TextAlignment = StringAlignment.Center;
+			stripLine21.TextLineAlignment = StringAlignment.Center;
+			chartArea5.AxisY.StripLines.Add(stripLine);
+			chartArea5.AxisY.StripLines.Add(stripLine2);
+			chartArea5.AxisY.StripLines.Add(stripLine3);
+			chartArea5.AxisY.StripLines.Add(stripLine4);
+			chartArea5.AxisY.StripLines.Add(stripLine5);
+			chartArea5.AxisY.StripLines.Add(stripLine6);
+			chartArea5.AxisY.StripLines.Add(stripLine7);
+			chartArea5.AxisY.StripLines.Add(stripLine8);
+			chartArea5.AxisY.StripLines.Add(stripLine9);
+			chartArea5.AxisY.StripLines.Add(stripLine10);
+			chartArea5.AxisY.StripLines.Add(stripLine11);
+			chartArea5.AxisY.StripLines.Add(stripLine12);
+			chartArea5.AxisY.StripLines.Add(stripLine13);
+			chartArea5.AxisY.StripLines.Add(stripLine14);
+			chartArea5.AxisY.StripLines.Add(stripLine15);
+			chartArea5.AxisY.StripLines.Add(stripLine16);
+			chartArea5.AxisY.StripLines.Add(stripLine17);
+			chartArea5.AxisY.StripLines.Add(stripLine18);
+			chartArea5.AxisY.StripLines.Add(stripLine19);
+			chartArea5.AxisY.StripLines.Add(stripLine20);
+			chartArea5.AxisY.StripLines.Add(stripLine21);
+			chartArea5.AxisY2.Enabled = AxisEnabled.True;
+			chartArea5.AxisY2.Interval = 20.0;
+			chartArea5.AxisY2.LabelStyle.Enabled = false;
+			chartArea5.AxisY2.MajorGrid.Enabled = false;
+			chartArea5.AxisY2.MajorTickMark.LineColor = Color.White;
+			chartArea5.AxisY2.MajorTickMark.Size = 15f;
+			chartArea5.AxisY2.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea5.AxisY2.Maximum = 100.0;
+			chartArea5.AxisY2.Minimum = -100.0;
+			chartArea5.AxisY2.MinorTickMark.Enabled = true;
+			chartArea5.AxisY2.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea5.AxisY2.MinorTickMark.Size = 6f;
+			chartArea5.AxisY2.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea5.BackColor = SystemColors.ControlDarkDark;
+			chartArea5.BorderColor = Color.Transparent;
+			chartArea5.CursorX.LineColor = Color.Gray;
+			chartArea5.CursorY.LineColor = Color.Gray;
+			chartArea5.InnerPlotPosition.Auto = false;
+			chartArea5.InnerPlotPosition.Height = 100f;
+			chartArea5.InnerPlotPosition.Width = 100f;
+			chartArea5.Name = "ChartArea_Main";
+			chartArea5.Position.Auto = false;
+			chartArea5.Position.Height = 100f;
+			chartArea5.Position.Width = 100f;
+			chart_Vol.ChartAreas.Add(chartArea5);
+			chart_Vol.Dock = DockStyle.Right;
+			chart_Vol.Location = new Point(350, 20);
+			chart_Vol.Margin = new Padding(0);
+			chart_Vol.Name = "chart_Vol";
+			chart_Vol.Size = new Size(36, 604);
+			chart_Vol.TabIndex = 7;
+			chart_Vol.TabStop = false;
+			chart_Vol.Text = "chart_Vol";
+			chart_Pwr.BackColor = SystemColors.ControlDarkDark;
+			chart_Pwr.BorderSkin.BackColor = SystemColors.Control;
+			chart_Pwr.BorderSkin.BorderColor = Color.Transparent;
+			ChartArea chartArea6 = new ChartArea();
+			chartArea6.AxisX.Enabled = AxisEnabled.True;
+			chartArea6.AxisX.Interval = 100.0;
+			chartArea6.AxisX.LabelStyle.Enabled = false;
+			chartArea6.AxisX.MajorGrid.Enabled = false;
+			chartArea6.AxisX.MajorGrid.LineColor = Color.FromArgb(96, 96, 96);
+			chartArea6.AxisX.MajorGrid.LineDashStyle = ChartDashStyle.Dot;
+			chartArea6.AxisX.MajorTickMark.Enabled = false;
+			chartArea6.AxisX.MajorTickMark.LineColor = Color.White;
+			chartArea6.AxisX.MajorTickMark.Size = 0.8f;
+			chartArea6.AxisX.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea6.AxisX.Maximum = 100.0;
+			chartArea6.AxisX.Minimum = 0.0;
+			chartArea6.AxisX.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea6.AxisX.MinorTickMark.Size = 0.3f;
+			chartArea6.AxisX.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea6.AxisX2.Enabled = AxisEnabled.True;
+			chartArea6.AxisX2.Interval = 100.0;
+			chartArea6.AxisX2.MajorGrid.Enabled = false;
+			chartArea6.AxisX2.MajorTickMark.Enabled = false;
+			chartArea6.AxisX2.MajorTickMark.LineColor = Color.White;
+			chartArea6.AxisX2.MajorTickMark.Size = 0.8f;
+			chartArea6.AxisX2.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea6.AxisX2.Maximum = 1000.0;
+			chartArea6.AxisX2.Minimum = 0.0;
+			chartArea6.AxisX2.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea6.AxisX2.MinorTickMark.Size = 0.3f;
+			chartArea6.AxisX2.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea6.AxisY.Enabled = AxisEnabled.True;
+			chartArea6.AxisY.Interval = 1000.0;
+			chartArea6.AxisY.LabelStyle.Enabled = false;
+			chartArea6.AxisY.MajorGrid.Enabled = false;
+			chartArea6.AxisY.MajorGrid.LineColor = Color.Silver;
+			chartArea6.AxisY.MajorGrid.LineDashStyle = ChartDashStyle.Dot;
+			chartArea6.AxisY.MajorTickMark.Enabled = false;
+			chartArea6.AxisY.MajorTickMark.LineColor = Color.White;
+			chartArea6.AxisY.MajorTickMark.Size = 0.6f;
+			chartArea6.AxisY.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea6.AxisY.Maximum = 100.0;
+			chartArea6.AxisY.Minimum = -100.0;
+			chartArea6.AxisY.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea6.AxisY.MinorTickMark.Size = 0.1f;
+			chartArea6.AxisY.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			StripLine stripLine22 = new StripLine();
+			stripLine22.BorderColor = Color.WhiteSmoke;
+			stripLine22.BorderDashStyle = ChartDashStyle.Dash;
+			stripLine22.ForeColor = SystemColors.Control;
+			stripLine22.TextAlignment = StringAlignment.Center;
+			stripLine22.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine23 = new StripLine();
+			stripLine23.ForeColor = SystemColors.Control;
+			stripLine23.IntervalOffset = 20.0;
+			stripLine23.Text = "20";
+			stripLine23.TextAlignment = StringAlignment.Center;
+			stripLine23.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine24 = new StripLine();
+			stripLine24.ForeColor = SystemColors.Control;
+			stripLine24.IntervalOffset = 40.0;
+			stripLine24.Text = "40";
+			stripLine24.TextAlignment = StringAlignment.Center;
+			stripLine24.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine25 = new StripLine();
+			stripLine25.ForeColor = SystemColors.Control;
+			stripLine25.IntervalOffset = 60.0;
+			stripLine25.Text = "60";
+			stripLine25.TextAlignment = StringAlignment.Center;
+			stripLine25.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine26 = new StripLine();
+			stripLine26.ForeColor = SystemColors.Control;
+			stripLine26.IntervalOffset = 80.0;
+			stripLine26.Text = "80";
+			stripLine26.TextAlignment = StringAlignment.Center;
+			stripLine26.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine27 = new StripLine();
+			stripLine27.ForeColor = SystemColors.Control;
+			stripLine27.IntervalOffset = 100.0;
+			stripLine27.Text = "100";
+			stripLine27.TextAlignment = StringAlignment.Center;
+			stripLine27.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine28 = new StripLine();
+			stripLine28.ForeColor = SystemColors.Control;
+			stripLine28.IntervalOffset = 120.0;
+			stripLine28.Text = "120";
+			stripLine28.TextAlignment = StringAlignment.Center;
+			stripLine28.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine29 = new StripLine();
+			stripLine29.ForeColor = SystemColors.Control;
+			stripLine29.IntervalOffset = 140.0;
+			stripLine29.Text = "140";
+			stripLine29.TextAlignment = StringAlignment.Center;
+			stripLine29.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine30 = new StripLine();
+			stripLine30.ForeColor = SystemColors.Control;
+			stripLine30.IntervalOffset = 160.0;
+			stripLine30.Text = "160";
+			stripLine30.TextAlignment = StringAlignment.Center;
+			stripLine30.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine31 = new StripLine();
+			stripLine31.ForeColor = SystemColors.Control;
+			stripLine31.IntervalOffset = 180.0;
+			stripLine31.Text = "180";
+			stripLine31.TextAlignment = StringAlignment.Center;
+			stripLine31.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine32 = new StripLine();
+			stripLine32.ForeColor = SystemColors.Control;
+			stripLine32.IntervalOffset = 200.0;
+			stripLine32.Text = "200";
+			stripLine32.TextAlignment = StringAlignment.Center;
+			stripLine32.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine33 = new StripLine();
+			stripLine33.ForeColor = SystemColors.Control;
+			stripLine33.IntervalOffset = -20.0;
+			stripLine33.Text = "-20";
+			stripLine33.TextAlignment = StringAlignment.Center;
+			stripLine33.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine34 = new StripLine();
+			stripLine34.ForeColor = SystemColors.Control;
+			stripLine34.IntervalOffset = -40.0;
+			stripLine34.Text = "-40";
+			stripLine34.TextAlignment = StringAlignment.Center;
+			stripLine34.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine35 = new StripLine();
+			stripLine35.ForeColor = SystemColors.Control;
+			stripLine35.IntervalOffset = -60.0;
+			stripLine35.Text = "-60";
+			stripLine35.TextAlignment = StringAlignment.Center;
+			stripLine35.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine36 = new StripLine();
+			stripLine36.ForeColor = SystemColors.Control;
+			stripLine36.IntervalOffset = -80.0;
+			stripLine36.Text = "-80";
+			stripLine36.TextAlignment = StringAlignment.Center;
+			stripLine36.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine37 = new StripLine();
+			stripLine37.ForeColor = SystemColors.Control;
+			stripLine37.IntervalOffset = -100.0;
+			stripLine37.Text = "-100";
+			stripLine37.TextAlignment = StringAlignment.Center;
+			stripLine37.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine38 = new StripLine();
+			stripLine38.ForeColor = SystemColors.Control;
+			stripLine38.IntervalOffset = -120.0;
+			stripLine38.Text = "-120";
+			stripLine38.TextAlignment = StringAlignment.Center;
+			stripLine38.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine39 = new StripLine();
+			stripLine39.ForeColor = SystemColors.Control;
+			stripLine39.IntervalOffset = -140.0;
+			stripLine39.Text = "-140";
+			stripLine39.TextAlignment = StringAlignment.Center;
+			stripLine39.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine40 = new StripLine();
+			stripLine40.ForeColor = SystemColors.Control;
+			stripLine40.IntervalOffset = -160.0;
+			stripLine40.Text = "-160";
+			stripLine40.TextAlignment = StringAlignment.Center;
+			stripLine40.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine41 = new StripLine();
+			stripLine41.ForeColor = SystemColors.Control;
+			stripLine41.IntervalOffset = -180.0;
+			stripLine41.Text = "-180";
+			stripLine41.TextAlignment = StringAlignment.Center;
+			stripLine41.TextLineAlignment = StringAlignment.Center;
+			StripLine stripLine42 = new StripLine();
+			stripLine42.ForeColor = SystemColors.Control;
+			stripLine42.IntervalOffset = -200.0;
+			stripLine42.Text = "-200";
+			stripLine42.TextAlignment = StringAlignment.Center;
+			stripLine42.TextLineAlignment = StringAlignment.Center;
+			chartArea6.AxisY.StripLines.Add(stripLine22);
+			chartArea6.AxisY.StripLines.Add(stripLine23);
+			chartArea6.AxisY.StripLines.Add(stripLine24);
+			chartArea6.AxisY.StripLines.Add(stripLine25);
+			chartArea6.AxisY.StripLines.Add(stripLine26);
+			chartArea6.AxisY.StripLines.Add(stripLine27);
+			chartArea6.AxisY.StripLines.Add(stripLine28);
+			chartArea6.AxisY.StripLines.Add(stripLine29);
+			chartArea6.AxisY.StripLines.Add(stripLine30);
+			chartArea6.AxisY.StripLines.Add(stripLine31);
+			chartArea6.AxisY.StripLines.Add(stripLine32);
+			chartArea6.AxisY.StripLines.Add(stripLine33);
+			chartArea6.AxisY.StripLines.Add(stripLine34);
+			chartArea6.AxisY.StripLines.Add(stripLine35);
+			chartArea6.AxisY.StripLines.Add(stripLine36);
+			chartArea6.AxisY.StripLines.Add(stripLine37);
+			chartArea6.AxisY.StripLines.Add(stripLine38);
+			chartArea6.AxisY.StripLines.Add(stripLine39);
+			chartArea6.AxisY.StripLines.Add(stripLine40);
+			chartArea6.AxisY.StripLines.Add(stripLine41);
+			chartArea6.AxisY.StripLines.Add(stripLine42);
+			chartArea6.AxisY2.Enabled = AxisEnabled.True;
+			chartArea6.AxisY2.Interval = 20.0;
+			chartArea6.AxisY2.LabelStyle.Enabled = false;
+			chartArea6.AxisY2.MajorGrid.Enabled = false;
+			chartArea6.AxisY2.MajorTickMark.LineColor = Color.White;
+			chartArea6.AxisY2.MajorTickMark.Size = 15f;
+			chartArea6.AxisY2.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea6.AxisY2.Maximum = 100.0;
+			chartArea6.AxisY2.Minimum = -100.0;
+			chartArea6.AxisY2.MinorTickMark.Enabled = true;
+			chartArea6.AxisY2.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea6.AxisY2.MinorTickMark.Size = 6f;
+			chartArea6.AxisY2.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea6.BackColor = SystemColors.ControlDarkDark;
+			chartArea6.BorderColor = Color.Transparent;
+			chartArea6.CursorX.LineColor = Color.Gray;
+			chartArea6.CursorY.LineColor = Color.Gray;
+			chartArea6.InnerPlotPosition.Auto = false;
+			chartArea6.InnerPlotPosition.Height = 100f;
+			chartArea6.InnerPlotPosition.Width = 100f;
+			chartArea6.Name = "ChartArea_Main";
+			chartArea6.Position.Auto = false;
+			chartArea6.Position.Height = 100f;
+			chartArea6.Position.Width = 100f;
+			chart_Pwr.ChartAreas.Add(chartArea6);
+			chart_Pwr.Dock = DockStyle.Right;
+			chart_Pwr.Location = new Point(386, 20);
+			chart_Pwr.Margin = new Padding(0);
+			chart_Pwr.Name = "chart_Pwr";
+			chart_Pwr.Size = new Size(36, 604);
+			chart_Pwr.TabIndex = 5;
+			chart_Pwr.TabStop = false;
+			chart_Pwr.Text = "chart_Pwr";
+			panel33.Controls.Add(chart2);
+			panel33.Controls.Add(tableLayoutPanel7);
+			panel33.Dock = DockStyle.Top;
+			panel33.Location = new Point(0, 0);
+			panel33.Margin = new Padding(0);
+			panel33.Name = "panel33";
+			panel33.Size = new Size(422, 20);
+			panel33.TabIndex = 8;
+			chart2.BackColor = SystemColors.ControlDarkDark;
+			chart2.BorderSkin.BackColor = SystemColors.Control;
+			chart2.BorderSkin.BorderColor = Color.Transparent;
+			chartArea4.AxisX.Enabled = AxisEnabled.True;
+			chartArea4.AxisX.Interval = 100.0;
+			chartArea4.AxisX.LabelStyle.Enabled = false;
+			chartArea4.AxisX.MajorGrid.Enabled = false;
+			chartArea4.AxisX.MajorGrid.LineColor = Color.Silver;
+			chartArea4.AxisX.MajorGrid.LineDashStyle = ChartDashStyle.Dot;
+			chartArea4.AxisX.MajorTickMark.Enabled = false;
+			chartArea4.AxisX.MajorTickMark.LineColor = Color.White;
+			chartArea4.AxisX.MajorTickMark.Size = 10f;
+			chartArea4.AxisX.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea4.AxisX.Maximum = 1000.0;
+			chartArea4.AxisX.Minimum = 0.0;
+			chartArea4.AxisX.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea4.AxisX.MinorTickMark.Size = 0.3f;
+			chartArea4.AxisX.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			TimeStripLine3.ForeColor = SystemColors.Control;
+			TimeStripLine3.IntervalOffset = 100.0;
+			TimeStripLine3.Text = "22:22:22.00";
+			TimeStripLine3.TextAlignment = StringAlignment.Center;
+			TimeStripLine3.TextLineAlignment = StringAlignment.Center;
+			TimeStripLine3.TextOrientation = TextOrientation.Horizontal;
+			StripLine31.ForeColor = SystemColors.Control;
+			StripLine31.IntervalOffset = 200.0;
+			StripLine31.Text = "22:22:22.00";
+			StripLine31.TextAlignment = StringAlignment.Center;
+			StripLine31.TextLineAlignment = StringAlignment.Center;
+			StripLine31.TextOrientation = TextOrientation.Horizontal;
+			StripLine32.ForeColor = SystemColors.Control;
+			StripLine32.IntervalOffset = 300.0;
+			StripLine32.Text = "22:22:22.00";
+			StripLine32.TextAlignment = StringAlignment.Center;
+			StripLine32.TextLineAlignment = StringAlignment.Center;
+			StripLine32.TextOrientation = TextOrientation.Horizontal;
+			StripLine33.ForeColor = SystemColors.Control;
+			StripLine33.IntervalOffset = 400.0;
+			StripLine33.Text = "22:22:22.00";
+			StripLine33.TextAlignment = StringAlignment.Center;
+			StripLine33.TextLineAlignment = StringAlignment.Center;
+			StripLine33.TextOrientation = TextOrientation.Horizontal;
+			StripLine34.ForeColor = SystemColors.Control;
+			StripLine34.IntervalOffset = 500.0;
+			StripLine34.Text = "22:22:22.00";
+			StripLine34.TextAlignment = StringAlignment.Center;
+			StripLine34.TextLineAlignment = StringAlignment.Center;
+			StripLine34.TextOrientation = TextOrientation.Horizontal;
+			StripLine35.ForeColor = SystemColors.Control;
+			StripLine35.IntervalOffset = 600.0;
+			StripLine35.Text = "22:22:22.00";
+			StripLine35.TextAlignment = StringAlignment.Center;
+			StripLine35.TextLineAlignment = StringAlignment.Center;
+			StripLine35.TextOrientation = TextOrientation.Horizontal;
+			StripLine36.ForeColor = SystemColors.Control;
+			StripLine36.IntervalOffset = 700.0;
+			StripLine36.Text = "22:22:22.00";
+			StripLine36.TextAlignment = StringAlignment.Center;
+			StripLine36.TextLineAlignment = StringAlignment.Center;
+			StripLine36.TextOrientation = TextOrientation.Horizontal;
+			StripLine37.ForeColor = SystemColors.Control;
+			StripLine37.IntervalOffset = 800.0;
+			StripLine37.Text = "22:22:22.00";
+			StripLine37.TextAlignment = StringAlignment.Center;
+			StripLine37.TextLineAlignment = StringAlignment.Center;
+			StripLine37.TextOrientation = TextOrientation.Horizontal;
+			StripLine38.ForeColor = SystemColors.Control;
+			StripLine38.IntervalOffset = 900.0;
+			StripLine38.Text = "22:22:22.00";
+			StripLine38.TextAlignment = StringAlignment.Center;
+			StripLine38.TextLineAlignment = StringAlignment.Center;
+			StripLine38.TextOrientation = TextOrientation.Horizontal;
+			chartArea4.AxisX.StripLines.Add(TimeStripLine3);
+			chartArea4.AxisX.StripLines.Add(StripLine31);
+			chartArea4.AxisX.StripLines.Add(StripLine32);
+			chartArea4.AxisX.StripLines.Add(StripLine33);
+			chartArea4.AxisX.StripLines.Add(StripLine34);
+			chartArea4.AxisX.StripLines.Add(StripLine35);
+			chartArea4.AxisX.StripLines.Add(StripLine36);
+			chartArea4.AxisX.StripLines.Add(StripLine37);
+			chartArea4.AxisX.StripLines.Add(StripLine38);
+			chartArea4.AxisX2.Enabled = AxisEnabled.True;
+			chartArea4.AxisX2.Interval = 100.0;
+			chartArea4.AxisX2.MajorGrid.Enabled = false;
+			chartArea4.AxisX2.MajorTickMark.LineColor = Color.White;
+			chartArea4.AxisX2.MajorTickMark.Size = 15f;
+			chartArea4.AxisX2.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea4.AxisX2.Maximum = 1000.0;
+			chartArea4.AxisX2.Minimum = 0.0;
+			chartArea4.AxisX2.MinorTickMark.Enabled = true;
+			chartArea4.AxisX2.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea4.AxisX2.MinorTickMark.Size = 6f;
+			chartArea4.AxisX2.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea4.AxisY.Enabled = AxisEnabled.True;
+			chartArea4.AxisY.Interval = 200.0;
+			chartArea4.AxisY.LabelStyle.Enabled = false;
+			chartArea4.AxisY.MajorGrid.Enabled = false;
+			chartArea4.AxisY.MajorGrid.LineColor = Color.Silver;
+			chartArea4.AxisY.MajorGrid.LineDashStyle = ChartDashStyle.Dot;
+			chartArea4.AxisY.MajorTickMark.Enabled = false;
+			chartArea4.AxisY.MajorTickMark.LineColor = Color.White;
+			chartArea4.AxisY.MajorTickMark.Size = 0.6f;
+			chartArea4.AxisY.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea4.AxisY.Maximum = 100.0;
+			chartArea4.AxisY.Minimum = -100.0;
+			chartArea4.AxisY.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea4.AxisY.MinorTickMark.Size = 0.1f;
+			chartArea4.AxisY.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea4.AxisY2.Enabled = AxisEnabled.True;
+			chartArea4.AxisY2.Interval = 20.0;
+			chartArea4.AxisY2.LabelStyle.Enabled = false;
+			chartArea4.AxisY2.MajorGrid.Enabled = false;
+			chartArea4.AxisY2.MajorTickMark.Enabled = false;
+			chartArea4.AxisY2.MajorTickMark.LineColor = Color.White;
+			chartArea4.AxisY2.MajorTickMark.Size = 0.6f;
+			chartArea4.AxisY2.MajorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea4.AxisY2.Maximum = 100.0;
+			chartArea4.AxisY2.Minimum = -100.0;
+			chartArea4.AxisY2.MinorTickMark.LineColor = Color.WhiteSmoke;
+			chartArea4.AxisY2.MinorTickMark.Size = 0.1f;
+			chartArea4.AxisY2.MinorTickMark.TickMarkStyle = TickMarkStyle.InsideArea;
+			chartArea4.BackColor = SystemColors.ControlDarkDark;
+			chartArea4.BorderColor = Color.Transparent;
+			chartArea4.CursorX.LineColor = Color.Gray;
+			chartArea4.CursorY.LineColor = Color.Gray;
+			chartArea4.InnerPlotPosition.Auto = false;
+			chartArea4.InnerPlotPosition.Height = 100f;
+			chartArea4.InnerPlotPosition.Width = 100f;
+			chartArea4.Name = "ChartArea_Main";
+			chartArea4.Position.Auto = false;
+			chartArea4.Position.Height = 100f;
+			chartArea4.Position.Width = 100f;
+			chart2.ChartAreas.Add(chartArea4);
+			chart2.Cursor = Cursors.Hand;
+			chart2.Dock = DockStyle.Fill;
+			chart2.Location = new Point(0, 0);
+			chart2.Margin = new Padding(0);
+			chart2.Name = "chart2";
+			chart2.Size = new Size(314, 20);
+			chart2.TabIndex = 9;
+			chart2.TabStop = false;
+			chart2.Text = "chart2";
+			chart2.MouseDown += chart2_MouseDown;
+			chart2.MouseEnter += chart2_MouseEnter;
+			chart2.MouseMove += chart2_MouseMove;
+			chart2.MouseUp += chart2_MouseUp;
+			tableLayoutPanel7.BackColor = SystemColors.ControlDarkDark;
+			tableLayoutPanel7.ColumnCount = 3;
+			tableLayoutPanel7.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 36f));
+			tableLayoutPanel7.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 36f));
+			tableLayoutPanel7.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 36f));
+			tableLayoutPanel7.Controls.Add(label27, 2, 0);
+			tableLayoutPanel7.Controls.Add(label26, 1, 0);
+			tableLayoutPanel7.Controls.Add(label24, 0, 0);
+			tableLayoutPanel7.Dock = DockStyle.Right;
+			tableLayoutPanel7.Location = new Point(314, 0);
+			tableLayoutPanel7.Margin = new Padding(0);
+			tableLayoutPanel7.Name = "tableLayoutPanel7";
+			tableLayoutPanel7.RowCount = 1;
+			tableLayoutPanel7.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
+			tableLayoutPanel7.Size = new Size(108, 20);
+			tableLayoutPanel7.TabIndex = 10;
+			label27.AutoSize = true;
+			label27.BackColor = Color.Transparent;
+			label27.Dock = DockStyle.Fill;
+			label27.Font = new Font("Microsoft Sans Serif", 8f);
+			label27.ForeColor = SystemColors.Control;
+			label27.Location = new Point(72, 0);
+			label27.Margin = new Padding(0);
+			label27.Name = "label27";
+			label27.Size = new Size(36, 20);
+			label27.TabIndex = 5;
+			label27.Text = "(mW)";
+			label27.TextAlign = ContentAlignment.MiddleCenter;
+			label26.AutoSize = true;
+			label26.BackColor = Color.Transparent;
+			label26.Dock = DockStyle.Fill;
+			label26.Font = new Font("Microsoft Sans Serif", 8f);
+			label26.ForeColor = SystemColors.Control;
+			label26.Location = new Point(36, 0);
+			label26.Margin = new Padding(0);
+			label26.Name = "label26";
+			label26.Size = new Size(36, 20);
+			label26.TabIndex = 4;
+			label26.Text = "(mV)";
+			label26.TextAlign = ContentAlignment.MiddleCenter;
+			label24.AutoSize = true;
+			label24.BackColor = Color.Transparent;
+			label24.Dock = DockStyle.Fill;
+			label24.Font = new Font("Microsoft Sans Serif", 8f);
+			label24.ForeColor = SystemColors.Control;
+			label24.Location = new Point(0, 0);
+			label24.Margin = new Padding(0);
+			label24.Name = "label24";
+			label24.Size = new Size(36, 20);
+			label24.TabIndex = 3;
+			label24.Text = "(μA)";
+			label24.TextAlign = ContentAlignment.MiddleCenter;
+			trackBar_Left_log.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left);
+			trackBar_Left_log.AutoSize = false;
+			trackBar_Left_log.BackColor = SystemColors.ControlDark;
+			trackBar_Left_log.Cursor = Cursors.SizeNS;
+			trackBar_Left_log.Location = new Point(0, 34);
+			trackBar_Left_log.Margin = new Padding(0);
+			trackBar_Left_log.Maximum = 100;
+			trackBar_Left_log.Minimum = -100;
+			trackBar_Left_log.Name = "trackBar_Left_log";
+			trackBar_Left_log.Orientation = Orientation.Vertical;
+			trackBar_Left_log.Size = new Size(24, 628);
+			trackBar_Left_log.TabIndex = 15;
+			trackBar_Left_log.TabStop = false;
+			trackBar_Left_log.TickStyle = TickStyle.None;
+			trackBar_Left_log.Scroll += trackBar_Left_log_Scroll;
+			trackBar_Left_log.ValueChanged += trackBar_Left_log_Scroll;
+			panel19.Controls.Add(panel22);
+			panel19.Controls.Add(panel20);
+			panel19.Controls.Add(panel21);
+			panel19.Dock = DockStyle.Top;
+			panel19.Font = new Font("Microsoft Sans Serif", 9f);
+			panel19.Location = new Point(0, 0);
+			panel19.Name = "panel19";
+			panel19.Size = new Size(452, 20);
+			panel19.TabIndex = 12;
+			panel22.BackColor = SystemColors.ControlDarkDark;
+			panel22.BorderStyle = BorderStyle.Fixed3D;
+			panel22.Controls.Add(button4);
+			panel22.Dock = DockStyle.Fill;
+			panel22.Location = new Point(240, 0);
+			panel22.Name = "panel22";
+			panel22.Size = new Size(107, 20);
+			panel22.TabIndex = 2;
+			panel22.MouseDown += panel22_MouseDown;
+			panel22.Resize += panel22_Resize;
+			button4.Anchor = (AnchorStyles.Top | AnchorStyles.Bottom);
+			button4.BackColor = SystemColors.ActiveCaptionText;
+			button4.Cursor = Cursors.Default;
+			button4.FlatStyle = FlatStyle.Popup;
+			button4.ForeColor = Color.Black;
+			button4.Location = new Point(-46, 0);
+			button4.Margin = new Padding(0);
+			button4.Name = "button4";
+			button4.Size = new Size(200, 16);
+			button4.TabIndex = 1;
+			button4.TabStop = false;
+			button4.UseVisualStyleBackColor = false;
+			button4.MouseDown += button4_MouseDown;
+			button4.MouseLeave += button4_MouseLeave;
+			button4.MouseMove += button4_MouseMove;
+			button4.MouseUp += button4_MouseUp;
+			panel20.BackColor = SystemColors.ControlDarkDark;
+			panel20.BorderStyle = BorderStyle.Fixed3D;
+			panel20.Controls.Add(label14);
+			panel20.Dock = DockStyle.Right;
+			panel20.Location = new Point(347, 0);
+			panel20.Name = "panel20";
+			panel20.Size = new Size(105, 20);
+			panel20.TabIndex = 10;
+			label14.Dock = DockStyle.Fill;
+			label14.Font = new Font("Microsoft Sans Serif", 9f);
+			label14.ForeColor = SystemColors.Control;
+			label14.Location = new Point(0, 0);
+			label14.Name = "label14";
+			label14.Size = new Size(101, 16);
+			label14.TabIndex = 10;
+			label14.Text = "0";
+			label14.TextAlign = ContentAlignment.TopRight;
+			panel21.BackColor = SystemColors.ControlDarkDark;
+			panel21.BorderStyle = BorderStyle.Fixed3D;
+			panel21.Controls.Add(label15);
+			panel21.Dock = DockStyle.Left;
+			panel21.Location = new Point(0, 0);
+			panel21.Name = "panel21";
+			panel21.Size = new Size(240, 20);
+			panel21.TabIndex = 9;
+			label15.BackColor = SystemColors.ControlDarkDark;
+			label15.Dock = DockStyle.Fill;
+			label15.Font = new Font("Microsoft Sans Serif", 9f);
+			label15.ForeColor = SystemColors.Control;
+			label15.Location = new Point(0, 0);
+			label15.Name = "label15";
+			label15.Size = new Size(236, 16);
+			label15.TabIndex = 2;
+			Start_TIM.Enabled = true;
+			Start_TIM.Interval = 2000;
+			Start_TIM.Tick += Start_TIM_Tick;
+			Status_TIM.Enabled = true;
+			Status_TIM.Interval = 1000;
+			Status_TIM.Tick += Status_TIM_Tick;
+			Dia_save_image.DefaultExt = "bmp";
+			Dia_save_image.Filter = "Bitmap|*.bmp";
+			Dia_save_setting.DefaultExt = "psset";
+			Dia_save_setting.Filter = "PowerScope Setting|*.psset";
+			Dia_open_setting.DefaultExt = "psset";
+			Dia_open_setting.Filter = "PowerScope Setting|*.psset";
+			Dia_save_data.DefaultExt = "csv";
+			Dia_save_data.Filter = "PowerScope data|*.csv";
+			LOG_TIM.Interval = 900;
+			LOG_TIM.Tick += LOG_TIM_Tick;
+			AutoScaleDimensions = new SizeF(7f, 17f);
+			AutoScaleMode = AutoScaleMode.Font;
+			BackColor = SystemColors.Control;
+			ClientSize = new Size(1008, 729);
+			Controls.Add(Main_Panel);
+			Font = new Font("Microsoft YaHei UI", 9f);
+			Icon = (Icon)componentResourceManager.GetObject("$this.Icon");
+			Margin = new Padding(4, 5, 4, 5);
+			MinimumSize = new Size(1024, 768);
+			Name = "MainForm";
+			Opacity = 0.0;
+			Text = "PowerScope Sight";
+			WindowState = FormWindowState.Maximized;
+			FormClosing += MainForm_FormClosing;
+			FormClosed += MainForm_FormClosed;
+			Load += MainForm_Load;
+			Main_Tool.ResumeLayout(false);
+			Main_Tool.PerformLayout();
+			Main_Panel.ResumeLayout(false);
+			Main_Split.Panel1.ResumeLayout(false);
+			Main_Split.Panel1.PerformLayout();
+			Main_Split.Panel2.ResumeLayout(false);
+			((ISupportInitialize)Main_Split).EndInit();
+			Main_Split.ResumeLayout(false);
+			groupBox2.ResumeLayout(false);
+			panel8.ResumeLayout(false);
+			tableLayoutPanel1.ResumeLayout(false);
+			tableLayoutPanel6.ResumeLayout(false);
+			tableLayoutPanel5.ResumeLayout(false);
+			tableLayoutPanel4.ResumeLayout(false);
+			tableLayoutPanel3.ResumeLayout(false);
+			tableLayoutPanel2.ResumeLayout(false);
+			Main_Strip.ResumeLayout(false);
+			Main_Strip.PerformLayout();
+			tabControl_mode.ResumeLayout(false);
+			tabPage_analizer.ResumeLayout(false);
+			Display_Status.ResumeLayout(false);
+			Display_Status.PerformLayout();
+			((ISupportInitialize)trackBar_Power).EndInit();
+			((ISupportInitialize)trackBar_Time).EndInit();
+			((ISupportInitialize)trackBar_Current).EndInit();
+			((ISupportInitialize)trackBar_Voltage).EndInit();
+			panel16.ResumeLayout(false);
+			panel16.PerformLayout();
+			((ISupportInitialize)LED_Red).EndInit();
+			((ISupportInitialize)LED_Rotate).EndInit();
+			((ISupportInitialize)DOWNPIC).EndInit();
+			((ISupportInitialize)UPPIC).EndInit();
+			((ISupportInitialize)LED_GRAY).EndInit();
+			((ISupportInitialize)LED_GREEN).EndInit();
+			groupBox1.ResumeLayout(false);
+			groupBox1.PerformLayout();
+			tabPage_logger.ResumeLayout(false);
+			Display_Status_log.ResumeLayout(false);
+			Display_Status_log.PerformLayout();
+			((ISupportInitialize)trackBar_Power_log).EndInit();
+			((ISupportInitialize)trackBar_Time_log).EndInit();
+			((ISupportInitialize)trackBar_Current_log).EndInit();
+			((ISupportInitialize)trackBar_Voltage_log).EndInit();
+			groupBox3.ResumeLayout(false);
+			groupBox3.PerformLayout();
+			splitContainer1.Panel1.ResumeLayout(false);
+			splitContainer1.Panel2.ResumeLayout(false);
+			((ISupportInitialize)splitContainer1).EndInit();
+			splitContainer1.ResumeLayout(false);
+			panel4.ResumeLayout(false);
+			panel14.ResumeLayout(false);
+			((ISupportInitialize)pictureBox3).EndInit();
+			panel12.ResumeLayout(false);
+			panel7.ResumeLayout(false);
+			panel3.ResumeLayout(false);
+			panel15.ResumeLayout(false);
+			panel1.ResumeLayout(false);
+			panel13.ResumeLayout(false);
+			panel2.ResumeLayout(false);
+			panel2.PerformLayout();
+			((ISupportInitialize)Main_Chart).EndInit();
+			((ISupportInitialize)trackBar_Left).EndInit();
+			((ISupportInitialize)trackBar_Right).EndInit();
+			((ISupportInitialize)trackBar_Top).EndInit();
+			panel25.ResumeLayout(false);
+			panel26.ResumeLayout(false);
+			panel27.ResumeLayout(false);
+			panel28.ResumeLayout(false);
+			panel32.ResumeLayout(false);
+			panel32.PerformLayout();
+			((ISupportInitialize)Main_Chart_log).EndInit();
+			((ISupportInitialize)chart_Cur).EndInit();
+			((ISupportInitialize)chart_Vol).EndInit();
+			((ISupportInitialize)chart_Pwr).EndInit();
+			panel33.ResumeLayout(false);
+			((ISupportInitialize)chart2).EndInit();
+			tableLayoutPanel7.ResumeLayout(false);
+			tableLayoutPanel7.PerformLayout();
+			((ISupportInitialize)trackBar_Left_log).EndInit();
+			panel19.ResumeLayout(false);
+			panel22.ResumeLayout(false);
+			panel20.ResumeLayout(false);
+			panel21.ResumeLayout(false);
+			ResumeLayout(false);
 		}
-		#endregion
-
-		#region 
-		/*chart*/
-		private void button1_MouseLeave(System.Object sender, System.EventArgs e)
-        {
-            Main_Chart.Focus();
-        }
-
-        private void label_Cur_MouseMove(System.Object sender, System.Windows.Forms.MouseEventArgs e)
-        {
-            Main_Chart.Focus();
-        }
-
-        #endregion
-
-        #region 
-        /*menu functions*/
-        #region SaveSetting
-        private void Menu_SaveSetting_Click(object sender, EventArgs e)
-        {
-            Dia_save_setting.Title = Language.daochupeizhi_str[(int)PT_Config.Lang_Value];
-
-            if (Dia_save_setting.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-            {
-                Save_set_file(Dia_save_setting.FileName);
-                TIP1.Text = Language.peizhichenggong_str[(int)PT_Config.Lang_Value];
-            }
-        }
-        #endregion
-        #endregion
-    }
+	}
 }
