@@ -130,13 +130,13 @@ namespace PowerTracer
             PT_Config.Cur_Curve_Para.Color = button_CurrentC.BackColor.ToArgb();
             PT_Config.Pwr_Curve_Para.Color = button_PowerC.BackColor.ToArgb();
             PT_Config.refresh_rate = combo_Refresh.SelectedIndex + 1;
-            RegrditKey.Write_Reg("VoltageW", PT_Config.Vol_Curve_Para.Width.ToString());
-            RegrditKey.Write_Reg("CurrentW", PT_Config.Cur_Curve_Para.Width.ToString());
-            RegrditKey.Write_Reg("PowerW", PT_Config.Pwr_Curve_Para.Width.ToString());
-            RegrditKey.Write_Reg("VoltageC", PT_Config.Vol_Curve_Para.Color.ToString());
-            RegrditKey.Write_Reg("CurrentC", PT_Config.Cur_Curve_Para.Color.ToString());
-            RegrditKey.Write_Reg("PowerC", PT_Config.Pwr_Curve_Para.Color.ToString());
-            RegrditKey.Write_Reg("RefreshRate", PT_Config.refresh_rate.ToString());
+            RegeditKey.Write_Reg("VoltageW", PT_Config.Vol_Curve_Para.Width.ToString());
+            RegeditKey.Write_Reg("CurrentW", PT_Config.Cur_Curve_Para.Width.ToString());
+            RegeditKey.Write_Reg("PowerW", PT_Config.Pwr_Curve_Para.Width.ToString());
+            RegeditKey.Write_Reg("VoltageC", PT_Config.Vol_Curve_Para.Color.ToString());
+            RegeditKey.Write_Reg("CurrentC", PT_Config.Cur_Curve_Para.Color.ToString());
+            RegeditKey.Write_Reg("PowerC", PT_Config.Pwr_Curve_Para.Color.ToString());
+            RegeditKey.Write_Reg("RefreshRate", PT_Config.refresh_rate.ToString());
             // Series 0 is voltage, 1 current and 2 power on both charts, as the MainForm
             // constructor sets them at start.
             Apply(0, PT_Config.Vol_Curve_Para, MainForm.Label_Voltage, MainForm.Label_Voltage_log);

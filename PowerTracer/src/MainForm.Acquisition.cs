@@ -13,11 +13,11 @@ namespace PowerTracer
         /// into one log record, appends the records to the log file, and rewrites the running
         /// statistics in the file header.
         /// </summary>
-        void Recive_log_loop()
+        void Receive_log_loop()
         {
             int new_data_length = 0;
 
-            int Log_Recive_length = 10000;
+            int Log_Receive_length = 10000;
             double Current = 0;
             double Voltage = 0;
             double Power = 0.0;
@@ -66,14 +66,14 @@ namespace PowerTracer
             // This is the number of raw samples averaged into one log record. For example, a
             // Sample_Rate of 100 gives 100 samples per record.
             S_index = 10000 / Data_Attributs.Sample_Rate;
-            Log_Recive_length = new_data_length / S_index;
+            Log_Receive_length = new_data_length / S_index;
             // Samples that don't fill a whole record are carried over to the next call. For
             // example, 10050 samples at S_index 100 give 100 records, and 50 samples are kept.
             RX_Data_Offset = new_data_length % S_index;
             // This is the byte position where the carried-over samples start, at 4 bytes per
             // sample.
-            Rx_length = Log_Recive_length * S_index * 4;
-            for (int i = 0; i < Log_Recive_length; i++)
+            Rx_length = Log_Receive_length * S_index * 4;
+            for (int i = 0; i < Log_Receive_length; i++)
             {
                 Current = 0.0;
                 T_Voltage = 0;
@@ -138,10 +138,10 @@ namespace PowerTracer
             Voltage_Data.Realtime_data_log = T_Voltage;
             Voltage_Data.Realtime_data_log *= PT_Config.Voltage_Coeff_log;
             Power_Data.Realtime_data_log = Power;
-            // Only Log_Recive_length records of 4 bytes each are written. The rest of WV_value is
+            // Only Log_Receive_length records of 4 bytes each are written. The rest of WV_value is
             // not used.
-            PowerScope_RW.FileRW.Data_buffer_Write(Data_Attributs.File_full_name, WV_value, Log_Recive_length << 2, true);
-            Log_Get_length += Log_Recive_length;
+            PowerScope_RW.FileRW.Data_buffer_Write(Data_Attributs.File_full_name, WV_value, Log_Receive_length << 2, true);
+            Log_Get_length += Log_Receive_length;
             byte[] temp_byte = new byte[8];
 
             temp_byte = BitConverter.GetBytes(Current_Data.Max_Data_log);
@@ -267,9 +267,9 @@ namespace PowerTracer
 
 
 
-            double Tmep_Voltage = 0.0;
-            double Tmep_Current = 0.0;
-            double Tmep_Power = 0.0;
+            double Temp_Voltage = 0.0;
+            double Temp_Current = 0.0;
+            double Temp_Power = 0.0;
             double Temp_Data_sum = 0.0;
             double Temp_Current_sum = 0.0;
             double Temp_Power_sum = 0.0;
@@ -306,17 +306,17 @@ namespace PowerTracer
                     Power_data_buff_chart[i] = Current_data_buff_chart[i] * Voltage_data_buff_chart[i] / 1000.0;
                     for (int j = 1; j < 2; j++)
                     {
-                        Tmep_Current = Decode((UInt16)(data_re_buff[28000 + R_Data_Length + (i << 3) + 2 + (j << 2)] * 256 + data_re_buff[28000 + R_Data_Length + (i << 3) + 3 + (j << 2)]));
-                        Tmep_Voltage = (Int16)(data_re_buff[28000 + R_Data_Length + (i << 3) + 0 + (j << 2)] * 256 + data_re_buff[28000 + R_Data_Length + (i << 3) + 1 + (j << 2)]);
-                        Tmep_Voltage *= PT_Config.Voltage_Coeff;
+                        Temp_Current = Decode((UInt16)(data_re_buff[28000 + R_Data_Length + (i << 3) + 2 + (j << 2)] * 256 + data_re_buff[28000 + R_Data_Length + (i << 3) + 3 + (j << 2)]));
+                        Temp_Voltage = (Int16)(data_re_buff[28000 + R_Data_Length + (i << 3) + 0 + (j << 2)] * 256 + data_re_buff[28000 + R_Data_Length + (i << 3) + 1 + (j << 2)]);
+                        Temp_Voltage *= PT_Config.Voltage_Coeff;
                         // For multi-sample points, current and voltage each keep the sample with
                         // the largest magnitude, so short peaks stay visible. Power uses the last
                         // sample pair instead.
-                        if (Math.Abs(Current_data_buff_chart[i]) < Math.Abs(Tmep_Current))
-                            Current_data_buff_chart[i] = Tmep_Current;
-                        if (Math.Abs(Voltage_data_buff_chart[i]) < Math.Abs(Tmep_Voltage))
-                            Voltage_data_buff_chart[i] = Tmep_Voltage;
-                        Power_data_buff_chart[i] = Tmep_Current * Tmep_Voltage / 1000.0;
+                        if (Math.Abs(Current_data_buff_chart[i]) < Math.Abs(Temp_Current))
+                            Current_data_buff_chart[i] = Temp_Current;
+                        if (Math.Abs(Voltage_data_buff_chart[i]) < Math.Abs(Temp_Voltage))
+                            Voltage_data_buff_chart[i] = Temp_Voltage;
+                        Power_data_buff_chart[i] = Temp_Current * Temp_Voltage / 1000.0;
                     }
                     if (R_Data_Length > 12000)
                         Data_Enough = true;
@@ -330,14 +330,14 @@ namespace PowerTracer
                     Power_data_buff_chart[i] = Current_data_buff_chart[i] * Voltage_data_buff_chart[i] / 1000.0;
                     for (int j = 1; j < 4; j++)
                     {
-                        Tmep_Current = Decode((UInt16)(data_re_buff[12000 + R_Data_Length + (i << 4) + 2 + (j << 2)] * 256 + data_re_buff[12000 + R_Data_Length + (i << 4) + 3 + (j << 2)]));
-                        Tmep_Voltage = (Int16)(data_re_buff[12000 + R_Data_Length + (i << 4) + 0 + (j << 2)] * 256 + data_re_buff[12000 + R_Data_Length + (i << 4) + 1 + (j << 2)]);
-                        Tmep_Voltage *= PT_Config.Voltage_Coeff;
-                        if (Math.Abs(Current_data_buff_chart[i]) < Math.Abs(Tmep_Current))
-                            Current_data_buff_chart[i] = Tmep_Current;
-                        if (Math.Abs(Voltage_data_buff_chart[i]) < Math.Abs(Tmep_Voltage))
-                            Voltage_data_buff_chart[i] = Tmep_Voltage;
-                        Power_data_buff_chart[i] = Tmep_Current * Tmep_Voltage / 1000.0;
+                        Temp_Current = Decode((UInt16)(data_re_buff[12000 + R_Data_Length + (i << 4) + 2 + (j << 2)] * 256 + data_re_buff[12000 + R_Data_Length + (i << 4) + 3 + (j << 2)]));
+                        Temp_Voltage = (Int16)(data_re_buff[12000 + R_Data_Length + (i << 4) + 0 + (j << 2)] * 256 + data_re_buff[12000 + R_Data_Length + (i << 4) + 1 + (j << 2)]);
+                        Temp_Voltage *= PT_Config.Voltage_Coeff;
+                        if (Math.Abs(Current_data_buff_chart[i]) < Math.Abs(Temp_Current))
+                            Current_data_buff_chart[i] = Temp_Current;
+                        if (Math.Abs(Voltage_data_buff_chart[i]) < Math.Abs(Temp_Voltage))
+                            Voltage_data_buff_chart[i] = Temp_Voltage;
+                        Power_data_buff_chart[i] = Temp_Current * Temp_Voltage / 1000.0;
                     }
                     if (R_Data_Length > 28000)
                         Data_Enough = true;
@@ -351,14 +351,14 @@ namespace PowerTracer
                     Power_data_buff_chart[i] = Current_data_buff_chart[i] * Voltage_data_buff_chart[i] / 1000.0;
                     for (int j = 1; j < 10; j++)
                     {
-                        Tmep_Current = Decode((UInt16)(data_re_buff[i * 40 + 2 + (j << 2)] * 256 + data_re_buff[i * 40 + 3 + (j << 2)]));
-                        Tmep_Voltage = (Int16)(data_re_buff[i * 40 + 0 + (j << 2)] * 256 + data_re_buff[i * 40 + 1 + (j << 2)]);
-                        Tmep_Voltage *= PT_Config.Voltage_Coeff;
-                        if (Math.Abs(Current_data_buff_chart[i]) < Math.Abs(Tmep_Current))
-                            Current_data_buff_chart[i] = Tmep_Current;
-                        if (Math.Abs(Voltage_data_buff_chart[i]) < Math.Abs(Tmep_Voltage))
-                            Voltage_data_buff_chart[i] = Tmep_Voltage;
-                        Power_data_buff_chart[i] = Tmep_Current * Tmep_Voltage / 1000.0;
+                        Temp_Current = Decode((UInt16)(data_re_buff[i * 40 + 2 + (j << 2)] * 256 + data_re_buff[i * 40 + 3 + (j << 2)]));
+                        Temp_Voltage = (Int16)(data_re_buff[i * 40 + 0 + (j << 2)] * 256 + data_re_buff[i * 40 + 1 + (j << 2)]);
+                        Temp_Voltage *= PT_Config.Voltage_Coeff;
+                        if (Math.Abs(Current_data_buff_chart[i]) < Math.Abs(Temp_Current))
+                            Current_data_buff_chart[i] = Temp_Current;
+                        if (Math.Abs(Voltage_data_buff_chart[i]) < Math.Abs(Temp_Voltage))
+                            Voltage_data_buff_chart[i] = Temp_Voltage;
+                        Power_data_buff_chart[i] = Temp_Current * Temp_Voltage / 1000.0;
                     }
                 }
                 Current_DC[i] = Current_data_buff_chart[i] * Current_Display.K + Current_Display.B;
@@ -377,7 +377,7 @@ namespace PowerTracer
                 if (Power_DC[i] < -1000000)
                     Power_DC[i] = -1000000.0;
 
-                Tmep_Power = Current_data_buff_chart[i] * Voltage_data_buff_chart[i] / 1000.0;
+                Temp_Power = Current_data_buff_chart[i] * Voltage_data_buff_chart[i] / 1000.0;
                 // Zero readings and currents at or beyond the plus or minus 10 limit of Decode are
                 // left out of min/max, so empty or saturated samples don't distort them.
                 if ((Current_data_buff_chart[i] > Current_Data.Max_Data) && (Current_data_buff_chart[i] < 10.0) && (Current_data_buff_chart[i] != 0.0))
@@ -392,11 +392,11 @@ namespace PowerTracer
                 if ((Voltage_data_buff_chart[i] < Voltage_Data.Min_Data) && (Voltage_data_buff_chart[i] != 0.0))
                     Voltage_Data.Min_Data = (int)Voltage_data_buff_chart[i];
 
-                if ((Tmep_Power > Power_Data.Max_Data) && (Voltage_data_buff_chart[i] != 0.0) && (Current_data_buff_chart[i] != 0.0) && (Current_Data.Realtime_data > -10.0 && Current_Data.Realtime_data < 10.0))
-                    Power_Data.Max_Data = Tmep_Power;
+                if ((Temp_Power > Power_Data.Max_Data) && (Voltage_data_buff_chart[i] != 0.0) && (Current_data_buff_chart[i] != 0.0) && (Current_Data.Realtime_data > -10.0 && Current_Data.Realtime_data < 10.0))
+                    Power_Data.Max_Data = Temp_Power;
 
-                if ((Tmep_Power < Power_Data.Min_Data) && (Voltage_data_buff_chart[i] != 0.0) && (Current_data_buff_chart[i] != 0.0) && (Current_Data.Realtime_data > -10.0 && Current_Data.Realtime_data < 10.0))
-                    Power_Data.Min_Data = Tmep_Power;
+                if ((Temp_Power < Power_Data.Min_Data) && (Voltage_data_buff_chart[i] != 0.0) && (Current_data_buff_chart[i] != 0.0) && (Current_Data.Realtime_data > -10.0 && Current_Data.Realtime_data < 10.0))
+                    Power_Data.Min_Data = Temp_Power;
 
                 Current_Data.Realtime_data = Current_data_buff_chart[i];
                 Voltage_Data.Realtime_data = (int)Voltage_data_buff_chart[i];
@@ -409,7 +409,7 @@ namespace PowerTracer
                 if ((Voltage_Data.Realtime_data > -99999.0) && (Voltage_Data.Realtime_data < 99999.0))
                     Voltage_Data.Ave_data = (Voltage_Data.Ave_data * Real_Measure_time + Voltage_Data.Realtime_data * Display_Offset) / (Real_Measure_time + Display_Offset);
                 if ((Current_Data.Realtime_data > -10.0) && (Current_Data.Realtime_data < 10.0) && (Voltage_Data.Realtime_data > -99999.0) && (Voltage_Data.Realtime_data < 99999.0))
-                    Power_Data.Ave_data = (Power_Data.Ave_data * Real_Measure_time + Tmep_Power * Display_Offset) / (Real_Measure_time + Display_Offset);
+                    Power_Data.Ave_data = (Power_Data.Ave_data * Real_Measure_time + Temp_Power * Display_Offset) / (Real_Measure_time + Display_Offset);
 
                 Real_Measure_time += Display_Offset;
 
@@ -539,16 +539,16 @@ namespace PowerTracer
                             if (Current_data_buff_chart[i] < Min_Current)
                                 Min_Current = Current_data_buff_chart[i];
 
-                            Tmep_Power = Current_data_buff_chart[i] * Voltage_data_buff_chart[i] / 1000.0;
-                            if (Tmep_Power > Max_Power)
-                                Max_Power = Tmep_Power;
+                            Temp_Power = Current_data_buff_chart[i] * Voltage_data_buff_chart[i] / 1000.0;
+                            if (Temp_Power > Max_Power)
+                                Max_Power = Temp_Power;
 
-                            if (Tmep_Power < Min_Power)
-                                Min_Power = Tmep_Power;
+                            if (Temp_Power < Min_Power)
+                                Min_Power = Temp_Power;
 
                             Temp_Data_sum += Voltage_data_buff_chart[i];
                             Temp_Current_sum += Current_data_buff_chart[i];
-                            Temp_Power_sum += Tmep_Power;
+                            Temp_Power_sum += Temp_Power;
                         }
 
                         Ave_Voltage = (Temp_Data_sum / (Main_Chart.ChartAreas[0].AxisX.Maximum - Main_Chart.ChartAreas[0].AxisX.Minimum));
@@ -591,16 +591,16 @@ namespace PowerTracer
                         if (Current_data_buff_chart[i] < Min_Current)
                             Min_Current = Current_data_buff_chart[i];
 
-                        Tmep_Power = Current_data_buff_chart[i] * Voltage_data_buff_chart[i] / 1000.0;
-                        if (Tmep_Power > Max_Power)
-                            Max_Power = Tmep_Power;
+                        Temp_Power = Current_data_buff_chart[i] * Voltage_data_buff_chart[i] / 1000.0;
+                        if (Temp_Power > Max_Power)
+                            Max_Power = Temp_Power;
 
-                        if (Tmep_Power < Min_Power)
-                            Min_Power = Tmep_Power;
+                        if (Temp_Power < Min_Power)
+                            Min_Power = Temp_Power;
 
                         Temp_Data_sum += Voltage_data_buff_chart[i];
                         Temp_Current_sum += Current_data_buff_chart[i];
-                        Temp_Power_sum += Tmep_Power;
+                        Temp_Power_sum += Temp_Power;
                     }
 
                     Ave_Voltage = (Temp_Data_sum / (Main_Chart.ChartAreas[0].AxisX.Maximum - Main_Chart.ChartAreas[0].AxisX.Minimum));

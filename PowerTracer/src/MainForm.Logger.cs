@@ -703,7 +703,7 @@ namespace PowerTracer
                     break;
             }
 
-            Set_Paramrter.Time_Div_Para_log = combo_Time_log.SelectedIndex;
+            Set_Parameter.Time_Div_Para_log = combo_Time_log.SelectedIndex;
             if (Test_status_log == -1)
             {
                 // With no replay (status −1), the preview axis is labelled from the current clock
@@ -740,7 +740,7 @@ namespace PowerTracer
                 this.log_index_value = 0;
             }
 
-            Thread thread_reci_log = new Thread(Recive_log_loop);
+            Thread thread_reci_log = new Thread(Receive_log_loop);
             thread_reci_log.IsBackground = true;
             thread_reci_log.Start();
         }

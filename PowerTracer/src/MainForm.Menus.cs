@@ -97,7 +97,7 @@ namespace PowerTracer
                     sw_log.WriteLine("Sample rate:," + label_Sa_log.Text);
                     sw_log.WriteLine("Items,Voltage(V),Current(A)");
                     Int32 raw_data, raw_vol;
-                    double Real_curre;
+                    double Real_current;
                     // This is the global sample range for part i, cut at the end of the log. For
                     // example, part 2 covers samples 1,000,000 to 1,999,999.
                     for (Int64 i2 = 1000000 * (i-1); i2 < 1000000 * i && i2 < data_len; i2++)
@@ -108,7 +108,7 @@ namespace PowerTracer
                         FileRW.Data_buffer_Read(read_path, ref r_buffer, 160 + 4 * i2, 4);
                         // The current word is passed unsigned to Decode, which turns it into
                         // amperes.
-                        Real_curre = Decode((UInt16)(r_buffer[2] * 256 + r_buffer[3]));
+                        Real_current = Decode((UInt16)(r_buffer[2] * 256 + r_buffer[3]));
                         // The voltage word is read as signed 16-bit, so a value at or above 0x8000
                         // becomes negative. It is then scaled by the file's voltage coefficient into
                         // millivolts.
@@ -117,7 +117,7 @@ namespace PowerTracer
 
                         // The row number is 1-based and continues across parts. It does not
                         // restart in each part.
-                        Char_temp = (i2 + 1).ToString() + "," + (raw_vol / 1000.0).ToString(NumberFormatInfo.InvariantInfo) + "," + Real_curre.ToString(NumberFormatInfo.InvariantInfo);
+                        Char_temp = (i2 + 1).ToString() + "," + (raw_vol / 1000.0).ToString(NumberFormatInfo.InvariantInfo) + "," + Real_current.ToString(NumberFormatInfo.InvariantInfo);
                         // This gives overall progress as a percentage of all samples in all parts,
                         // not of the current part.
                         Save_Process = (int)((double)(i2 + 1) / data_len * 100);

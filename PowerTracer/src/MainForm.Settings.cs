@@ -17,81 +17,81 @@ namespace PowerTracer
         public void Save_set_file(string pathStr)
         {
             //折线图滑块位置保存
-            Set_Paramrter.Time_Div_Para = combo_Time.SelectedIndex;
-            Set_Paramrter.Time_Div_Para_log = combo_Time_log.SelectedIndex;
+            Set_Parameter.Time_Div_Para = combo_Time.SelectedIndex;
+            Set_Parameter.Time_Div_Para_log = combo_Time_log.SelectedIndex;
             //第二页 时间、电流、电压、功率标尺位置
-            Set_Paramrter.Current_Div_Para = combo_Current.SelectedIndex;
-            Set_Paramrter.Current_Div_Para_log = combo_Current_log.SelectedIndex;
+            Set_Parameter.Current_Div_Para = combo_Current.SelectedIndex;
+            Set_Parameter.Current_Div_Para_log = combo_Current_log.SelectedIndex;
             //第三页 电流、电压、功率数据选择
             if (Check_Current.Checked)
-                Set_Paramrter.Current_Or_Para = 1;
+                Set_Parameter.Current_Or_Para = 1;
             else
-                Set_Paramrter.Current_Or_Para = 0;
+                Set_Parameter.Current_Or_Para = 0;
             if (Check_Current_log.Checked)
-                Set_Paramrter.Current_Or_Para_log = 1;
+                Set_Parameter.Current_Or_Para_log = 1;
             else
-                Set_Paramrter.Current_Or_Para_log = 0;
+                Set_Parameter.Current_Or_Para_log = 0;
             //第二页 时间、电流、电压、功率标尺位置
-            Set_Paramrter.Voltage_Div_Para = combo_Voltage.SelectedIndex;
-            Set_Paramrter.Voltage_Div_Para_log = combo_Voltage_log.SelectedIndex;
+            Set_Parameter.Voltage_Div_Para = combo_Voltage.SelectedIndex;
+            Set_Parameter.Voltage_Div_Para_log = combo_Voltage_log.SelectedIndex;
             //第三页 电流、电压、功率数据选择
             if (Check_Voltage.Checked)
-                Set_Paramrter.Voltage_Or_Para = 1;
+                Set_Parameter.Voltage_Or_Para = 1;
             else
-                Set_Paramrter.Voltage_Or_Para = 0;
+                Set_Parameter.Voltage_Or_Para = 0;
             if (Check_Voltage_log.Checked)
-                Set_Paramrter.Voltage_Or_Para_log = 1;
+                Set_Parameter.Voltage_Or_Para_log = 1;
             else
-                Set_Paramrter.Voltage_Or_Para_log = 0;
+                Set_Parameter.Voltage_Or_Para_log = 0;
 
             //第二页 时间、电流、电压、功率标尺位置
-            Set_Paramrter.Power_Div_Para = combo_Power.SelectedIndex;
-            Set_Paramrter.Power_Div_Para_log = combo_Power_log.SelectedIndex;
+            Set_Parameter.Power_Div_Para = combo_Power.SelectedIndex;
+            Set_Parameter.Power_Div_Para_log = combo_Power_log.SelectedIndex;
             //第三页 电流、电压、功率数据选择
             if (Check_Power.Checked)
-                Set_Paramrter.Power_Or_Para = 1;
+                Set_Parameter.Power_Or_Para = 1;
             else
-                Set_Paramrter.Power_Or_Para = 0;
+                Set_Parameter.Power_Or_Para = 0;
             if (Check_Power_log.Checked)
-                Set_Paramrter.Power_Or_Para_log = 1;
+                Set_Parameter.Power_Or_Para_log = 1;
             else
-                Set_Paramrter.Power_Or_Para_log = 0;
+                Set_Parameter.Power_Or_Para_log = 0;
             //触发方式
-            Set_Paramrter.Trigger_Style_Para = Combo_Trigger_Style.SelectedIndex;
+            Set_Parameter.Trigger_Style_Para = Combo_Trigger_Style.SelectedIndex;
             //边沿
-            Set_Paramrter.Trigger_Updown_Para = Combo_Trigger_Updown.SelectedIndex;
+            Set_Parameter.Trigger_Updown_Para = Combo_Trigger_Updown.SelectedIndex;
             //信源
-            Set_Paramrter.Trigger_Sig_Para = Combo_Trigger_Sig.SelectedIndex;
-            Set_Paramrter.Trigger_Sig_Para = Combo_Trigger_Sig.SelectedIndex;
-            Set_Paramrter.Trigger_Sig_Para = Combo_Trigger_Sig.SelectedIndex;
-            Set_Paramrter.Trigger_Sig_Para = Combo_Trigger_Sig.SelectedIndex;
+            Set_Parameter.Trigger_Sig_Para = Combo_Trigger_Sig.SelectedIndex;
+            Set_Parameter.Trigger_Sig_Para = Combo_Trigger_Sig.SelectedIndex;
+            Set_Parameter.Trigger_Sig_Para = Combo_Trigger_Sig.SelectedIndex;
+            Set_Parameter.Trigger_Sig_Para = Combo_Trigger_Sig.SelectedIndex;
             //零位位置
-            Set_Paramrter.Zero_Para = trackBar_Left.Value;
-            Set_Paramrter.Zero_Para_log = trackBar_Left_log.Value;
+            Set_Parameter.Zero_Para = trackBar_Left.Value;
+            Set_Parameter.Zero_Para_log = trackBar_Left_log.Value;
             //触发电平
 
-            Set_Paramrter.Trigger_I_Amp = Trigger_Set.Cur_Amp;
-            Set_Paramrter.Trigger_V_Amp = Trigger_Set.Vol_Amp;
-            Set_Paramrter.Trigger_P_Amp = Trigger_Set.Pwr_Amp;
-            Set_Paramrter.Sample_index = combo_Sa.SelectedIndex;
-            Set_Paramrter.file_path = textBox_path.Text;
-            Set_Paramrter.Trigger_Time_Para = Trigger_Set.T_Offset;
+            Set_Parameter.Trigger_I_Amp = Trigger_Set.Cur_Amp;
+            Set_Parameter.Trigger_V_Amp = Trigger_Set.Vol_Amp;
+            Set_Parameter.Trigger_P_Amp = Trigger_Set.Pwr_Amp;
+            Set_Parameter.Sample_index = combo_Sa.SelectedIndex;
+            Set_Parameter.file_path = textBox_path.Text;
+            Set_Parameter.Trigger_Time_Para = Trigger_Set.T_Offset;
             //电量单位
             if (radio_Charge1.Checked)
-                Set_Paramrter.Unit_CAh_Para = 0;
+                Set_Parameter.Unit_CAh_Para = 0;
             else
-                Set_Paramrter.Unit_CAh_Para = 1;
+                Set_Parameter.Unit_CAh_Para = 1;
             //能量单位
             if (radio_Power1.Checked)
-                Set_Paramrter.Unit_JWh_Para = 0;
+                Set_Parameter.Unit_JWh_Para = 0;
             else
-                Set_Paramrter.Unit_JWh_Para = 1;
+                Set_Parameter.Unit_JWh_Para = 1;
             // Mode is set again from Test_Mode before it is written below, and that later value is
             // the one that ends up in the file.
             if (Test_Mode)
-                Set_Paramrter.Mode = 1;
+                Set_Parameter.Mode = 1;
             else
-                Set_Paramrter.Mode = 1;
+                Set_Parameter.Mode = 1;
             try
             {
                 FileInfo F = new FileInfo(pathStr);
@@ -103,41 +103,41 @@ namespace PowerTracer
                 // The write order is the file format: Open_set_file reads these values back line
                 // by line in exactly this order, so a field added, removed or moved here must
                 // change there too, or every later value shifts into the wrong setting.
-                S1.WriteLine(Set_Paramrter.Time_Div_Para.ToString());
-                S1.WriteLine(Set_Paramrter.Time_Div_Para_log.ToString());
-                S1.WriteLine(Set_Paramrter.Current_Div_Para.ToString());
-                S1.WriteLine(Set_Paramrter.Current_Div_Para_log.ToString());
-                S1.WriteLine(Set_Paramrter.Current_Or_Para.ToString());
-                S1.WriteLine(Set_Paramrter.Current_Or_Para_log.ToString());
-                S1.WriteLine(Set_Paramrter.Voltage_Div_Para.ToString());
-                S1.WriteLine(Set_Paramrter.Voltage_Div_Para_log.ToString());
-                S1.WriteLine(Set_Paramrter.Voltage_Or_Para.ToString());
-                S1.WriteLine(Set_Paramrter.Voltage_Or_Para_log.ToString());
-                S1.WriteLine(Set_Paramrter.Power_Div_Para.ToString());
-                S1.WriteLine(Set_Paramrter.Power_Div_Para_log.ToString());
-                S1.WriteLine(Set_Paramrter.Power_Or_Para.ToString());
-                S1.WriteLine(Set_Paramrter.Power_Or_Para_log.ToString());
-                S1.WriteLine(Set_Paramrter.Trigger_Style_Para.ToString());
-                S1.WriteLine(Set_Paramrter.Trigger_Updown_Para.ToString());
-                S1.WriteLine(Set_Paramrter.Trigger_Sig_Para.ToString());
-                S1.WriteLine(Set_Paramrter.Zero_Para.ToString());
-                S1.WriteLine(Set_Paramrter.Zero_Para_log.ToString());
-                S1.WriteLine(Set_Paramrter.Trigger_I_Amp.ToString());
-                S1.WriteLine(Set_Paramrter.Trigger_V_Amp.ToString());
-                S1.WriteLine(Set_Paramrter.Trigger_P_Amp.ToString());
-                S1.WriteLine(Set_Paramrter.Trigger_Time_Para.ToString());
-                S1.WriteLine(Set_Paramrter.Unit_CAh_Para.ToString());
-                S1.WriteLine(Set_Paramrter.Unit_JWh_Para.ToString());
-                S1.WriteLine(Set_Paramrter.Sample_index.ToString());
-                S1.WriteLine(Set_Paramrter.file_path.ToString());
+                S1.WriteLine(Set_Parameter.Time_Div_Para.ToString());
+                S1.WriteLine(Set_Parameter.Time_Div_Para_log.ToString());
+                S1.WriteLine(Set_Parameter.Current_Div_Para.ToString());
+                S1.WriteLine(Set_Parameter.Current_Div_Para_log.ToString());
+                S1.WriteLine(Set_Parameter.Current_Or_Para.ToString());
+                S1.WriteLine(Set_Parameter.Current_Or_Para_log.ToString());
+                S1.WriteLine(Set_Parameter.Voltage_Div_Para.ToString());
+                S1.WriteLine(Set_Parameter.Voltage_Div_Para_log.ToString());
+                S1.WriteLine(Set_Parameter.Voltage_Or_Para.ToString());
+                S1.WriteLine(Set_Parameter.Voltage_Or_Para_log.ToString());
+                S1.WriteLine(Set_Parameter.Power_Div_Para.ToString());
+                S1.WriteLine(Set_Parameter.Power_Div_Para_log.ToString());
+                S1.WriteLine(Set_Parameter.Power_Or_Para.ToString());
+                S1.WriteLine(Set_Parameter.Power_Or_Para_log.ToString());
+                S1.WriteLine(Set_Parameter.Trigger_Style_Para.ToString());
+                S1.WriteLine(Set_Parameter.Trigger_Updown_Para.ToString());
+                S1.WriteLine(Set_Parameter.Trigger_Sig_Para.ToString());
+                S1.WriteLine(Set_Parameter.Zero_Para.ToString());
+                S1.WriteLine(Set_Parameter.Zero_Para_log.ToString());
+                S1.WriteLine(Set_Parameter.Trigger_I_Amp.ToString());
+                S1.WriteLine(Set_Parameter.Trigger_V_Amp.ToString());
+                S1.WriteLine(Set_Parameter.Trigger_P_Amp.ToString());
+                S1.WriteLine(Set_Parameter.Trigger_Time_Para.ToString());
+                S1.WriteLine(Set_Parameter.Unit_CAh_Para.ToString());
+                S1.WriteLine(Set_Parameter.Unit_JWh_Para.ToString());
+                S1.WriteLine(Set_Parameter.Sample_index.ToString());
+                S1.WriteLine(Set_Parameter.file_path.ToString());
                 if (Test_Mode)
-                    Set_Paramrter.Mode = 1;
+                    Set_Parameter.Mode = 1;
                 else
-                    Set_Paramrter.Mode = 0;
+                    Set_Parameter.Mode = 0;
 
                 // Mode is the last line; on load, 1 switches to the logger view and any other
                 // value to the analyzer view.
-                S1.WriteLine(Set_Paramrter.Mode.ToString());
+                S1.WriteLine(Set_Parameter.Mode.ToString());
                 S1.Close();
                 F1.Close();
             }
@@ -156,149 +156,149 @@ namespace PowerTracer
             {
                 S2 = new StreamReader(pathStr);
                 //折线图滑块位置保存
-                Set_Paramrter.Time_Div_Para = Convert.ToInt32(S2.ReadLine());
+                Set_Parameter.Time_Div_Para = Convert.ToInt32(S2.ReadLine());
                 // Each index is checked before it reaches SelectedIndex, because a ComboBox throws
                 // on an index outside its item list. An out-of-range value is replaced by the same
                 // default that Interface_Default uses, so these bounds must track the combo item
                 // counts.
-                if ((Set_Paramrter.Time_Div_Para > 9) || (Set_Paramrter.Time_Div_Para < 0))
-                    Set_Paramrter.Time_Div_Para = 3;//默认
-                combo_Time.SelectedIndex = Set_Paramrter.Time_Div_Para;
-                Set_Paramrter.Time_Div_Para_log = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Time_Div_Para_log > 18) || (Set_Paramrter.Time_Div_Para_log < 0))
-                    Set_Paramrter.Time_Div_Para_log = 0;//默认
-                combo_Time_log.SelectedIndex = Set_Paramrter.Time_Div_Para_log;
+                if ((Set_Parameter.Time_Div_Para > 9) || (Set_Parameter.Time_Div_Para < 0))
+                    Set_Parameter.Time_Div_Para = 3;//默认
+                combo_Time.SelectedIndex = Set_Parameter.Time_Div_Para;
+                Set_Parameter.Time_Div_Para_log = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Time_Div_Para_log > 18) || (Set_Parameter.Time_Div_Para_log < 0))
+                    Set_Parameter.Time_Div_Para_log = 0;//默认
+                combo_Time_log.SelectedIndex = Set_Parameter.Time_Div_Para_log;
                 //第二页 时间、电流、电压、功率标尺位置
-                Set_Paramrter.Current_Div_Para = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Current_Div_Para > 28) || (Set_Paramrter.Current_Div_Para < 0))
-                    Set_Paramrter.Current_Div_Para = 10;//默认
-                combo_Current.SelectedIndex = Set_Paramrter.Current_Div_Para;
-                Set_Paramrter.Current_Div_Para_log = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Current_Div_Para_log > 28) || (Set_Paramrter.Current_Div_Para_log < 0))
-                    Set_Paramrter.Current_Div_Para_log = 10;//默认
-                combo_Current_log.SelectedIndex = Set_Paramrter.Current_Div_Para_log;
+                Set_Parameter.Current_Div_Para = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Current_Div_Para > 28) || (Set_Parameter.Current_Div_Para < 0))
+                    Set_Parameter.Current_Div_Para = 10;//默认
+                combo_Current.SelectedIndex = Set_Parameter.Current_Div_Para;
+                Set_Parameter.Current_Div_Para_log = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Current_Div_Para_log > 28) || (Set_Parameter.Current_Div_Para_log < 0))
+                    Set_Parameter.Current_Div_Para_log = 10;//默认
+                combo_Current_log.SelectedIndex = Set_Parameter.Current_Div_Para_log;
                 //第三页 电流、电压、功率数据选择
-                Set_Paramrter.Current_Or_Para = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Current_Or_Para != 0))
-                    Set_Paramrter.Current_Or_Para = 1;
-                if ((Set_Paramrter.Current_Or_Para == 0))
+                Set_Parameter.Current_Or_Para = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Current_Or_Para != 0))
+                    Set_Parameter.Current_Or_Para = 1;
+                if ((Set_Parameter.Current_Or_Para == 0))
                     Check_Current.Checked = false;
                 else
                     Check_Current.Checked = true;
-                Set_Paramrter.Current_Or_Para_log = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Current_Or_Para_log != 0))
-                    Set_Paramrter.Current_Or_Para_log = 1;
-                if ((Set_Paramrter.Current_Or_Para_log == 0))
+                Set_Parameter.Current_Or_Para_log = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Current_Or_Para_log != 0))
+                    Set_Parameter.Current_Or_Para_log = 1;
+                if ((Set_Parameter.Current_Or_Para_log == 0))
                     Check_Current_log.Checked = false;
                 else
                     Check_Current_log.Checked = true;
                 //第二页 时间、电流、电压、功率标尺位置
-                Set_Paramrter.Voltage_Div_Para = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Voltage_Div_Para > 12) || (Set_Paramrter.Voltage_Div_Para < 0))
-                    Set_Paramrter.Voltage_Div_Para = 2;//默认
-                combo_Voltage.SelectedIndex = Set_Paramrter.Voltage_Div_Para;
-                Set_Paramrter.Voltage_Div_Para_log = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Voltage_Div_Para_log > 12) || (Set_Paramrter.Voltage_Div_Para_log < 0))
-                    Set_Paramrter.Voltage_Div_Para_log = 2;//默认
-                combo_Voltage_log.SelectedIndex = Set_Paramrter.Voltage_Div_Para_log;
+                Set_Parameter.Voltage_Div_Para = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Voltage_Div_Para > 12) || (Set_Parameter.Voltage_Div_Para < 0))
+                    Set_Parameter.Voltage_Div_Para = 2;//默认
+                combo_Voltage.SelectedIndex = Set_Parameter.Voltage_Div_Para;
+                Set_Parameter.Voltage_Div_Para_log = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Voltage_Div_Para_log > 12) || (Set_Parameter.Voltage_Div_Para_log < 0))
+                    Set_Parameter.Voltage_Div_Para_log = 2;//默认
+                combo_Voltage_log.SelectedIndex = Set_Parameter.Voltage_Div_Para_log;
                 //第三页 电流、电压、功率数据选择
-                Set_Paramrter.Voltage_Or_Para = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Voltage_Or_Para != 0))
-                    Set_Paramrter.Voltage_Or_Para = 1;
-                if ((Set_Paramrter.Voltage_Or_Para == 0))
+                Set_Parameter.Voltage_Or_Para = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Voltage_Or_Para != 0))
+                    Set_Parameter.Voltage_Or_Para = 1;
+                if ((Set_Parameter.Voltage_Or_Para == 0))
                     Check_Voltage.Checked = false;
                 else
                     Check_Voltage.Checked = true;
 
-                Set_Paramrter.Voltage_Or_Para_log = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Voltage_Or_Para_log != 0))
-                    Set_Paramrter.Voltage_Or_Para_log = 1;
-                if ((Set_Paramrter.Voltage_Or_Para_log == 0))
+                Set_Parameter.Voltage_Or_Para_log = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Voltage_Or_Para_log != 0))
+                    Set_Parameter.Voltage_Or_Para_log = 1;
+                if ((Set_Parameter.Voltage_Or_Para_log == 0))
                     Check_Voltage_log.Checked = false;
                 else
                     Check_Voltage_log.Checked = true;
 
-                Set_Paramrter.Power_Div_Para = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Power_Div_Para > 31) || (Set_Paramrter.Power_Div_Para < 0))
-                    Set_Paramrter.Power_Div_Para = 4;//默认
-                combo_Power.SelectedIndex = Set_Paramrter.Power_Div_Para;
-                Set_Paramrter.Power_Div_Para_log = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Power_Div_Para_log > 31) || (Set_Paramrter.Power_Div_Para_log < 0))
-                    Set_Paramrter.Power_Div_Para_log = 4;//默认
-                combo_Power_log.SelectedIndex = Set_Paramrter.Power_Div_Para_log;
+                Set_Parameter.Power_Div_Para = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Power_Div_Para > 31) || (Set_Parameter.Power_Div_Para < 0))
+                    Set_Parameter.Power_Div_Para = 4;//默认
+                combo_Power.SelectedIndex = Set_Parameter.Power_Div_Para;
+                Set_Parameter.Power_Div_Para_log = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Power_Div_Para_log > 31) || (Set_Parameter.Power_Div_Para_log < 0))
+                    Set_Parameter.Power_Div_Para_log = 4;//默认
+                combo_Power_log.SelectedIndex = Set_Parameter.Power_Div_Para_log;
                 //第三页 电流、电压、功率数据选择
-                Set_Paramrter.Power_Or_Para = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Power_Or_Para != 0))
-                    Set_Paramrter.Power_Or_Para = 1;
-                if ((Set_Paramrter.Power_Or_Para == 0))
+                Set_Parameter.Power_Or_Para = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Power_Or_Para != 0))
+                    Set_Parameter.Power_Or_Para = 1;
+                if ((Set_Parameter.Power_Or_Para == 0))
                     Check_Power.Checked = false;
                 else
                     Check_Power.Checked = true;
 
-                Set_Paramrter.Power_Or_Para_log = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Power_Or_Para_log != 0))
-                    Set_Paramrter.Power_Or_Para_log = 1;
-                if ((Set_Paramrter.Power_Or_Para_log == 0))
+                Set_Parameter.Power_Or_Para_log = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Power_Or_Para_log != 0))
+                    Set_Parameter.Power_Or_Para_log = 1;
+                if ((Set_Parameter.Power_Or_Para_log == 0))
                     Check_Power_log.Checked = false;
                 else
                     Check_Power_log.Checked = true;
                 //触发方式
-                Set_Paramrter.Trigger_Style_Para = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Trigger_Style_Para > 2) || (Set_Paramrter.Trigger_Style_Para < 0))
-                    Set_Paramrter.Trigger_Style_Para = 0;//默认
-                Combo_Trigger_Style.SelectedIndex = Set_Paramrter.Trigger_Style_Para;
+                Set_Parameter.Trigger_Style_Para = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Trigger_Style_Para > 2) || (Set_Parameter.Trigger_Style_Para < 0))
+                    Set_Parameter.Trigger_Style_Para = 0;//默认
+                Combo_Trigger_Style.SelectedIndex = Set_Parameter.Trigger_Style_Para;
                 //边沿
-                Set_Paramrter.Trigger_Updown_Para = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Trigger_Updown_Para > 1) || (Set_Paramrter.Trigger_Updown_Para < 0))
-                    Set_Paramrter.Trigger_Updown_Para = 0;//默认
-                Combo_Trigger_Updown.SelectedIndex = Set_Paramrter.Trigger_Updown_Para;
+                Set_Parameter.Trigger_Updown_Para = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Trigger_Updown_Para > 1) || (Set_Parameter.Trigger_Updown_Para < 0))
+                    Set_Parameter.Trigger_Updown_Para = 0;//默认
+                Combo_Trigger_Updown.SelectedIndex = Set_Parameter.Trigger_Updown_Para;
                 //信源
-                Set_Paramrter.Trigger_Sig_Para = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Trigger_Sig_Para > 2) || (Set_Paramrter.Trigger_Sig_Para < 0))
-                    Set_Paramrter.Trigger_Sig_Para = 0;//默认
-                Combo_Trigger_Sig.SelectedIndex = Set_Paramrter.Trigger_Sig_Para;
+                Set_Parameter.Trigger_Sig_Para = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Trigger_Sig_Para > 2) || (Set_Parameter.Trigger_Sig_Para < 0))
+                    Set_Parameter.Trigger_Sig_Para = 0;//默认
+                Combo_Trigger_Sig.SelectedIndex = Set_Parameter.Trigger_Sig_Para;
                 //零位位置
-                Set_Paramrter.Zero_Para = Convert.ToInt32(S2.ReadLine());
+                Set_Parameter.Zero_Para = Convert.ToInt32(S2.ReadLine());
                 // The zero position is checked against the track bar's own Minimum and Maximum,
                 // since setting Value outside them throws. A rejected value becomes 0.
-                if ((Set_Paramrter.Zero_Para > trackBar_Left.Maximum) || (Set_Paramrter.Zero_Para < trackBar_Left.Minimum))
-                    Set_Paramrter.Zero_Para = 0;//默认
-                trackBar_Left.Value = Set_Paramrter.Zero_Para;
-                Set_Paramrter.Zero_Para_log = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Zero_Para_log > trackBar_Left_log.Maximum) || (Set_Paramrter.Zero_Para_log < trackBar_Left_log.Minimum))
-                    Set_Paramrter.Zero_Para_log = 0;//默认
-                trackBar_Left_log.Value = Set_Paramrter.Zero_Para_log;
+                if ((Set_Parameter.Zero_Para > trackBar_Left.Maximum) || (Set_Parameter.Zero_Para < trackBar_Left.Minimum))
+                    Set_Parameter.Zero_Para = 0;//默认
+                trackBar_Left.Value = Set_Parameter.Zero_Para;
+                Set_Parameter.Zero_Para_log = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Zero_Para_log > trackBar_Left_log.Maximum) || (Set_Parameter.Zero_Para_log < trackBar_Left_log.Minimum))
+                    Set_Parameter.Zero_Para_log = 0;//默认
+                trackBar_Left_log.Value = Set_Parameter.Zero_Para_log;
                 //触发电平
-                Set_Paramrter.Trigger_I_Amp = Convert.ToDouble (S2.ReadLine());
-                if ((Set_Paramrter.Trigger_I_Amp >10)||(Set_Paramrter.Trigger_I_Amp <-10))
-                    Set_Paramrter.Trigger_I_Amp = 0;
-                Trigger_Set.Cur_Amp = Set_Paramrter.Trigger_I_Amp;
+                Set_Parameter.Trigger_I_Amp = Convert.ToDouble (S2.ReadLine());
+                if ((Set_Parameter.Trigger_I_Amp >10)||(Set_Parameter.Trigger_I_Amp <-10))
+                    Set_Parameter.Trigger_I_Amp = 0;
+                Trigger_Set.Cur_Amp = Set_Parameter.Trigger_I_Amp;
 
-                Set_Paramrter.Trigger_V_Amp = Convert.ToDouble(S2.ReadLine());
+                Set_Parameter.Trigger_V_Amp = Convert.ToDouble(S2.ReadLine());
                 // The voltage level is accepted up to plus or minus 48000 and the power level up
                 // to plus or minus 480000; anything wider resets to 0.
-                if ((Set_Paramrter.Trigger_V_Amp > 48000) || (Set_Paramrter.Trigger_V_Amp < -48000))
-                    Set_Paramrter.Trigger_V_Amp = 0;
-                Trigger_Set.Vol_Amp = Set_Paramrter.Trigger_V_Amp;
+                if ((Set_Parameter.Trigger_V_Amp > 48000) || (Set_Parameter.Trigger_V_Amp < -48000))
+                    Set_Parameter.Trigger_V_Amp = 0;
+                Trigger_Set.Vol_Amp = Set_Parameter.Trigger_V_Amp;
 
-                Set_Paramrter.Trigger_P_Amp = Convert.ToDouble(S2.ReadLine());
-                if ((Set_Paramrter.Trigger_P_Amp >  480000) || (Set_Paramrter.Trigger_P_Amp < -480000))
-                    Set_Paramrter.Trigger_P_Amp = 0;
-                Trigger_Set.Pwr_Amp = Set_Paramrter.Trigger_P_Amp;
+                Set_Parameter.Trigger_P_Amp = Convert.ToDouble(S2.ReadLine());
+                if ((Set_Parameter.Trigger_P_Amp >  480000) || (Set_Parameter.Trigger_P_Amp < -480000))
+                    Set_Parameter.Trigger_P_Amp = 0;
+                Trigger_Set.Pwr_Amp = Set_Parameter.Trigger_P_Amp;
 
-                Set_Paramrter.Trigger_Time_Para = Convert.ToInt32(S2.ReadLine());
+                Set_Parameter.Trigger_Time_Para = Convert.ToInt32(S2.ReadLine());
                 // The trigger time offset is accepted only from 0 to 1000 and defaults to 500, the
                 // same value Interface_Default uses.
-                if ((Set_Paramrter.Trigger_Time_Para > 1000) || (Set_Paramrter.Trigger_Time_Para < 0))
-                    Set_Paramrter.Trigger_Time_Para = 500;//默认
-                trackBar_Top.Value = Set_Paramrter.Trigger_Time_Para;
+                if ((Set_Parameter.Trigger_Time_Para > 1000) || (Set_Parameter.Trigger_Time_Para < 0))
+                    Set_Parameter.Trigger_Time_Para = 500;//默认
+                trackBar_Top.Value = Set_Parameter.Trigger_Time_Para;
                 //电量单位
-                Set_Paramrter.Unit_CAh_Para = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Unit_CAh_Para > 1) || (Set_Paramrter.Unit_CAh_Para < 0))
-                    Set_Paramrter.Unit_CAh_Para = 0;//默认
+                Set_Parameter.Unit_CAh_Para = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Unit_CAh_Para > 1) || (Set_Parameter.Unit_CAh_Para < 0))
+                    Set_Parameter.Unit_CAh_Para = 0;//默认
                 // Both radio buttons are set explicitly, so the unit choice does not depend on the
                 // buttons being grouped.
-                if (Set_Paramrter.Unit_CAh_Para == 1)
+                if (Set_Parameter.Unit_CAh_Para == 1)
                 {
                     radio_Charge1.Checked = false;
                     radio_Charge2.Checked = true;
@@ -309,10 +309,10 @@ namespace PowerTracer
                     radio_Charge2.Checked = false;
                 }
                 //能量单位
-                Set_Paramrter.Unit_JWh_Para = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Unit_JWh_Para > 1) || (Set_Paramrter.Unit_JWh_Para < 0))
-                    Set_Paramrter.Unit_JWh_Para = 0;//默认
-                if (Set_Paramrter.Unit_JWh_Para == 1)
+                Set_Parameter.Unit_JWh_Para = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Unit_JWh_Para > 1) || (Set_Parameter.Unit_JWh_Para < 0))
+                    Set_Parameter.Unit_JWh_Para = 0;//默认
+                if (Set_Parameter.Unit_JWh_Para == 1)
                 {
                     radio_Power1.Checked = false;
                     radio_Power2.Checked = true;
@@ -325,33 +325,33 @@ namespace PowerTracer
 
 
                 //采样率
-                Set_Paramrter.Sample_index = Convert.ToInt32(S2.ReadLine());
-                if ((Set_Paramrter.Sample_index > 9) || (Set_Paramrter.Sample_index < 0))
-                    Set_Paramrter.Sample_index = 0;//默认
-                combo_Sa.SelectedIndex = Set_Paramrter.Sample_index;
+                Set_Parameter.Sample_index = Convert.ToInt32(S2.ReadLine());
+                if ((Set_Parameter.Sample_index > 9) || (Set_Parameter.Sample_index < 0))
+                    Set_Parameter.Sample_index = 0;//默认
+                combo_Sa.SelectedIndex = Set_Parameter.Sample_index;
            
                 //路径
-                Set_Paramrter.file_path = S2.ReadLine();
+                Set_Parameter.file_path = S2.ReadLine();
                 // An empty or no longer existing folder falls back to the Data folder under the
                 // startup path, which is created if needed. A null path from a short file also
                 // fails Directory.Exists and takes this fallback.
-                if (Set_Paramrter.file_path == "")
-                    Set_Paramrter.file_path = Application.StartupPath + ("\\Data");
-                if (!Directory.Exists(Set_Paramrter.file_path))
-                    Set_Paramrter.file_path = Application.StartupPath + ("\\Data");
-                if (!Directory.Exists(Set_Paramrter.file_path))//如果不存在就创建file文件夹 
+                if (Set_Parameter.file_path == "")
+                    Set_Parameter.file_path = Application.StartupPath + ("\\Data");
+                if (!Directory.Exists(Set_Parameter.file_path))
+                    Set_Parameter.file_path = Application.StartupPath + ("\\Data");
+                if (!Directory.Exists(Set_Parameter.file_path))//如果不存在就创建file文件夹 
                 {
-                    Directory.CreateDirectory(Set_Paramrter.file_path);
+                    Directory.CreateDirectory(Set_Parameter.file_path);
                 }
-                textBox_path.Text = Set_Paramrter.file_path;
+                textBox_path.Text = Set_Parameter.file_path;
                 // The chosen folder is copied into Data_Attributs so that data files follow the
                 // loaded setting.
-                Data_Attributs.Data_Path = Set_Paramrter.file_path;
+                Data_Attributs.Data_Path = Set_Parameter.file_path;
 
-                Set_Paramrter.Mode = Convert.ToInt32(S2.ReadLine());
+                Set_Parameter.Mode = Convert.ToInt32(S2.ReadLine());
                 // The mode switch runs only when neither Test_status nor Test_status_log equals 1,
                 // so loading settings during that state leaves the current mode and view alone.
-                if (Set_Paramrter.Mode == 1)
+                if (Set_Parameter.Mode == 1)
                 {
                     if (Test_status != 1 && Test_status_log != 1)
                     {
@@ -389,90 +389,90 @@ namespace PowerTracer
         private void Interface_Default()
         {
             //折线图滑块位置保存
-            Set_Paramrter.Time_Div_Para = 3;//默认
+            Set_Parameter.Time_Div_Para = 3;//默认
             // These defaults must match the fallback values in Open_set_file so that a rejected
             // field and a full reset give the same state.
-            combo_Time.SelectedIndex = Set_Paramrter.Time_Div_Para;
-            Set_Paramrter.Time_Div_Para_log = 0;//默认
-            combo_Time_log.SelectedIndex = Set_Paramrter.Time_Div_Para_log;
+            combo_Time.SelectedIndex = Set_Parameter.Time_Div_Para;
+            Set_Parameter.Time_Div_Para_log = 0;//默认
+            combo_Time_log.SelectedIndex = Set_Parameter.Time_Div_Para_log;
             //第二页 时间、电流、电压、功率标尺位置
-            Set_Paramrter.Current_Div_Para = 10;//默认
-            combo_Current.SelectedIndex = Set_Paramrter.Current_Div_Para;
-            Set_Paramrter.Current_Div_Para_log = 10;//默认
-            combo_Current_log.SelectedIndex = Set_Paramrter.Current_Div_Para_log;
+            Set_Parameter.Current_Div_Para = 10;//默认
+            combo_Current.SelectedIndex = Set_Parameter.Current_Div_Para;
+            Set_Parameter.Current_Div_Para_log = 10;//默认
+            combo_Current_log.SelectedIndex = Set_Parameter.Current_Div_Para_log;
             //第三页 电流、电压、功率数据选择
-            Set_Paramrter.Current_Or_Para = 1;
+            Set_Parameter.Current_Or_Para = 1;
             Check_Voltage.Checked = true;
-            Set_Paramrter.Current_Or_Para_log = 1;
+            Set_Parameter.Current_Or_Para_log = 1;
             Check_Voltage_log.Checked = true;
             //第二页 时间、电流、电压、功率标尺位置
-            Set_Paramrter.Voltage_Div_Para = 2;//默认
-            combo_Voltage.SelectedIndex = Set_Paramrter.Voltage_Div_Para;
-            Set_Paramrter.Voltage_Div_Para_log = 2;//默认
-            combo_Voltage_log.SelectedIndex = Set_Paramrter.Voltage_Div_Para_log;
+            Set_Parameter.Voltage_Div_Para = 2;//默认
+            combo_Voltage.SelectedIndex = Set_Parameter.Voltage_Div_Para;
+            Set_Parameter.Voltage_Div_Para_log = 2;//默认
+            combo_Voltage_log.SelectedIndex = Set_Parameter.Voltage_Div_Para_log;
             //第三页 电流、电压、功率数据选择
-            Set_Paramrter.Voltage_Or_Para = 1;
+            Set_Parameter.Voltage_Or_Para = 1;
             Check_Current.Checked = true;
-            Set_Paramrter.Voltage_Or_Para_log = 1;
+            Set_Parameter.Voltage_Or_Para_log = 1;
             Check_Current_log.Checked = true;
 
-            Set_Paramrter.Power_Div_Para = 4;//默认
-            combo_Power.SelectedIndex = Set_Paramrter.Power_Div_Para;
-            Set_Paramrter.Power_Div_Para_log = 4;//默认
-            combo_Power_log.SelectedIndex = Set_Paramrter.Power_Div_Para_log;
+            Set_Parameter.Power_Div_Para = 4;//默认
+            combo_Power.SelectedIndex = Set_Parameter.Power_Div_Para;
+            Set_Parameter.Power_Div_Para_log = 4;//默认
+            combo_Power_log.SelectedIndex = Set_Parameter.Power_Div_Para_log;
             //第三页 电流、电压、功率数据选择
-            Set_Paramrter.Power_Or_Para = 1;
+            Set_Parameter.Power_Or_Para = 1;
             Check_Power.Checked = true;
-            Set_Paramrter.Power_Or_Para_log = 1;
+            Set_Parameter.Power_Or_Para_log = 1;
             Check_Power_log.Checked = true;
             //触发方式
-            Set_Paramrter.Trigger_Style_Para = 0;
-            Combo_Trigger_Style.SelectedIndex = Set_Paramrter.Trigger_Style_Para;
+            Set_Parameter.Trigger_Style_Para = 0;
+            Combo_Trigger_Style.SelectedIndex = Set_Parameter.Trigger_Style_Para;
             //边沿
-            Set_Paramrter.Trigger_Updown_Para = 0;
-            Combo_Trigger_Updown.SelectedIndex = Set_Paramrter.Trigger_Updown_Para;
+            Set_Parameter.Trigger_Updown_Para = 0;
+            Combo_Trigger_Updown.SelectedIndex = Set_Parameter.Trigger_Updown_Para;
             //信源
-            Set_Paramrter.Trigger_Sig_Para = 0;
-            Combo_Trigger_Sig.SelectedIndex = Set_Paramrter.Trigger_Sig_Para;
+            Set_Parameter.Trigger_Sig_Para = 0;
+            Combo_Trigger_Sig.SelectedIndex = Set_Parameter.Trigger_Sig_Para;
             //零位位置
-            Set_Paramrter.Zero_Para = 0;
-            trackBar_Left.Value = Set_Paramrter.Zero_Para;
-            Set_Paramrter.Zero_Para_log = 0;
-            trackBar_Left_log.Value = Set_Paramrter.Zero_Para_log;
+            Set_Parameter.Zero_Para = 0;
+            trackBar_Left.Value = Set_Parameter.Zero_Para;
+            Set_Parameter.Zero_Para_log = 0;
+            trackBar_Left_log.Value = Set_Parameter.Zero_Para_log;
             //触发电平
-            Set_Paramrter.Trigger_I_Amp = 0;
-            Trigger_Set.Cur_Amp = Set_Paramrter.Trigger_I_Amp;
-            Set_Paramrter.Trigger_V_Amp = 0;
-            Trigger_Set.Vol_Amp  = Set_Paramrter.Trigger_V_Amp;
-            Set_Paramrter.Trigger_P_Amp = 0;
-            Trigger_Set.Pwr_Amp  = Set_Paramrter.Trigger_P_Amp;
+            Set_Parameter.Trigger_I_Amp = 0;
+            Trigger_Set.Cur_Amp = Set_Parameter.Trigger_I_Amp;
+            Set_Parameter.Trigger_V_Amp = 0;
+            Trigger_Set.Vol_Amp  = Set_Parameter.Trigger_V_Amp;
+            Set_Parameter.Trigger_P_Amp = 0;
+            Trigger_Set.Pwr_Amp  = Set_Parameter.Trigger_P_Amp;
             //触发时间
-            Set_Paramrter.Trigger_Time_Para = 500;//默认
-            trackBar_Top.Value = Set_Paramrter.Trigger_Time_Para;
+            Set_Parameter.Trigger_Time_Para = 500;//默认
+            trackBar_Top.Value = Set_Parameter.Trigger_Time_Para;
             //电量单位
-            Set_Paramrter.Unit_CAh_Para = 0;
+            Set_Parameter.Unit_CAh_Para = 0;
             radio_Charge1.Checked = true;
             radio_Charge2.Checked = false;
             //能量单位
-            Set_Paramrter.Unit_JWh_Para = 0;
+            Set_Parameter.Unit_JWh_Para = 0;
             radio_Power1.Checked = true;
             radio_Power2.Checked = false;
             //采样率
-            Set_Paramrter.Sample_index = 0;
-            combo_Sa.SelectedIndex = Set_Paramrter.Sample_index;
+            Set_Parameter.Sample_index = 0;
+            combo_Sa.SelectedIndex = Set_Parameter.Sample_index;
 
 
             //路径
-            Set_Paramrter.file_path = Application.StartupPath + ("\\Data");
-            if (!Directory.Exists(Set_Paramrter.file_path))//如果不存在就创建file文件夹 
+            Set_Parameter.file_path = Application.StartupPath + ("\\Data");
+            if (!Directory.Exists(Set_Parameter.file_path))//如果不存在就创建file文件夹 
             {
-                Directory.CreateDirectory(Set_Paramrter.file_path);
+                Directory.CreateDirectory(Set_Parameter.file_path);
             }
-            textBox_path.Text = Set_Paramrter.file_path;
-            Data_Attributs.Data_Path = Set_Paramrter.file_path;
+            textBox_path.Text = Set_Parameter.file_path;
+            Data_Attributs.Data_Path = Set_Parameter.file_path;
             // Only the reset sets the full data file name, pointing it into the default Data
             // folder.
-            Data_Attributs.File_full_name = Set_Paramrter.file_path + ("\\Data.PSF");
+            Data_Attributs.File_full_name = Set_Parameter.file_path + ("\\Data.PSF");
             // The reset always ends in analyzer mode, whatever mode was active before.
             Test_Mode = false;
             this.Menu_Analizer_Click(null, null);
@@ -555,17 +555,17 @@ namespace PowerTracer
             combo_Sa_SelectedIndexChanged(null, null);
             // Checkboxes are only ever set to true here, never cleared, so a box left checked
             // stays checked even when its stored flag is 0.
-            if (Set_Paramrter.Current_Or_Para == 1)
+            if (Set_Parameter.Current_Or_Para == 1)
                 Check_Current.Checked = true;
-            if (Set_Paramrter.Current_Or_Para_log == 1)
+            if (Set_Parameter.Current_Or_Para_log == 1)
                 Check_Current_log.Checked = true;
-            if (Set_Paramrter.Voltage_Or_Para == 1)
+            if (Set_Parameter.Voltage_Or_Para == 1)
                 Check_Voltage.Checked = true;
-            if (Set_Paramrter.Voltage_Or_Para_log == 1)
+            if (Set_Parameter.Voltage_Or_Para_log == 1)
                 Check_Voltage_log.Checked = true;
-            if (Set_Paramrter.Power_Or_Para == 1)
+            if (Set_Parameter.Power_Or_Para == 1)
                 Check_Power.Checked = true;
-            if (Set_Paramrter.Power_Or_Para_log == 1)
+            if (Set_Parameter.Power_Or_Para_log == 1)
                 Check_Power_log.Checked = true;
             radio_Charge1_CheckedChanged(null, null);
             radio_Power1_CheckedChanged(null, null);

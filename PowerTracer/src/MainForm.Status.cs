@@ -83,7 +83,7 @@ namespace PowerTracer
                 {
                     // Time_Div_Para 0 to 3 share a 10 ms period, 4 gives 20 ms, 5 gives 40 ms and
                     // anything else, including 9, gives 100 ms.
-                    switch (Set_Paramrter.Time_Div_Para)
+                    switch (Set_Parameter.Time_Div_Para)
                     {
                         case 0:
                         case 1:
@@ -317,7 +317,7 @@ namespace PowerTracer
             // Language values index the Language string tables: 1 is Simplified Chinese and 0 is
             // English. The choice is saved to the registry so it survives a restart.
             PT_Config.Lang_Value = 1;
-            RegrditKey.Write_Reg("Language", PT_Config.Lang_Value.ToString());
+            RegeditKey.Write_Reg("Language", PT_Config.Lang_Value.ToString());
             Language_Update(PT_Config.Lang_Value);
         }
         private void Menu_Language_English_Click(object sender, EventArgs e)
@@ -326,7 +326,7 @@ namespace PowerTracer
             Menu_Language_English.Checked = true;
             Menu_Language_Jap.Checked = false;
             PT_Config.Lang_Value = 0;
-            RegrditKey.Write_Reg("Language", PT_Config.Lang_Value.ToString());
+            RegeditKey.Write_Reg("Language", PT_Config.Lang_Value.ToString());
             Language_Update(PT_Config.Lang_Value);
         }
         private void Menu_Language_Jap_Click(object sender, EventArgs e)

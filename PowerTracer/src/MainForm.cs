@@ -127,7 +127,7 @@ namespace PowerTracer
 
         private long read_data_num = 1000;
         private int RX_Data_Offset = 0;
-        private SET_PARA Set_Paramrter;
+        private SET_PARA Set_Parameter;
         private PWR_DIS Power_Display;
         private PWR_DIS_LOG Power_Display_log;
         private VOL_DIS Voltage_Display;
@@ -414,7 +414,7 @@ namespace PowerTracer
             Menu_FA.Visible = false;
             // A language value of 1 selects Simplified Chinese. Every other value shows English as
             // checked. The Japanese item is never checked here.
-            PT_Config.Lang_Value = Convert.ToUInt16(RegrditKey.Read_Reg("Language"));
+            PT_Config.Lang_Value = Convert.ToUInt16(RegeditKey.Read_Reg("Language"));
             Language_Update(PT_Config.Lang_Value);
             if (PT_Config.Lang_Value == 1)
             {
@@ -430,13 +430,13 @@ namespace PowerTracer
             }
             // Curve widths, colours and the refresh rate come from the registry. Missing or
             // out-of-range entries are replaced just below.
-            PT_Config.Cur_Curve_Para.Width = Convert.ToUInt16(RegrditKey.Read_Reg("CurrentW"));
-            PT_Config.Vol_Curve_Para.Width = Convert.ToUInt16(RegrditKey.Read_Reg("VoltageW"));
-            PT_Config.Pwr_Curve_Para.Width = Convert.ToUInt16(RegrditKey.Read_Reg("PowerW"));
-            PT_Config.Cur_Curve_Para.Color = Convert.ToInt32(RegrditKey.Read_Reg("CurrentC"));
-            PT_Config.Vol_Curve_Para.Color = Convert.ToInt32(RegrditKey.Read_Reg("VoltageC"));
-            PT_Config.Pwr_Curve_Para.Color = Convert.ToInt32(RegrditKey.Read_Reg("PowerC"));
-            PT_Config.refresh_rate = Convert.ToInt32(RegrditKey.Read_Reg("RefreshRate"));
+            PT_Config.Cur_Curve_Para.Width = Convert.ToUInt16(RegeditKey.Read_Reg("CurrentW"));
+            PT_Config.Vol_Curve_Para.Width = Convert.ToUInt16(RegeditKey.Read_Reg("VoltageW"));
+            PT_Config.Pwr_Curve_Para.Width = Convert.ToUInt16(RegeditKey.Read_Reg("PowerW"));
+            PT_Config.Cur_Curve_Para.Color = Convert.ToInt32(RegeditKey.Read_Reg("CurrentC"));
+            PT_Config.Vol_Curve_Para.Color = Convert.ToInt32(RegeditKey.Read_Reg("VoltageC"));
+            PT_Config.Pwr_Curve_Para.Color = Convert.ToInt32(RegeditKey.Read_Reg("PowerC"));
+            PT_Config.refresh_rate = Convert.ToInt32(RegeditKey.Read_Reg("RefreshRate"));
             // Widths are kept in 1..3. Anything outside that range, including 0 from a missing
             // entry, becomes 2.
             if (PT_Config.Cur_Curve_Para.Width > 3 || PT_Config.Cur_Curve_Para.Width <= 0)
@@ -527,7 +527,7 @@ namespace PowerTracer
         /// moves the previous frame into the first half of RX_data_buff. If a packet read fails, it
         /// resets the USB link and resends the trigger divider.
         /// </summary>
-        private void Recive_data_loop()
+        private void Receive_data_loop()
         {
             byte[] data_cache = new byte[2];
             byte Trigger_Div = 10;
@@ -560,7 +560,7 @@ namespace PowerTracer
                     Get_SN();
                     // Time base indices 0..3 use divider 10, 4 uses 20 and 5 uses 40. Index 9 and
                     // every other value fall through to 100.
-                    switch (Set_Paramrter.Time_Div_Para)
+                    switch (Set_Parameter.Time_Div_Para)
                     {
                         case 0:
                         case 1:

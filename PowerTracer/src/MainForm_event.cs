@@ -95,7 +95,7 @@ namespace PowerTracer
         /// </summary>
         private void Data_TIM_Tick(object sender, EventArgs e)
         {
-            Thread thread = new Thread(Recive_data_loop);
+            Thread thread = new Thread(Receive_data_loop);
             thread.IsBackground = true;
             thread.Start();
             // The chart refresh runs ten times as often as data acquisition. For example, a 500 ms
@@ -187,35 +187,35 @@ namespace PowerTracer
                 // The scale limits are 8-byte doubles in the machine's byte order from
                 // BitConverter. They sit at offsets 12, 20 (current), 36, 44 (voltage) and 60, 68
                 // (power).
-                byte[] Hh = BitConverter.GetBytes(-9.99);                                          //电流缩放最小值
-                for (int h_g = 0; h_g < Hh.Length; h_g++)
+                byte[] Limit_bytes = BitConverter.GetBytes(-9.99);                                          //电流缩放最小值
+                for (int h_g = 0; h_g < Limit_bytes.Length; h_g++)
                 {
-                    head_buff[h_g + 12] = Hh[h_g];
+                    head_buff[h_g + 12] = Limit_bytes[h_g];
                 }
-                Hh = BitConverter.GetBytes(9.99);                                                 //电流缩放最大值
-                for (int h_g = 0; h_g < Hh.Length; h_g++)
+                Limit_bytes = BitConverter.GetBytes(9.99);                                                 //电流缩放最大值
+                for (int h_g = 0; h_g < Limit_bytes.Length; h_g++)
                 {
-                    head_buff[h_g + 20] = Hh[h_g];
+                    head_buff[h_g + 20] = Limit_bytes[h_g];
                 }
-                Hh = BitConverter.GetBytes(-99999.0);                                              //电压缩放最小值
-                for (int h_g = 0; h_g < Hh.Length; h_g++)
+                Limit_bytes = BitConverter.GetBytes(-99999.0);                                              //电压缩放最小值
+                for (int h_g = 0; h_g < Limit_bytes.Length; h_g++)
                 {
-                    head_buff[h_g + 36] = Hh[h_g];
+                    head_buff[h_g + 36] = Limit_bytes[h_g];
                 }
-                Hh = BitConverter.GetBytes(99999.0);                                              //电压缩放最大值
-                for (int h_g = 0; h_g < Hh.Length; h_g++)
+                Limit_bytes = BitConverter.GetBytes(99999.0);                                              //电压缩放最大值
+                for (int h_g = 0; h_g < Limit_bytes.Length; h_g++)
                 {
-                    head_buff[h_g + 44] = Hh[h_g];
+                    head_buff[h_g + 44] = Limit_bytes[h_g];
                 }
-                Hh = BitConverter.GetBytes(-999.9);                                              //功率缩放最小值
-                for (int h_g = 0; h_g < Hh.Length; h_g++)
+                Limit_bytes = BitConverter.GetBytes(-999.9);                                              //功率缩放最小值
+                for (int h_g = 0; h_g < Limit_bytes.Length; h_g++)
                 {
-                    head_buff[h_g + 60] = Hh[h_g];
+                    head_buff[h_g + 60] = Limit_bytes[h_g];
                 }
-                Hh = BitConverter.GetBytes(999.9);                                                //功率缩放最大值
-                for (int h_g = 0; h_g < Hh.Length; h_g++)
+                Limit_bytes = BitConverter.GetBytes(999.9);                                                //功率缩放最大值
+                for (int h_g = 0; h_g < Limit_bytes.Length; h_g++)
                 {
-                    head_buff[h_g + 68] = Hh[h_g];
+                    head_buff[h_g + 68] = Limit_bytes[h_g];
                 }
                 // The serial number starts at offset 100. A serial longer than 8 ASCII bytes would
                 // run into the voltage coefficient at offset 108, and a very long one would run
@@ -225,10 +225,10 @@ namespace PowerTracer
                 {
                     head_buff[100 + s] = SNchar[s];
                 }
-                byte[] Hong = BitConverter.GetBytes(PT_Config.Voltage_Coeff);
-                for (int h_g = 0; h_g < Hong.Length; h_g++)
+                byte[] Coeff_bytes = BitConverter.GetBytes(PT_Config.Voltage_Coeff);
+                for (int h_g = 0; h_g < Coeff_bytes.Length; h_g++)
                 {
-                    head_buff[h_g + 108] = Hong[h_g];
+                    head_buff[h_g + 108] = Coeff_bytes[h_g];
                 }
                 // The file name is a local timestamp with invariant digits, followed by the serial
                 // number. Two starts within the same second produce the same name.
@@ -574,7 +574,7 @@ namespace PowerTracer
             byte ss = 10;
             int i_time = combo_Time.SelectedIndex;
             // The raw index, including -1, is stored before it is clamped.
-            Set_Paramrter.Time_Div_Para = i_time;
+            Set_Parameter.Time_Div_Para = i_time;
             if (i_time < 0)
             {
                 i_time = 0;

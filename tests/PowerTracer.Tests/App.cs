@@ -34,7 +34,7 @@ namespace PowerTracer.Tests
             Console.SetIn(TextReader.Null);
             Application.SetUnhandledExceptionMode(UnhandledExceptionMode.ThrowException);
             // The tests read the English texts.
-            PowerTracer_Reg.RegrditKey.Write_Reg("Language", "0");
+            PowerTracer_Reg.RegeditKey.Write_Reg("Language", "0");
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace PowerTracer.Tests
             finally
             {
                 foreach (string name in new[] { "VoltageW", "VoltageC", "RefreshRate" })
-                    RegrditKey.Write_Reg(name, "0");
+                    RegeditKey.Write_Reg(name, "0");
                 App.Quit(form);
             }
         }

@@ -139,7 +139,7 @@ namespace PowerTracer.Tests
             {
                 App.Call(form, "Menu_Language_SCh_Click", null, EventArgs.Empty);
                 Assert.Equal("开始", App.Ctl<ToolStripButton>(form, "Menu_Start").Text);
-                Assert.Equal("1", RegrditKey.Read_Reg("Language"));
+                Assert.Equal("1", RegeditKey.Read_Reg("Language"));
                 App.Quit(form);
 
                 form = App.Start();
@@ -153,7 +153,7 @@ namespace PowerTracer.Tests
             }
             finally
             {
-                RegrditKey.Write_Reg("Language", "0");
+                RegeditKey.Write_Reg("Language", "0");
                 PT_Config.Lang_Value = 0;
                 App.Quit(form);
             }

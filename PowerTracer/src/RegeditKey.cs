@@ -5,7 +5,7 @@ namespace PowerTracer_Reg
     /// <summary>
     /// The program's settings in the registry, as strings under one key of the current user.
     /// </summary>
-    public static class RegrditKey
+    public static class RegeditKey
     {
         private const string Key_Path = "Software\\PowerTracer";
 
