@@ -36,7 +36,7 @@ namespace PowerTracer
                 // Packet i goes after any samples left over from the last call, which sit at the
                 // start of RX_data_buff. A reply is accepted only if all 4000 data bytes plus the
                 // 2 trailing bytes arrive.
-                if (4002 == Get_PT_Data(0x81, 1, 1, 1, ref i, ref RX_data_buff[i * 4000 + (RX_Data_Offset << 2)], (UInt16)(4000 + 2), 20))
+                if (4002 == Get_PT_Data(0x81, 1, 1, 1, ref i, ref RX_data_buff[i * 4000 + (RX_Data_Offset << 2)], 4000 + 2, 20))
                 {
                     USB_Conn_Status = 1;
                     if (i == 9)
@@ -89,7 +89,7 @@ namespace PowerTracer
                 Current /= S_index;
                 // The averaged voltage is truncated back to Int16 so it can be stored in the same
                 // 4-byte record layout as a raw sample.
-                T_Voltage = (Int16)((double)Voltage_t / (double)S_index);
+                T_Voltage = (Int16)((double)Voltage_t / S_index);
 
                 Power = Current * T_Voltage;
                 Power /= 1000.0;
@@ -108,22 +108,22 @@ namespace PowerTracer
                 // This is an incremental mean over every record logged so far, not only this
                 // batch. Log_Get_length is increased only after the loop, so the weights stay
                 // correct inside it.
-                Current_Data.Ave_data_log = (Current_Data.Ave_data_log * (double)(Log_Get_length + i) + (double)Current) / (double)(Log_Get_length + i + 1);
+                Current_Data.Ave_data_log = (Current_Data.Ave_data_log * (Log_Get_length + i) + Current) / (Log_Get_length + i + 1);
 
                 Voltage = T_Voltage;
                 Voltage *= PT_Config.Voltage_Coeff_log;
                 if (Voltage_Data.Min_Data_log > Voltage) Voltage_Data.Min_Data_log = Voltage;
                 if (Voltage_Data.Max_Data_log < Voltage) Voltage_Data.Max_Data_log = Voltage;
-                Voltage_Data.Ave_data_log = (Voltage_Data.Ave_data_log * (double)(Log_Get_length + i) + (double)Voltage) / (double)(Log_Get_length + i + 1);
+                Voltage_Data.Ave_data_log = (Voltage_Data.Ave_data_log * (Log_Get_length + i) + Voltage) / (Log_Get_length + i + 1);
 
                 if (Power_Data.Min_Data_log > Power) Power_Data.Min_Data_log = Power;
                 if (Power_Data.Max_Data_log < Power) Power_Data.Max_Data_log = Power;
-                Power_Data.Ave_data_log = (Power_Data.Ave_data_log * (double)(Log_Get_length + i) + (double)Power) / (double)(Log_Get_length + i + 1);
+                Power_Data.Ave_data_log = (Power_Data.Ave_data_log * (Log_Get_length + i) + Power) / (Log_Get_length + i + 1);
 
                 // Charge and energy are the average current and average power multiplied by the
                 // elapsed log time.
-                Charge_Value_log = Current_Data.Ave_data_log * (double)(Measure_time_log);
-                Energy_Value_log = Power_Data.Ave_data_log * (double)(Measure_time_log);
+                Charge_Value_log = Current_Data.Ave_data_log * Measure_time_log;
+                Energy_Value_log = Power_Data.Ave_data_log * Measure_time_log;
             }
             if (RX_Data_Offset > 0)
             {
@@ -184,7 +184,7 @@ namespace PowerTracer
             byte[] temp_byte1 = new byte[12];
             byte data_index1 = 0;
             byte coe = 255;
-            string sn = Language.weilianjie_str[(byte)PT_Config.Lang_Value];
+            string sn = Language.weilianjie_str[PT_Config.Lang_Value];
             try
             {
                 Get_PT_Data(0x81, 1, 6, 0, ref data_index1, ref temp_byte1[0], 12, 20);
@@ -211,7 +211,7 @@ namespace PowerTracer
             }
             catch (Exception)
             {
-                sn = Language.weilianjie_str[(byte)PT_Config.Lang_Value];
+                sn = Language.weilianjie_str[PT_Config.Lang_Value];
                 Version_str = "";
 
                 PT_Config.Voltage_Coeff = 1.0;
@@ -230,7 +230,7 @@ namespace PowerTracer
             // left the window starts at sample 7000, which is byte 28000.
             if (Display_Pack_index > 0)
             {
-                Data_to_Display((int)(10000 - 1000 * Display_Pack_index));
+                Data_to_Display(10000 - 1000 * Display_Pack_index);
                 Display_Pack_index--;
             }
         }
@@ -301,7 +301,7 @@ namespace PowerTracer
                 {
                     Display_Offset = 20;
                     Current_data_buff_chart[i] = Decode((UInt16)(data_re_buff[28000 + R_Data_Length + (i << 3) + 2] * 256 + data_re_buff[28000 + R_Data_Length + (i << 3) + 3]));
-                    Voltage_data_buff_chart[i] = (Int16)(data_re_buff[28000 + R_Data_Length + (int)(i << 3) + 0] * 256 + data_re_buff[28000 + R_Data_Length + (int)(i << 3) + 1]);
+                    Voltage_data_buff_chart[i] = (Int16)(data_re_buff[28000 + R_Data_Length + (i << 3) + 0] * 256 + data_re_buff[28000 + R_Data_Length + (i << 3) + 1]);
                     Voltage_data_buff_chart[i] *= PT_Config.Voltage_Coeff;
                     Power_data_buff_chart[i] = Current_data_buff_chart[i] * Voltage_data_buff_chart[i] / 1000.0;
                     for (int j = 1; j < 2; j++)
@@ -413,8 +413,8 @@ namespace PowerTracer
 
                 Real_Measure_time += Display_Offset;
 
-                Charge_Value = Current_Data.Ave_data * (double)(Measure_time);
-                Energy_Value = Power_Data.Ave_data * (double)(Measure_time);
+                Charge_Value = Current_Data.Ave_data * Measure_time;
+                Energy_Value = Power_Data.Ave_data * Measure_time;
 
 
                 // The trigger position is remapped for the first three time bases. For example,
@@ -658,7 +658,7 @@ namespace PowerTracer
             int R = (value >> 12);
             if (R > 12)
                 R = 12;
-            double L = (double)(value & 0xfff) / 100.0;
+            double L = (value & 0xfff) / 100.0;
             if (R == 0 && L == 0)
                 return 0.0;
             L = L - 10.0;

@@ -67,14 +67,14 @@ namespace PowerTracer
 
             #region Data Length 
 
-            read_data_num = (long)(((double)Display_Chart_Attributs.Div) * 10.0 * ((double)Data_Attributs.Sample_Rate) / 1000);
+            read_data_num = (long)(Display_Chart_Attributs.Div * 10.0 * Data_Attributs.Sample_Rate / 1000);
             if (read_data_num < 10)
             {
                 read_data_num = 10;
             }
 
             Data_Attributs.Data_Length = (FileRW.Data_length_Read(Data_Attributs.File_full_name) - 160) / 4;
-            Measure_time_log = (long)((double)Data_Attributs.Data_Length / (double)Data_Attributs.Sample_Rate);
+            Measure_time_log = (long)((double)Data_Attributs.Data_Length / Data_Attributs.Sample_Rate);
 
 
             #endregion
@@ -107,7 +107,7 @@ namespace PowerTracer
 			}
             if (Display_Chart_Attributs.Data_offset != 0 || Chart2_move_log == true  || Chart_log_move == true)
             {
-                Display_Chart_Attributs.Data_offset = ((double)(Data_Attributs.Data_Length - read_data_num - log_offset_value_Left)) / ((double)(Data_Attributs.Data_Length - read_data_num));
+                Display_Chart_Attributs.Data_offset = (double)(Data_Attributs.Data_Length - read_data_num - log_offset_value_Left) / (Data_Attributs.Data_Length - read_data_num);
                 if (Display_Chart_Attributs.Data_offset > 1)
                 {
                     Display_Chart_Attributs.Data_offset = 1.0;
@@ -125,7 +125,7 @@ namespace PowerTracer
             /*convert data*/
             if ((read_data_num) > 1000)
             {
-                unit_point = (double)(read_data_num / 1000.0);
+                unit_point = read_data_num / 1000.0;
 
                 Main_Chart_log.ChartAreas[0].AxisX.Minimum = 0;
                 Main_Chart_log.ChartAreas[0].AxisX.Maximum = 1000;
@@ -155,7 +155,7 @@ namespace PowerTracer
             {
                 for (int i = 0; i < 1000; i++)
                 {
-                    long read_address = ((long)(log_offset_value_Left + (long)(i * unit_point))) << 2;
+                    long read_address = (log_offset_value_Left + (long)(i * unit_point)) << 2;
                     if (read_address < (Data_Attributs.Data_Length << 2))
                     {
                         FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, read_address + 160, 4);
@@ -232,7 +232,7 @@ namespace PowerTracer
             int button_width;
             if (Data_Attributs.Data_Length != 0)
             {
-                button_width = (int)(((double)(read_data_num) / (double)(Data_Attributs.Data_Length)) * (panel22.Width - 4));
+                button_width = (int)(((double)read_data_num / Data_Attributs.Data_Length) * (panel22.Width - 4));
             }
             else
             {
@@ -368,12 +368,12 @@ namespace PowerTracer
 
             /* graph 2 */
             FileRW.Data_buffer_Read(Data_Attributs.File_full_name, ref read_data_buf, 3, 7);
-            int time_pos = (int)(read_data_buf[4] * 360000 + read_data_buf[5] * 6000 + read_data_buf[6] * 100 + (double)log_offset_value_Left / (double)Data_Attributs.Sample_Rate * 100.0);
+            int time_pos = (int)(read_data_buf[4] * 360000 + read_data_buf[5] * 6000 + read_data_buf[6] * 100 + (double)log_offset_value_Left / Data_Attributs.Sample_Rate * 100.0);
 
 
             for (int i = 0; i < 9; i++)
             {
-                time_pos += (int)(((double)read_data_num / (double)Data_Attributs.Sample_Rate) * 10);
+                time_pos += (int)(((double)read_data_num / Data_Attributs.Sample_Rate) * 10);
 
                 DateTime d = new DateTime(2024, 3, 27, (time_pos / (360000) % 24), (time_pos / (6000) % 60), ((time_pos / (100)) % 60));
                 chart2.ChartAreas[0].AxisX.StripLines[i].Text = d.ToString("HH:mm:ss.", System.Globalization.DateTimeFormatInfo.InvariantInfo) + (time_pos % 100).ToString("00");
@@ -698,12 +698,12 @@ namespace PowerTracer
         #region SaveSetting
         private void Menu_SaveSetting_Click(object sender, EventArgs e)
         {
-            Dia_save_setting.Title = Language.daochupeizhi_str[(int)PT_Config.Lang_Value];
+            Dia_save_setting.Title = Language.daochupeizhi_str[PT_Config.Lang_Value];
 
             if (Dia_save_setting.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 Save_set_file(Dia_save_setting.FileName);
-                TIP1.Text = Language.peizhichenggong_str[(int)PT_Config.Lang_Value];
+                TIP1.Text = Language.peizhichenggong_str[PT_Config.Lang_Value];
             }
         }
         #endregion

@@ -805,7 +805,7 @@ namespace PowerTracer
             // Offset is 1 at the left end and 0 at the right end of the track. For example, Left =
             // 48 on a free travel of 96 gives 0.5. The denominator is zero when the thumb fills
             // the track, and the clamps below only catch finite overshoots.
-            Display_Chart_Attributs.Data_offset = 1.0 - (Double)button4.Left / (Double)(panel22.Width - button4.Width - 4);
+            Display_Chart_Attributs.Data_offset = 1.0 - (Double)button4.Left / (panel22.Width - button4.Width - 4);
             if (Display_Chart_Attributs.Data_offset > 1)
             {
                 Display_Chart_Attributs.Data_offset = 1;
@@ -836,7 +836,7 @@ namespace PowerTracer
                 {
                     return;
                 }
-                Display_Chart_Attributs.Data_offset = 1.0 - (Double)button4.Left / (Double)(panel22.Width - button4.Width - 4);
+                Display_Chart_Attributs.Data_offset = 1.0 - (Double)button4.Left / (panel22.Width - button4.Width - 4);
                 if (Display_Chart_Attributs.Data_offset > 1)
                 {
                     Display_Chart_Attributs.Data_offset = 1;
@@ -859,7 +859,7 @@ namespace PowerTracer
                 {
                     return;
                 }
-                Display_Chart_Attributs.Data_offset = 1.0 - (Double)button4.Left / (Double)(panel22.Width - button4.Width - 4);
+                Display_Chart_Attributs.Data_offset = 1.0 - (Double)button4.Left / (panel22.Width - button4.Width - 4);
                 if (Display_Chart_Attributs.Data_offset > 1)
                 {
                     Display_Chart_Attributs.Data_offset = 1;
@@ -955,7 +955,7 @@ namespace PowerTracer
                 }
             }
 
-            Display_Chart_Attributs.Data_offset = 1.0 - (Double)button4.Left / (Double)(panel22.Width - button4.Width - 4);
+            Display_Chart_Attributs.Data_offset = 1.0 - (Double)button4.Left / (panel22.Width - button4.Width - 4);
             if (Display_Chart_Attributs.Data_offset > 1)
             {
                 Display_Chart_Attributs.Data_offset = 1;

@@ -130,7 +130,7 @@ namespace PowerTracer
         private void Menu_OpenData_Click(object sender, System.EventArgs e)
         {
             byte[] Buffer = new byte[3];
-            Dia_open_setting.Title = Language.dakaiwenjian_str[(int)PT_Config.Lang_Value];
+            Dia_open_setting.Title = Language.dakaiwenjian_str[PT_Config.Lang_Value];
             Dia_open_setting.FileName = "";
             Dia_open_setting.DefaultExt = "PSF";
             Dia_open_setting.Filter = "PowerScope Data File | *.PSF";
@@ -144,7 +144,7 @@ namespace PowerTracer
                     // path, name and chart state as they were.
                     if (Encoding.Default.GetString(Buffer) != "PSF")
                     {
-                        MessageBox.Show(Language.wenjianshibieshibai_str[(int)PT_Config.Lang_Value], this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        MessageBox.Show(Language.wenjianshibieshibai_str[PT_Config.Lang_Value], this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return;
                     }
                     Data_Attributs.File_full_name = Dia_open_setting.FileName;
@@ -152,7 +152,7 @@ namespace PowerTracer
                     // length off the end of the full path.
                     Data_Attributs.Data_Path = Data_Attributs.File_full_name.Substring(0, (Data_Attributs.File_full_name.Length - Path.GetFileName(Data_Attributs.File_full_name).Length));
                     textBox_path.Text = Data_Attributs.Data_Path;
-                    label15.Text = Path.GetFileName(Data_Attributs.File_full_name).ToString();
+                    label15.Text = Path.GetFileName(Data_Attributs.File_full_name);
                     // Setting the status away from -1 lets the chart mouse handlers stop forcing
                     // the default cursor.
                     Test_status_log = 0;
@@ -160,7 +160,7 @@ namespace PowerTracer
                     Display_Chart_Attributs.Data_offset = 0;
                     Chart_log_update();
 
-                    TIP1.Text = Language.dakaichenggong_str[(int)PT_Config.Lang_Value];
+                    TIP1.Text = Language.dakaichenggong_str[PT_Config.Lang_Value];
                 }
             }
         }

@@ -145,7 +145,7 @@ namespace PowerTracer
             {
                 // A failure only warns the user; the in-memory settings keep the values copied
                 // from the controls above.
-                MessageBox.Show(Language.peizhishibai_str[(int)PT_Config.Lang_Value], this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(Language.peizhishibai_str[PT_Config.Lang_Value], this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
         //打开设置
@@ -381,7 +381,7 @@ namespace PowerTracer
                 if (S2 != null)
                     S2.Close();
                 Interface_Default();
-                MessageBox.Show(Language.peizhidaorushibai_str[(int)PT_Config.Lang_Value], this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(Language.peizhidaorushibai_str[PT_Config.Lang_Value], this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }
         }
@@ -480,7 +480,7 @@ namespace PowerTracer
         //导入配置
         private void Meun_Loadsetting_Click(object sender, EventArgs e)
         {
-            Dia_open_setting.Title = Language.daorupeizhi_str[(int)PT_Config.Lang_Value];
+            Dia_open_setting.Title = Language.daorupeizhi_str[PT_Config.Lang_Value];
             Dia_open_setting.FileName = "";
             Dia_open_setting.DefaultExt = "psset";
             Dia_open_setting.Filter = "PowerScope Setting | *.psset";
@@ -492,7 +492,7 @@ namespace PowerTracer
                 // follows the loaded values. Only a file that loaded is reported as imported.
                 ref_setting();
                 if (loaded)
-                    TIP1.Text = Language.peizhidaoruchenggong_str[(int)PT_Config.Lang_Value];
+                    TIP1.Text = Language.peizhidaoruchenggong_str[PT_Config.Lang_Value];
             }
         }
         //电量显示
@@ -578,7 +578,7 @@ namespace PowerTracer
         //保存数据
         private void Menu_SaveData_Click(object sender, EventArgs e)
         {
-            Dia_save_data.Title = Language.baocunshuju_str[(int)PT_Config.Lang_Value];
+            Dia_save_data.Title = Language.baocunshuju_str[PT_Config.Lang_Value];
             if(Test_Mode==false)
             {
                 // The invariant culture keeps the timestamp digits independent of the user's
@@ -590,7 +590,7 @@ namespace PowerTracer
                 {
                     // A failed export has warned already and shows no tip of success.
                     if (Save_data_file(Dia_save_data.FileName, false))
-                        TIP1.Text = Language.shujuchenggong_str[(int)PT_Config.Lang_Value];
+                        TIP1.Text = Language.shujuchenggong_str[PT_Config.Lang_Value];
                 }
             }
             else
@@ -599,7 +599,7 @@ namespace PowerTracer
                 // dialog is shown.
                 if (!System.IO.File.Exists(Data_Attributs.File_full_name))
                 {
-                    MessageBox.Show(Language.shujushibai_str[(int)PT_Config.Lang_Value], this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    MessageBox.Show(Language.shujushibai_str[PT_Config.Lang_Value], this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
 
@@ -614,7 +614,7 @@ namespace PowerTracer
                     label18.Parent = Main_Chart_log;
                     label18.BackColor = Color.Transparent;//设置背景颜色
                     //倒数
-                    label18.Text = Language.daoshutishi[(int)PT_Config.Lang_Value] + "\n" + "0%";
+                    label18.Text = Language.daoshutishi[PT_Config.Lang_Value] + "\n" + "0%";
                     // The progress label is centred over the logger chart it was just parented to.
                     label18.Left = (Main_Chart_log.Width - label18.Width) / 2;
                     label18.Top = (Main_Chart_log.Height - label18.Height) / 2;
@@ -698,7 +698,7 @@ namespace PowerTracer
                 // left where it is.
                 if (F1 != null)
                     F1.Close();
-                MessageBox.Show(Language.shujushibai_str[(int)PT_Config.Lang_Value], this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(Language.shujushibai_str[PT_Config.Lang_Value], this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }
         }

@@ -53,7 +53,7 @@ namespace PowerTracer
             byte send_byte = 0;
             while (Longtimeout-- > 0 )
             {                
-                result = Get_PT_Data(0x80 | 0x01, 0x01, (byte)0, 1, ref send_byte, ref recv_byte[0], 2, 20);
+                result = Get_PT_Data(0x80 | 0x01, 0x01, 0, 1, ref send_byte, ref recv_byte[0], 2, 20);
                 // A reply of exactly 2 bytes counts as a live device; any other count is treated
                 // as a failed read.
                 if (result == 2)
@@ -114,7 +114,7 @@ namespace PowerTracer
                     // Command 2 with a one-byte reply sets the sample period; only an echoed
                     // single byte restores the connected state, otherwise USB_Conn_Status stays 0
                     // and the next tick retries.
-                    if (Get_PT_Data(0x80 | 0x01, 0x01, (byte)2, 1, ref send_byte, ref recv_byte[0], 1, 20) == 1)
+                    if (Get_PT_Data(0x80 | 0x01, 0x01, 2, 1, ref send_byte, ref recv_byte[0], 1, 20) == 1)
                     {
                         USB_Conn_Status = 1;
                     }
@@ -124,7 +124,7 @@ namespace PowerTracer
                     // In Test_Mode the period is fixed at 100 ms regardless of the time-division
                     // setting.
                     send_byte = 100;  //100ms
-                     if (Get_PT_Data(0x80 | 0x01, 0x01, (byte)2, 1, ref send_byte, ref recv_byte[0], 1, 20) == 1)
+                     if (Get_PT_Data(0x80 | 0x01, 0x01, 2, 1, ref send_byte, ref recv_byte[0], 1, 20) == 1)
                      {
                          USB_Conn_Status = 1;
                      }
@@ -155,21 +155,21 @@ namespace PowerTracer
                             // tick.
                             if (SNSTR != "")
                             {
-                                TIP1.Text = Language.yilianjie_str[(int)PT_Config.Lang_Value];
+                                TIP1.Text = Language.yilianjie_str[PT_Config.Lang_Value];
                                 Menu_Device.Text = SNSTR;
                                 if (Test_status == 1 || Test_status_log ==1 )
                                     LED.Image = LED_Rotate.Image;
                                 else
                                     LED.Image = LED_GREEN.Image;
-                                LED.ToolTipText = Language.yilianjie_str[(int)PT_Config.Lang_Value];
+                                LED.ToolTipText = Language.yilianjie_str[PT_Config.Lang_Value];
                                 USB_Conn_Status = 1;
                             }
                             else
                             {
-                                TIP1.Text = Language.weishibie_str[(int)PT_Config.Lang_Value];
-                                Menu_Device.Text = Language.weishibie_str[(int)PT_Config.Lang_Value];
+                                TIP1.Text = Language.weishibie_str[PT_Config.Lang_Value];
+                                Menu_Device.Text = Language.weishibie_str[PT_Config.Lang_Value];
                                 LED.Image = LED_GRAY.Image;
-                                LED.ToolTipText = Language.weishibie_str[(int)PT_Config.Lang_Value];
+                                LED.ToolTipText = Language.weishibie_str[PT_Config.Lang_Value];
                             }
                             Menu_Option_Cal.Enabled = true;
                             Menu_Stop.Enabled = ((Test_status == 1 || Test_status_log ==1) ? true : false);
@@ -177,10 +177,10 @@ namespace PowerTracer
                         }
                         else
                         {
-                            TIP1.Text = Language.souxun_str[(int)PT_Config.Lang_Value];
+                            TIP1.Text = Language.souxun_str[PT_Config.Lang_Value];
                             LED.Image = LED_GRAY.Image;
-                            LED.ToolTipText = Language.weilianjie_str[(int)PT_Config.Lang_Value];
-                            Menu_Device.Text = Language.weilianjie_str[(int)PT_Config.Lang_Value];
+                            LED.ToolTipText = Language.weilianjie_str[PT_Config.Lang_Value];
+                            Menu_Device.Text = Language.weilianjie_str[PT_Config.Lang_Value];
                             Menu_Option_Cal.Enabled = false;
                             Menu_Stop.Enabled = false;
                             Menu_Start.Enabled = false;
@@ -203,9 +203,9 @@ namespace PowerTracer
                         LED.Image = LED_Rotate.Image;
                     else                       
                         LED.Image = LED_GREEN.Image;
-                    LED.ToolTipText = Language.yilianjie_str[(int)PT_Config.Lang_Value];
+                    LED.ToolTipText = Language.yilianjie_str[PT_Config.Lang_Value];
 
-                    TIP1.Text = Language.yilianjie_str[(int)PT_Config.Lang_Value];
+                    TIP1.Text = Language.yilianjie_str[PT_Config.Lang_Value];
                     Menu_Device.Text = DIV_SN;
                     Menu_Stop.Enabled = ((Test_status == 1 || Test_status_log ==1 ) ? true : false);
                     Menu_Start.Enabled = ((Test_status == 1 || Test_status_log == 1) ? false : true);
@@ -240,9 +240,9 @@ namespace PowerTracer
                         Menu_Stop_Click(sender, e);
                     }
                     LED.Image = LED_GRAY.Image;                  
-                    TIP1.Text = Language.lianjiezhongduan_str[(int)PT_Config.Lang_Value];
-                    LED.ToolTipText = Language.lianjiezhongduan_str[(int)PT_Config.Lang_Value];        
-                    Menu_Device.Text = Language.weilianjie_str[(int)PT_Config.Lang_Value];
+                    TIP1.Text = Language.lianjiezhongduan_str[PT_Config.Lang_Value];
+                    LED.ToolTipText = Language.lianjiezhongduan_str[PT_Config.Lang_Value];        
+                    Menu_Device.Text = Language.weilianjie_str[PT_Config.Lang_Value];
                     Menu_Option_Cal.Enabled = false;
                     Menu_Stop.Enabled = false;
                     Menu_Start.Enabled = false;
@@ -297,7 +297,7 @@ namespace PowerTracer
             }
             if (label18.Visible == true)
             {
-                label18.Text = Language.daoshutishi[(int)PT_Config.Lang_Value] + "\n" + Save_Process.ToString() + "%";
+                label18.Text = Language.daoshutishi[PT_Config.Lang_Value] + "\n" + Save_Process.ToString() + "%";
                 // Once saving reports 100%, the split and tool panels are re-enabled, the
                 // progress label is hidden and the export is reported as done.
                 if (Save_Process >= 100)
@@ -305,7 +305,7 @@ namespace PowerTracer
                     Main_Split.Enabled = true;
                     Main_Tool.Enabled = true;
                     label18.Visible = false;
-                    TIP1.Text = Language.shujuchenggong_str[(int)PT_Config.Lang_Value];
+                    TIP1.Text = Language.shujuchenggong_str[PT_Config.Lang_Value];
                 }
             }
         }

@@ -474,22 +474,22 @@ namespace PowerTracer
             // chart. The matching labels take the same colour.
             Main_Chart.Series[0].Color = Color.FromArgb(PT_Config.Vol_Curve_Para.Color);
             Label_Voltage.ForeColor = Color.FromArgb(PT_Config.Vol_Curve_Para.Color);
-            Main_Chart.Series[0].BorderWidth = (int)PT_Config.Vol_Curve_Para.Width;
+            Main_Chart.Series[0].BorderWidth = PT_Config.Vol_Curve_Para.Width;
             Main_Chart_log.Series[0].Color = Color.FromArgb(PT_Config.Vol_Curve_Para.Color);
             Label_Voltage_log.ForeColor = Color.FromArgb(PT_Config.Vol_Curve_Para.Color);
-            Main_Chart_log.Series[0].BorderWidth = (int)PT_Config.Vol_Curve_Para.Width;
+            Main_Chart_log.Series[0].BorderWidth = PT_Config.Vol_Curve_Para.Width;
             Main_Chart.Series[1].Color = Color.FromArgb(PT_Config.Cur_Curve_Para.Color);
             Label_Current.ForeColor = Color.FromArgb(PT_Config.Cur_Curve_Para.Color);
-            Main_Chart.Series[1].BorderWidth = (int)PT_Config.Cur_Curve_Para.Width;
+            Main_Chart.Series[1].BorderWidth = PT_Config.Cur_Curve_Para.Width;
             Main_Chart_log.Series[1].Color = Color.FromArgb(PT_Config.Cur_Curve_Para.Color);
             Label_Current_log.ForeColor = Color.FromArgb(PT_Config.Cur_Curve_Para.Color);
-            Main_Chart_log.Series[1].BorderWidth = (int)PT_Config.Cur_Curve_Para.Width;
+            Main_Chart_log.Series[1].BorderWidth = PT_Config.Cur_Curve_Para.Width;
             Main_Chart.Series[2].Color = Color.FromArgb(PT_Config.Pwr_Curve_Para.Color);
             Label_Power.ForeColor = Color.FromArgb(PT_Config.Pwr_Curve_Para.Color);
-            Main_Chart.Series[2].BorderWidth = (int)PT_Config.Pwr_Curve_Para.Width;
+            Main_Chart.Series[2].BorderWidth = PT_Config.Pwr_Curve_Para.Width;
             Main_Chart_log.Series[2].Color = Color.FromArgb(PT_Config.Pwr_Curve_Para.Color);
             Label_Power_log.ForeColor = Color.FromArgb(PT_Config.Pwr_Curve_Para.Color);
-            Main_Chart_log.Series[2].BorderWidth = (int)PT_Config.Pwr_Curve_Para.Width;
+            Main_Chart_log.Series[2].BorderWidth = PT_Config.Pwr_Curve_Para.Width;
             for (int i = 0; i < RX_data_buff.Length; i++)
             {
                 RX_data_buff[i] = 0x00;

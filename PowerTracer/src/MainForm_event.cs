@@ -139,7 +139,7 @@ namespace PowerTracer
                 // first reply of length 1, and the start is abandoned after the tenth failure.
                 for (ii = 0; ii < 10; ii++)
                 {
-                    if (Get_PT_Data((byte)0x81, 1, 2, 1, ref Sample_Cycle_us, ref ack_buff[0], 1, 20) == 1)
+                    if (Get_PT_Data(0x81, 1, 2, 1, ref Sample_Cycle_us, ref ack_buff[0], 1, 20) == 1)
                     {
                         break;
                     }
@@ -153,12 +153,12 @@ namespace PowerTracer
                 byte uu = 1;
                 // This is the same command that Menu_Stop_Click sends with argument 255. Here it
                 // is sent with argument 1.
-                Get_PT_Data((byte)0x81, 1, 0, 1, ref uu, ref ack_buff[0], 2, 20);
+                Get_PT_Data(0x81, 1, 0, 1, ref uu, ref ack_buff[0], 2, 20);
                 // Ten blocks of up to 4002 bytes each are read into consecutive 4000-byte strides
                 // of RX_data_buff, shifted by RX_Data_Offset * 4.
                 for (byte i = 0; i < 10; i++)
                 {
-                    Get_PT_Data((byte)0x81, 1, 1, 1, ref i, ref RX_data_buff[i * 4000 + RX_Data_Offset * 4], 4002, 20);
+                    Get_PT_Data(0x81, 1, 1, 1, ref i, ref RX_data_buff[i * 4000 + RX_Data_Offset * 4], 4002, 20);
                 }
                 byte[] Flag = Encoding.ASCII.GetBytes("PSF");                          //文件标识PSF
                 head_buff[0] = Flag[0];
@@ -166,8 +166,8 @@ namespace PowerTracer
                 head_buff[2] = Flag[2];
                 // The year is stored big-endian across two bytes. For example, 2024 is written as
                 // 0x07, 0xE8.
-                head_buff[3] = (byte)((int)DateTime.Now.Year >> 8);//年
-                head_buff[4] = (byte)((short)DateTime.Now.Year);
+                head_buff[3] = (byte)(DateTime.Now.Year >> 8);//年
+                head_buff[4] = (byte)DateTime.Now.Year;
                 head_buff[5] = (byte)DateTime.Now.Month;                      //月
                 head_buff[6] = (byte)DateTime.Now.Day;                        //日
                 head_buff[7] = (byte)DateTime.Now.Hour;                       //时
@@ -175,8 +175,8 @@ namespace PowerTracer
                 head_buff[9] = (byte)DateTime.Now.Second;                     //秒
                 // The sample rate is also stored big-endian in two bytes, so only its low 16 bits
                 // survive.
-                head_buff[10] = (byte)((int)Data_Attributs.Sample_Rate >> 8);//采样率
-                head_buff[11] = (byte)(int)Data_Attributs.Sample_Rate;
+                head_buff[10] = (byte)(Data_Attributs.Sample_Rate >> 8);//采样率
+                head_buff[11] = (byte)Data_Attributs.Sample_Rate;
 
                 // Bytes 12..159 are zeroed so that unused header fields read as zero. The scale
                 // limits written below overwrite parts of this range.
@@ -266,7 +266,7 @@ namespace PowerTracer
                 // failures abandon the start.
                 for (ii = 0; ii < 10; ii++)
                 {
-                    if (Get_PT_Data((byte)0x81, 1, 2, 1, ref Sample_Cycle_us, ref ack_buff[0], 1, 20) == 1)
+                    if (Get_PT_Data(0x81, 1, 2, 1, ref Sample_Cycle_us, ref ack_buff[0], 1, 20) == 1)
                     {
                         break;
                     }
@@ -278,12 +278,12 @@ namespace PowerTracer
                 Menu_Analizer.Enabled = true;
                 Menu_Logger.Enabled = false;
                 byte uu = 1;
-                Get_PT_Data((byte)0x81, 1, 0, 1, ref uu, ref ack_buff[0], 2, 20);
+                Get_PT_Data(0x81, 1, 0, 1, ref uu, ref ack_buff[0], 2, 20);
                 for (byte i = 0; i < 10; i++)
                 {
                     // Analyzer blocks land from offset 40000 onward, after the ten 4000-byte
                     // strides used in logger mode.
-                    Get_PT_Data((byte)0x81, 1, 1, 1, ref i, ref RX_data_buff[i * 4000 + 40000], 4002, 20);
+                    Get_PT_Data(0x81, 1, 1, 1, ref i, ref RX_data_buff[i * 4000 + 40000], 4002, 20);
                 }
                 Data_TIM.Enabled = true;
             }
@@ -335,7 +335,7 @@ namespace PowerTracer
             byte Num = 255;
             // If the device does not give a 2-byte reply, the method returns early. The log chart
             // refresh and the paused tip are then skipped, but the menus are already re-enabled.
-            if (Get_PT_Data((byte)0x81, 1, 0, 1, ref Num, ref sr[0], 2, 20) != 2)
+            if (Get_PT_Data(0x81, 1, 0, 1, ref Num, ref sr[0], 2, 20) != 2)
             {
                 return;
             }
@@ -343,7 +343,7 @@ namespace PowerTracer
             {
                 Chart_log_update();
             }
-            TIP1.Text = Language.yizanting_str[(int)PT_Config.Lang_Value];
+            TIP1.Text = Language.yizanting_str[PT_Config.Lang_Value];
         }
         private void MainForm_Load(object sender, EventArgs e)
         {
@@ -370,7 +370,7 @@ namespace PowerTracer
         {
             // The left track bar sets the Y zero line in chart units. All three display transforms
             // share this offset B.
-            double my_offset = (double)trackBar_Left.Value ;
+            double my_offset = trackBar_Left.Value;
             Main_Chart.ChartAreas[0].AxisY.StripLines[0].IntervalOffset = my_offset;
             Current_Display.B = my_offset;
             Voltage_Display.B = my_offset;
@@ -380,17 +380,17 @@ namespace PowerTracer
             int set_y;
             if (Combo_Trigger_Sig.SelectedIndex == 0)
             {
-                set_y = (int)(((double)Trigger_Set.Vol_Amp * Voltage_Display.K) + my_offset);
+                set_y = (int)((Trigger_Set.Vol_Amp * Voltage_Display.K) + my_offset);
             }
             else
             {
                 if (Combo_Trigger_Sig.SelectedIndex == 1)
                 {
-                    set_y = (int)(((double)Trigger_Set.Cur_Amp * Current_Display.K) + my_offset);
+                    set_y = (int)((Trigger_Set.Cur_Amp * Current_Display.K) + my_offset);
                 }
                 else
                 {
-                    set_y = (int)(((double)Trigger_Set.Pwr_Amp * Power_Display.K) + my_offset);
+                    set_y = (int)((Trigger_Set.Pwr_Amp * Power_Display.K) + my_offset);
                 }
             }
             if (set_y > trackBar_Right.Maximum)
@@ -410,20 +410,20 @@ namespace PowerTracer
         private void trackBar_Right_Scroll(object sender, EventArgs e)
         {
             // The reverse mapping: level = (right - left) / K for whichever signal triggers.
-            Main_Chart.ChartAreas[0].AxisY.StripLines[1].IntervalOffset = (double)trackBar_Right.Value;
+            Main_Chart.ChartAreas[0].AxisY.StripLines[1].IntervalOffset = trackBar_Right.Value;
             if (Combo_Trigger_Sig.SelectedIndex == 1)
             {
-                Trigger_Set.Cur_Amp = (double)(trackBar_Right.Value - trackBar_Left.Value) / (double)Current_Display.K;
+                Trigger_Set.Cur_Amp = (trackBar_Right.Value - trackBar_Left.Value) / Current_Display.K;
             }
             else
             {
                 if (Combo_Trigger_Sig.SelectedIndex == 0)
                 {
-                    Trigger_Set.Vol_Amp = (double)(trackBar_Right.Value - trackBar_Left.Value) / (double)Voltage_Display.K;
+                    Trigger_Set.Vol_Amp = (trackBar_Right.Value - trackBar_Left.Value) / Voltage_Display.K;
                 }
                 else
                 {
-                    Trigger_Set.Pwr_Amp = (double)(trackBar_Right.Value - trackBar_Left.Value) / (double)Power_Display.K;
+                    Trigger_Set.Pwr_Amp = (trackBar_Right.Value - trackBar_Left.Value) / Power_Display.K;
 
                 }
             }
@@ -446,7 +446,7 @@ namespace PowerTracer
             {
                 trackBar_Top.Value = 20;
             }
-            Trigger_Set.T_Offset = (int)trackBar_Top.Value;
+            Trigger_Set.T_Offset = trackBar_Top.Value;
         }
         private void Main_Chart_MouseMove(object sender, MouseEventArgs e)
         {
@@ -466,7 +466,7 @@ namespace PowerTracer
                     Main_Chart.ChartAreas[0].CursorY.SetCursorPixelPosition(new PointF(e.X, e.Y), true);
                     // The pixel X is mapped to axis units linearly across the whole control width,
                     // not just the plot area, and is then used as a point index.
-                    set_x = (int)(Main_Chart.ChartAreas[0].AxisX.Maximum - ((double)(Main_Chart.Width - e.X) / (double)Main_Chart.Width) * (Main_Chart.ChartAreas[0].AxisX.Maximum - Main_Chart.ChartAreas[0].AxisX.Minimum));
+                    set_x = (int)(Main_Chart.ChartAreas[0].AxisX.Maximum - ((double)(Main_Chart.Width - e.X) / Main_Chart.Width) * (Main_Chart.ChartAreas[0].AxisX.Maximum - Main_Chart.ChartAreas[0].AxisX.Minimum));
                     if (set_x < 0)
                     {
                         return;
@@ -597,58 +597,58 @@ namespace PowerTracer
                 switch (i_time)
                 {
                         case 0:ss = 10;
-                       Get_PT_Data((byte)0x81, 1, 2, 1, ref ss, ref uu, 1, 20);
+                       Get_PT_Data(0x81, 1, 2, 1, ref ss, ref uu, 1, 20);
                         label_Sa.Text = "100kSa/s";
                         label_Time.Text = combo_Time.Items[i_time].ToString() + "/Div";
-                        Data_TIM.Interval = (int)PT_Config.Get_Cycle_Analizer_100k;
+                        Data_TIM.Interval = PT_Config.Get_Cycle_Analizer_100k;
                         Main_Chart.ChartAreas[0].AxisX.Minimum = 900;
                         Main_Chart.ChartAreas[0].AxisX.Interval = 10;
                         break;
                     case 1:ss = 10;
-                        Get_PT_Data((byte)0x81, 1, 2, 1, ref ss, ref uu, 1, 20);
+                        Get_PT_Data(0x81, 1, 2, 1, ref ss, ref uu, 1, 20);
                         label_Sa.Text = "100kSa/s";
                         label_Time.Text = combo_Time.Items[i_time].ToString() + "/Div";
-                        Data_TIM.Interval = (int)PT_Config.Get_Cycle_Analizer_100k;
+                        Data_TIM.Interval = PT_Config.Get_Cycle_Analizer_100k;
                         Main_Chart.ChartAreas[0].AxisX.Minimum = 800;
                         Main_Chart.ChartAreas[0].AxisX.Interval = 20;
                         break;
                     case 2:ss = 10;
-                        Get_PT_Data((byte)0x81, 1, 2, 1, ref ss, ref uu, 1, 20);
+                        Get_PT_Data(0x81, 1, 2, 1, ref ss, ref uu, 1, 20);
                         label_Sa.Text = "100kSa/s";
                         label_Time.Text = combo_Time.Items[i_time].ToString() + "/Div";
-                        Data_TIM.Interval = (int)PT_Config.Get_Cycle_Analizer_100k;
+                        Data_TIM.Interval = PT_Config.Get_Cycle_Analizer_100k;
                         Main_Chart.ChartAreas[0].AxisX.Minimum = 600;
                         Main_Chart.ChartAreas[0].AxisX.Interval = 40;
                         break;
                     case 3:ss = 10;
-                        Get_PT_Data((byte)0x81, 1, 2, 1, ref ss, ref uu, 1, 20);
+                        Get_PT_Data(0x81, 1, 2, 1, ref ss, ref uu, 1, 20);
                         label_Sa.Text = "100kSa/s";
                         label_Time.Text = combo_Time.Items[i_time].ToString() + "/Div";
-                        Data_TIM.Interval = (int)PT_Config.Get_Cycle_Analizer_100k;
+                        Data_TIM.Interval = PT_Config.Get_Cycle_Analizer_100k;
                         Main_Chart.ChartAreas[0].AxisX.Minimum = 0;
                         Main_Chart.ChartAreas[0].AxisX.Interval = 100;
                         break;
                     case 4:ss = 20;
-                        Get_PT_Data((byte)0x81, 1, 2, 1, ref ss, ref uu, 1, 20);
+                        Get_PT_Data(0x81, 1, 2, 1, ref ss, ref uu, 1, 20);
                         label_Sa.Text = "50kSa/s";
                         label_Time.Text = combo_Time.Items[i_time].ToString() + "/Div";
-                        Data_TIM.Interval = (int)PT_Config.Get_Cycle_Analizer_50k;
+                        Data_TIM.Interval = PT_Config.Get_Cycle_Analizer_50k;
                         Main_Chart.ChartAreas[0].AxisX.Minimum = 0;
                         Main_Chart.ChartAreas[0].AxisX.Interval = 100;
                         break;
                     case 5:ss = 40;
-                        Get_PT_Data((byte)0x81, 1, 2, 1, ref ss, ref uu, 1, 20);
+                        Get_PT_Data(0x81, 1, 2, 1, ref ss, ref uu, 1, 20);
                         label_Sa.Text = "25kSa/s";
                         label_Time.Text = combo_Time.Items[i_time].ToString() + "/Div";
-                        Data_TIM.Interval = (int)PT_Config.Get_Cycle_Analizer_25k;
+                        Data_TIM.Interval = PT_Config.Get_Cycle_Analizer_25k;
                         Main_Chart.ChartAreas[0].AxisX.Minimum = 0;
                         Main_Chart.ChartAreas[0].AxisX.Interval = 100;
                         break;
                     default: ss = 100;
-                        Get_PT_Data((byte)0x81, 1, 2, 1, ref ss, ref uu, 1, 20);
+                        Get_PT_Data(0x81, 1, 2, 1, ref ss, ref uu, 1, 20);
                         label_Sa.Text = "10kSa/s";
                         label_Time.Text = combo_Time.Items[i_time].ToString() + "/Div";
-                        Data_TIM.Interval = (int)PT_Config.Get_Cycle_Analizer_10k;
+                        Data_TIM.Interval = PT_Config.Get_Cycle_Analizer_10k;
                         Main_Chart.ChartAreas[0].AxisX.Minimum = 0;
                         Main_Chart.ChartAreas[0].AxisX.Interval = 100;
                         break;
@@ -659,7 +659,7 @@ namespace PowerTracer
             // When stopped, the view is zoomed relative to Stop_Div. For example, a Timer_Div
             // ratio of 0.5 shows the X range 500..1000 with an interval of 50. The switch below
             // can override the minimum.
-            double time_x = (double)Timer_Div[i_time] / (double)Stop_Div;
+            double time_x = (double)Timer_Div[i_time] / Stop_Div;
             label_Time.Text = combo_Time.Items[i_time].ToString() + "/Div";
             Main_Chart.ChartAreas[0].AxisX.Minimum = 1000 - 1000 * time_x;
             Main_Chart.ChartAreas[0].AxisX.Maximum = 1000;
@@ -684,7 +684,7 @@ namespace PowerTracer
                 case 0:
                     label_Sa.Text = "100kSa/s";
                     label_Time.Text = combo_Time.Items[i_time].ToString() + "/Div";
-                    Data_TIM.Interval = (int)PT_Config.Get_Cycle_Analizer_100k;
+                    Data_TIM.Interval = PT_Config.Get_Cycle_Analizer_100k;
                     Main_Chart.ChartAreas[0].AxisX.Minimum = 900;
                     Main_Chart.ChartAreas[0].AxisX.Interval = 10;
                     Sample_Cycle_us = 10;
@@ -692,7 +692,7 @@ namespace PowerTracer
                 case 1:
                     label_Sa.Text = "100kSa/s";
                     label_Time.Text = combo_Time.Items[i_time].ToString() + "/Div";
-                    Data_TIM.Interval = (int)PT_Config.Get_Cycle_Analizer_100k;
+                    Data_TIM.Interval = PT_Config.Get_Cycle_Analizer_100k;
                     Main_Chart.ChartAreas[0].AxisX.Minimum = 800;
                     Main_Chart.ChartAreas[0].AxisX.Interval = 20;
                     Sample_Cycle_us = 10;
@@ -700,7 +700,7 @@ namespace PowerTracer
                 case 2:
                     label_Sa.Text = "100kSa/s";
                     label_Time.Text = combo_Time.Items[i_time].ToString() + "/Div";
-                    Data_TIM.Interval = (int)PT_Config.Get_Cycle_Analizer_100k;
+                    Data_TIM.Interval = PT_Config.Get_Cycle_Analizer_100k;
                     Main_Chart.ChartAreas[0].AxisX.Minimum = 600;
                     Main_Chart.ChartAreas[0].AxisX.Interval = 40;
                     Sample_Cycle_us = 10;
@@ -708,7 +708,7 @@ namespace PowerTracer
                 case 3:
                     label_Sa.Text = "100kSa/s";
                     label_Time.Text = combo_Time.Items[i_time].ToString() + "/Div";
-                    Data_TIM.Interval = (int)PT_Config.Get_Cycle_Analizer_100k;
+                    Data_TIM.Interval = PT_Config.Get_Cycle_Analizer_100k;
                     Main_Chart.ChartAreas[0].AxisX.Minimum = 0;
                     Main_Chart.ChartAreas[0].AxisX.Interval = 100;
                     Sample_Cycle_us = 10;
@@ -716,7 +716,7 @@ namespace PowerTracer
                 case 4:
                     label_Sa.Text = "50kSa/s";
                     label_Time.Text = combo_Time.Items[i_time].ToString() + "/Div";
-                    Data_TIM.Interval = (int)PT_Config.Get_Cycle_Analizer_50k;
+                    Data_TIM.Interval = PT_Config.Get_Cycle_Analizer_50k;
                     Main_Chart.ChartAreas[0].AxisX.Minimum = 0;
                     Main_Chart.ChartAreas[0].AxisX.Interval = 100;
                     Sample_Cycle_us = 20;
@@ -724,7 +724,7 @@ namespace PowerTracer
                 case 5:
                     label_Sa.Text = "25kSa/s";
                     label_Time.Text = combo_Time.Items[i_time].ToString() + "/Div";
-                    Data_TIM.Interval = (int)PT_Config.Get_Cycle_Analizer_25k;
+                    Data_TIM.Interval = PT_Config.Get_Cycle_Analizer_25k;
                     Main_Chart.ChartAreas[0].AxisX.Minimum = 0;
                     Main_Chart.ChartAreas[0].AxisX.Interval = 100;
                     Sample_Cycle_us = 40;
@@ -732,7 +732,7 @@ namespace PowerTracer
                 default:
                     label_Sa.Text = "10kSa/s";
                     label_Time.Text = combo_Time.Items[i_time].ToString() + "/Div";
-                    Data_TIM.Interval = (int)PT_Config.Get_Cycle_Analizer_10k;
+                    Data_TIM.Interval = PT_Config.Get_Cycle_Analizer_10k;
                     Main_Chart.ChartAreas[0].AxisX.Minimum = 0;
                     Main_Chart.ChartAreas[0].AxisX.Interval = 100;
                     Sample_Cycle_us = 100;
@@ -749,7 +749,7 @@ namespace PowerTracer
             {
                 Dia_save_image.FileName = DateTime.Now.ToString("yyyyMMddHHmmss ", DateTimeFormatInfo.InvariantInfo) + "PowerScope Logger Curve.bmp";
             }
-            Dia_save_image.Title = Language.baocunquxian_str[(int)PT_Config.Lang_Value];
+            Dia_save_image.Title = Language.baocunquxian_str[PT_Config.Lang_Value];
             if (Dia_save_image.ShowDialog() == DialogResult.OK)
             {
                 // Only the chart panel is captured. The image is written as a bitmap, the one
@@ -758,7 +758,7 @@ namespace PowerTracer
                 Main_Split.Panel2.DrawToBitmap(C_bitmap, new Rectangle(0, 0, C_bitmap.Width, C_bitmap.Height));
                 C_bitmap.Save(Dia_save_image.FileName, System.Drawing.Imaging.ImageFormat.Bmp);
                 C_bitmap.Dispose();
-                TIP1.Text = Language.tupianchenggong_str[(int)PT_Config.Lang_Value];
+                TIP1.Text = Language.tupianchenggong_str[PT_Config.Lang_Value];
             }
         }
     }
