@@ -142,9 +142,7 @@ namespace PowerTracer
             // not used.
             PowerScope_RW.FileRW.Data_buffer_Write(Data_Attributs.File_full_name, WV_value, Log_Receive_length << 2, true);
             Log_Get_length += Log_Receive_length;
-            byte[] temp_byte = new byte[8];
-
-            temp_byte = BitConverter.GetBytes(Current_Data.Max_Data_log);
+            byte[] temp_byte = BitConverter.GetBytes(Current_Data.Max_Data_log);
             // The header holds eight-byte doubles, starting at byte 12 in this order: current
             // max/min/avg, voltage max/min/avg, power max/min/avg, charge, energy. Readers depend
             // on these exact offsets.

@@ -35,7 +35,6 @@ namespace PowerTracer
                 // on.
                 for (int i = 1; i < n+1; i++)
                 {
-                    FileInfo log_file = new FileInfo(save_path + " (" + i.ToString() + "of" + n.ToString() + ").csv");
                     // FileMode.Create overwrites any existing part that has the same name.
                     fs_log = new FileStream(save_path + " (" + i.ToString() + "of" + n.ToString() + ").csv", FileMode.Create);
                     // ASCII encoding: characters outside ASCII in the written text, such as the
@@ -96,7 +95,7 @@ namespace PowerTracer
 
                     sw_log.WriteLine("Sample rate:," + label_Sa_log.Text);
                     sw_log.WriteLine("Items,Voltage(V),Current(A)");
-                    Int32 raw_data, raw_vol;
+                    Int32 raw_vol;
                     double Real_current;
                     // This is the global sample range for part i, cut at the end of the log. For
                     // example, part 2 covers samples 1,000,000 to 1,999,999.
@@ -136,7 +135,7 @@ namespace PowerTracer
                 // Done, also for a log without records, whose rows never set the progress.
                 Save_Process = 100;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Any failure while reading or writing releases the open part and ends the whole
                 // export with one warning. Parts already written stay on disk.

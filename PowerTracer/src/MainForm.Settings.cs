@@ -62,9 +62,6 @@ namespace PowerTracer
             Set_Parameter.Trigger_Updown_Para = Combo_Trigger_Updown.SelectedIndex;
             //信源
             Set_Parameter.Trigger_Sig_Para = Combo_Trigger_Sig.SelectedIndex;
-            Set_Parameter.Trigger_Sig_Para = Combo_Trigger_Sig.SelectedIndex;
-            Set_Parameter.Trigger_Sig_Para = Combo_Trigger_Sig.SelectedIndex;
-            Set_Parameter.Trigger_Sig_Para = Combo_Trigger_Sig.SelectedIndex;
             //零位位置
             Set_Parameter.Zero_Para = trackBar_Left.Value;
             Set_Parameter.Zero_Para_log = trackBar_Left_log.Value;
@@ -94,7 +91,6 @@ namespace PowerTracer
                 Set_Parameter.Mode = 1;
             try
             {
-                FileInfo F = new FileInfo(pathStr);
                 // FileMode.Create truncates an existing settings file. If writing fails part way,
                 // the file can be left short; a short file loads its missing lines as 0 through
                 // the range checks above.
@@ -141,7 +137,7 @@ namespace PowerTracer
                 S1.Close();
                 F1.Close();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // A failure only warns the user; the in-memory settings keep the values copied
                 // from the controls above.
@@ -373,7 +369,7 @@ namespace PowerTracer
                 Console.ReadLine();
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Any failure part way through releases the file and restores every setting to
                 // factory defaults, including the ones already loaded, so the form never keeps a
@@ -620,10 +616,7 @@ namespace PowerTracer
                     label18.Top = (Main_Chart_log.Height - label18.Height) / 2;
                     label18.Visible = true;
 
-                    Thread Save_Thread;
-                    ThreadStart Save_ThreadStart;
-                    Save_ThreadStart = new ThreadStart(Save_data_file_log);
-                    Save_Thread = new Thread(Save_ThreadStart);
+                    Thread Save_Thread = new Thread(Save_data_file_log);
                     // A background thread does not keep the process alive if the form closes
                     // during an export.
                     Save_Thread.IsBackground = true;
@@ -637,7 +630,6 @@ namespace PowerTracer
         private bool Save_data_file(string pathStr, bool Append_ornot)
         {
             string cont;
-            cont = "";
             FileStream F1 = null;
             try
             {
@@ -692,7 +684,7 @@ namespace PowerTracer
                 F1.Close();
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // A failed export releases the file and warns the user. A partly written file is
                 // left where it is.

@@ -148,8 +148,7 @@ namespace PowerTracer
                     {
                         if (MainForm.PT_Open(31687, 23001) == 1)
                         {
-                            string SNSTR = "";                           
-                            SNSTR = Get_SN();
+                            string SNSTR = Get_SN();
                             // An empty serial number means the port opened but the device did not
                             // identify itself, so the state stays -1 and opening is retried next
                             // tick.

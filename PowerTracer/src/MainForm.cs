@@ -395,11 +395,10 @@ namespace PowerTracer
                 if (File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "setup_wizarder.exe")))
                 {
                     string exefile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "setup_wizarder.exe");
-                    string args = "";
                     // The "runas" verb asks Windows to start the helper elevated, which can show a
                     // UAC prompt. Start returns without waiting for the helper to finish; a
                     // declined prompt throws, and the window then opens without the helper.
-                    Process pro = new Process {StartInfo = {FileName = exefile, Arguments = args, Verb = "runas"}};
+                    Process pro = new Process {StartInfo = {FileName = exefile, Verb = "runas"}};
                     try
                     {
                         pro.Start();

@@ -10,11 +10,9 @@ namespace setup_wizarder {
             String folder = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
             String path = folder;
             path+="\\PowerScope_Driver\\setup_driver.bat";
-            string args1 = "";
             System.Diagnostics.Process proc = new Process();
 
             proc.StartInfo.FileName = path;
-            proc.StartInfo.Arguments = args1;
             // runas needs shell execution, which .NET Framework enables by default.
             proc.StartInfo.Verb = "runas";
             // A declined elevation prompt throws; the setup is then reported as cancelled.
@@ -32,9 +30,7 @@ namespace setup_wizarder {
             path = folder;
             path+="\\set_limit.bat";
 
-            args1 = "";
             proc.StartInfo.FileName = path;
-            proc.StartInfo.Arguments = args1;
             proc.StartInfo.Verb = "runas";
             try {
                 proc.Start();
