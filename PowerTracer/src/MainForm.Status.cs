@@ -76,7 +76,7 @@ namespace PowerTracer
                 USB_Conn_Status = 0;
                 // On failure the device is reset and the serial number reread before the sample
                 // period is sent again.
-                Reset_USB(31687, 23001);
+                Reset_USB(0x7BC7, 0x59D9);
                 Get_SN();
 
                 if (Test_Mode == false)
@@ -146,7 +146,7 @@ namespace PowerTracer
             {
                 case -1:
                     {
-                        if (MainForm.PT_Open(31687, 23001) == 1)
+                        if (MainForm.PT_Open(0x7BC7, 0x59D9) == 1)
                         {
                             string SNSTR = Get_SN();
                             // An empty serial number means the port opened but the device did not
