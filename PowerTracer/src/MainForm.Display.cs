@@ -603,7 +603,7 @@ namespace PowerTracer
         #endregion
         #region 
         /*convert the number to string*/
-		private string Current_String(double current_value) {   // 전류 값 문자열
+		private string Current_String(double current_value) {
 
             return	(Math.Abs(current_value) < 1.0e-6) ? ((current_value * 1.0e9).ToString("#0.00") + "nA") :
 					(Math.Abs(current_value) < 1.0e-3) ? ((current_value * 1.0e6).ToString("#0.00") + "μA") :
@@ -612,14 +612,14 @@ namespace PowerTracer
 
         }
 
-		private string Voltage_String(double voltage_value) {    // 전압 값 문자열
+		private string Voltage_String(double voltage_value) {
 
             return	(Math.Abs(voltage_value) < 1.0e3) ? (Convert.ToString((int)(voltage_value)) + "mV") :
 					((voltage_value / 1.0e3).ToString("#0.000") + "V");
 
         }
 
-		private string Power_String(double power_value) {   // 전력 값 문자열
+		private string Power_String(double power_value) {
 
             return	(Math.Abs(power_value) < 1.0e-9) ? ((power_value * 1.0e12).ToString("#0.00") + "pW") :
 					(Math.Abs(power_value) < 1.0e-6) ? ((power_value * 1.0e9).ToString("#0.00") + "nW") :
@@ -629,7 +629,7 @@ namespace PowerTracer
 
         }
 
-		private string Charge_C_String(double charge_value_) {   // 전하 값 문자열
+		private string Charge_C_String(double charge_value_) {
 
             return	(Math.Abs(charge_value_) < 1.0e-6) ? ((charge_value_ * 1.0e9).ToString("#0.00") + "nC") :
 					(Math.Abs(charge_value_) < 1.0e-3) ? ((charge_value_ * 1.0e6).ToString("#0.00") + "μC") :
@@ -639,7 +639,7 @@ namespace PowerTracer
 
         }
 
-		private string Energy_J_String(double energy_value) {    // 에너지 값 문자열(J)
+		private string Energy_J_String(double energy_value) {
 
             return	(Math.Abs(energy_value) < 1.0e-9) ? ((energy_value * 1.0e12).ToString("#0.00") + "pJ") :
 					(Math.Abs(energy_value) < 1.0e-6) ? ((energy_value * 1.0e9).ToString("#0.00") + "nJ") :
@@ -650,7 +650,7 @@ namespace PowerTracer
 
         }
 
-		private string Charge_Ah_String(double charge_value_) {   // 전하 값 문자열(Ah)
+		private string Charge_Ah_String(double charge_value_) {
 
             charge_value_ /= 3600.0;
 
@@ -664,7 +664,7 @@ namespace PowerTracer
 
         }
 
-		private string Energy_Wh_String(double energy_value) {    // 에너지 값 문자열(Wh)
+		private string Energy_Wh_String(double energy_value) {
 
             energy_value /= 3600.0;
 
