@@ -3,7 +3,6 @@ namespace PowerTracer
     using System;
     using System.Drawing;
     using System.IO;
-    using System.IO.Ports;
     using System.Windows.Forms;
     using System.Windows.Forms.DataVisualization.Charting;
     using PowerScope_RW;

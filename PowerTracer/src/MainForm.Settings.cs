@@ -2,9 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
-using System.Timers;
 using System.Text;
-using System.Net.NetworkInformation;
 using System.Globalization;
 using System.Threading;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Windows;
 
 namespace setup_wizarder {
     class Program {
