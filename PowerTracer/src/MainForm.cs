@@ -392,9 +392,9 @@ namespace PowerTracer
                 Interface_Default();
                 // Only the helper in the program's own folder is run, never one that lies in the
                 // working folder.
-                if (File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "setup_wizarder.exe")))
+                string exefile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "setup_wizarder.exe");
+                if (File.Exists(exefile))
                 {
-                    string exefile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "setup_wizarder.exe");
                     // The "runas" verb asks Windows to start the helper elevated, which can show a
                     // UAC prompt. Start returns without waiting for the helper to finish; a
                     // declined prompt throws, and the window then opens without the helper.
