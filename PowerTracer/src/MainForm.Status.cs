@@ -133,6 +133,19 @@ namespace PowerTracer
         }
 
         /// <summary>
+        /// Starts a meter check on a background thread, unless the last one is still running.
+        /// </summary>
+        private void Start_USB_Check()
+        {
+            if (USB_Check_thread == null || !USB_Check_thread.IsAlive)
+            {
+                USB_Check_thread = new Thread(new ThreadStart(USB_Check_loop));
+                USB_Check_thread.IsBackground = true;
+                USB_Check_thread.Start();
+            }
+        }
+
+        /// <summary>
         /// Fires once per second; it drives the connection state machine, the elapsed test time and
         /// the readout labels.
         /// </summary>
@@ -192,11 +205,9 @@ namespace PowerTracer
                 case 1:                   
                     // The check thread is started only while no test is running, so polling does
                     // not compete with measurement traffic, and only once the last check ended.
-                    if (Test_status != 1 && Test_status_log != 1 && (USB_Check_thread == null || !USB_Check_thread.IsAlive))
+                    if (Test_status != 1 && Test_status_log != 1)
                     {
-                        USB_Check_thread = new Thread(new ThreadStart(USB_Check_loop));
-                        USB_Check_thread.IsBackground = true;
-                        USB_Check_thread.Start();
+                        Start_USB_Check();
                     }
                     if (Test_status == 1 || Test_status_log ==1)
                         LED.Image = LED_Rotate.Image;
@@ -225,12 +236,7 @@ namespace PowerTracer
                 case 0:
                     if (Test_status != 1 && Test_status_log != 1)
                     {
-                        if (USB_Check_thread == null || !USB_Check_thread.IsAlive)
-                        {
-                            USB_Check_thread = new Thread(new ThreadStart(USB_Check_loop));
-                            USB_Check_thread.IsBackground = true;
-                            USB_Check_thread.Start();
-                        }
+                        Start_USB_Check();
                     }
                     else
                     {
