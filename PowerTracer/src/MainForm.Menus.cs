@@ -143,7 +143,7 @@ namespace PowerTracer
                     fs_log.Close();
                 MessageBox.Show(Language.shujushibai_str[PT_Config.Lang_Value], this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 // The panels locked for the export are freed again, with no tip of success.
-                Invoke(new MethodInvoker(delegate { Main_Split.Enabled = true; Main_Tool.Enabled = true; label18.Visible = false; }));
+                Invoke(new MethodInvoker(Free_export_lock));
             }
         }
 

@@ -307,12 +307,19 @@ namespace PowerTracer
                 // progress label is hidden and the export is reported as done.
                 if (Save_Process >= 100)
                 {
-                    Main_Split.Enabled = true;
-                    Main_Tool.Enabled = true;
-                    label18.Visible = false;
+                    Free_export_lock();
                     TIP1.Text = Language.shujuchenggong_str[PT_Config.Lang_Value];
                 }
             }
+        }
+        /// <summary>
+        /// Frees the panels that a logger export locked and hides its progress label.
+        /// </summary>
+        private void Free_export_lock()
+        {
+            Main_Split.Enabled = true;
+            Main_Tool.Enabled = true;
+            label18.Visible = false;
         }
         private void Menu_Language_SCh_Click(object sender, EventArgs e)
         {
